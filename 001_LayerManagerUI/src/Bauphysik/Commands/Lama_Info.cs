@@ -1,0 +1,30 @@
+using Rhino;
+using Rhino.Commands;
+using System.Diagnostics;
+
+namespace Bauphysik.Commands
+{
+    public class Lama_Info : Command
+    {
+        public override string EnglishName => "Lama_Info";
+
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+        {
+            RhinoApp.WriteLine("Start Info...");
+
+            try
+            {
+                // Opens the help page with the system's default handler for the link.
+                ProcessStartInfo webLink = new ProcessStartInfo("https://docs.example/");
+                Process.Start(webLink);
+            }
+            catch
+            {
+                ;
+            }
+
+            RhinoApp.WriteLine("Info completed");
+            return Result.Success;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using LayerManager.Doc;
+using LayerManagerUI.Views;
+using Rhino.Commands;
+using System;
+
+namespace LayerManager.Commands
+{
+    /// <summary>
+    /// Toggles the layer manager: stops it if it is running, otherwise starts it.
+    /// </summary>
+    public class Lama_StartStop : Command
+    {
+        public override string EnglishName => "Lama_StartStop";
+
+        protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
+        {
+
+            // The local is never read; the typeof only references LamaPanel.
+            Type lp = typeof(LamaPanel);
+
+            if (LamaDoc.Instance.IsRunning)
+            {
+                LamaDoc.Instance.Stop();
+            }
+            else
+            {
+                LamaDoc.Instance.Start();
+            }
+
+            return Result.Success;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+#pragma warning disable
+
+using LayerManager.Data;
+
+namespace LayerManager.Data
+{
+    /// <summary>
+    /// Aggregate applied to a numeric column; None applies none.
+    /// </summary>
+    public enum NumberFunctions
+    {
+        None,
+        Sum,
+        Average,
+        Min,
+        Max
+    }
+}
