@@ -1,5 +1,5 @@
 using LayerManager.Data;
-using LayerManager.Helpers.Attributes;
+using static LayerManager.Helpers.Attributes;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,5 @@
 using LayerManager.Helpers;
-using LayerManager.Helpers.Attributes;
+using static LayerManager.Helpers.Attributes;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using LayerManager.Commands;
 using LayerManager.Helpers;
 using Rhino;
 using Rhino.DocObjects;
@@ -369,7 +368,7 @@ namespace LayerManager.Data
         public ViewTable ApplyLamaView(LamaView lmView)
         {
             ViewTable coupled;
-            if (lmView.ViewTableType == ViewTableType.Standard)
+            if (lmView.ViewTableType == ViewTableEnum.StandardViewTable)
                 coupled = new StandardViewTable(lmView.Name);
             else
                 coupled = new ValidationViewTable(lmView.Name);

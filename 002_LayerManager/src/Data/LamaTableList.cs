@@ -106,13 +106,12 @@ namespace LayerManager.Data
                 // GetTable and Copy find one match.
                 item.Name = item.GetSingleName(item.Name);
 
-                // Only active RhinoElementTables get a row in Elementtable. That row is appended,
-                // so its position matches the table's position among active Rhino tables only if
-                // the table is also added last.
+                _list.Add(item);
+
+                // Only active RhinoElementTables get a row in Elementtable, placed by the table's
+                // position in this list, so the table must be in the list first.
                 if (item.IsActive && item is RhinoElementTable rTable)
                     Elementtable.AddLayerRow(rTable);
-
-                _list.Add(item);
             }
 
             OnAddLamaTable(args);
@@ -164,17 +163,16 @@ namespace LayerManager.Data
             OnPreviewAddLamaTable(args);
 
             // Unlike Add, Insert does not reject a duplicate Id: the table is inserted anyway and
-            // only keeps its name. AddLayerRow also appends, so after a mid-list insert the
-            // Elementtable row order can diverge from the list order.
+            // only keeps its name.
             item.LamaTables = this;
             if (GetTable(item.Id) == null)
                 item.Name = item.GetSingleName(item.Name);
 
+            _list.Insert(index, item);
+
             // If is an active RhinoElement-Table, add it to the Elementtable
             if (item.IsActive && item is RhinoElementTable rTable)
                 Elementtable.AddLayerRow(rTable);
-
-            _list.Insert(index, item);
 
             OnAddLamaTable(args);
         }

@@ -1,5 +1,4 @@
 using LayerManager.Helpers;
-using LayerManager.UserData;
 using Rhino.DocObjects;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using LayerManager.Helpers;
-using LayerManager.UserData;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;

@@ -94,7 +94,7 @@ namespace LayerManager.Helpers
         {
             return File.Exists(path);
         }
-        internal static bool IsValidLamaFilePath(this string path, LamaFileExtension lmfileExtension)
+        internal static bool IsValidLamaFilePath(this string path, LamaFileExtension lmfileExtension = LamaFileExtension.lama)
         {
             if(string.IsNullOrWhiteSpace(path))
                 return false;
