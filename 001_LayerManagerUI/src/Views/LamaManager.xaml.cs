@@ -848,7 +848,7 @@ namespace LayerManagerUI.Views
 
                     var newindexInt = indexIntA <= indexIntS ? indexIntA : indexIntA - 1;
 
-                    if (newindexInt < LmBase.Models.Count)
+                    if (newindexInt < model.Projects.Count)
                         model.Projects.Insert(newindexInt, itemSource);
                     else
                         model.Projects.Add(itemSource);

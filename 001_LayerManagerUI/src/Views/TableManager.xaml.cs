@@ -1002,7 +1002,7 @@ namespace LayerManagerUI.Views {
             LamaModel lmModel = lmBase.GetModel(this.LmDataModelView.LmData.ModelId);
             if (lmModel == null)
               return;
-            ExcelParser exParser = new ExcelParser(lmModel.Settings.ExcelSettings);
+            ExcelParser exParser = new ExcelParser(this.Settings);
 
             exParser.WriteFile(select.CheckedTables, fileName);
           }
@@ -1055,7 +1055,7 @@ namespace LayerManagerUI.Views {
           if (lmModel == null)
             return;
 
-          ExcelParser exParser = new ExcelParser(lmModel.Settings.ExcelSettings);
+          ExcelParser exParser = new ExcelParser(this.Settings);
 
           exParser.ReadFile(this.LmDataModelView.LmData, fileName);
         }
