@@ -221,6 +221,10 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
+        public bool Select(ObjRef objref) => Select(objref.ObjectId, true);
+
+        public int Select(IEnumerable<ObjRef> objRefs) => objRefs.Count(Select);
+
         public int UnselectAll()
         {
             var selected = _objects.Where(o => o.IsSelected).ToList();

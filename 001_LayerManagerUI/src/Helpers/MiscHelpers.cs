@@ -10,7 +10,7 @@ namespace LayerManagerUI.Helpers
         /// Keeps the source comparer, so key matching stays the same; values are cloned but keys
         /// are shared.
         /// </summary>
-        public static Dictionary<TKey, TValue> CloneDictionaryCloningValues<TKey, TValue>(Dictionary<TKey, TValue> original) where TValue : ICloneable
+        public static Dictionary<TKey, TValue> CloneDictionaryCloningValues<TKey, TValue>(this Dictionary<TKey, TValue> original) where TValue : ICloneable
         {
             Dictionary<TKey, TValue> ret = new Dictionary<TKey, TValue>(original.Count, original.Comparer);
             foreach (KeyValuePair<TKey, TValue> entry in original)

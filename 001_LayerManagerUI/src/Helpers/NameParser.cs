@@ -24,7 +24,7 @@ namespace LayerManagerUI.Helpers
                 return null;
         }
 
-        public static int GetIndex(string  name)
+        public static int GetIndex(this string name)
         {
             var lst = name.Split('_');
             if (lst != null && lst.Length > 1)

@@ -60,7 +60,7 @@ namespace LayerManagerUI.Views
 
             CheckBox markTag = new CheckBox();
             markTag.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
-                index, type: NameParserExt.TypeEnum.Element);
+                index, typeEnum: NameParserExt.TypeEnum.Element);
             // Resource lookups return null if the key is missing from this window's resources,
             // leaving the default style or brush.
             markTag.Style = Resources["ToggleButton_ListBoxItem"] as Style;

@@ -118,7 +118,7 @@ namespace LayerManagerUI.Views
 
             CheckBox markTag = new CheckBox();
             markTag.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
-                index, type: NameParserExt.TypeEnum.Element);
+                index, typeEnum: NameParserExt.TypeEnum.Element);
             markTag.Style = Resources["ToggleButton_ListBoxItem"] as Style;
 
             markTag.BorderBrush = GetColorBrushByTable(tableElement);

@@ -2173,7 +2173,7 @@ namespace LayerManagerUI.Views
                 // name writes and rebuilds the panel.
                 if (previousLayerElement != comboBox.SelectedItem.ToString())
                 {
-                    RhinoCollTable rhinoCollTable = rhinoCollTableModelView.RhinoCollTable;
+                    RhinoCollectionTable rhinoCollTable = rhinoCollTableModelView.RhinoCollTable;
                     rhinoCollTable.WriteRhinoObjects();
 
                     DataGridCell cell = WPFHelper.FindAncestor<DataGridCell>(comboBox);

@@ -23,7 +23,7 @@ namespace LayerManagerUI.Views {
   using LayerManager.Parser.Export;
 
   using LayerManagerUI.Helpers;
-  using LayerManagerUI.Helpers.Attributes;
+  using static LayerManagerUI.Helpers.Attributes;
   using LayerManagerUI.ModelViews;
   using LayerManagerUI.Views.AddSetWindows;
   using LayerManagerUI.Views.SecondWindows;

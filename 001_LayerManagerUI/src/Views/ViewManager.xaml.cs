@@ -82,7 +82,7 @@ namespace LayerManagerUI.Views
                 {
                     var newView = new LamaView()
                     {
-                        ViewTableType = ViewTableEnum.Standard
+                        ViewTableType = ViewTableEnum.StandardViewTable
                     };
                     LmViewModel.Data.LamaViews.Add(newView);
                     InitListBox();
@@ -443,10 +443,10 @@ namespace LayerManagerUI.Views
         /// </summary>
         private Brush GetColorBrushByView(LamaTable lmTable, LamaView lmView)
         {
-            if (lmView.ViewTableType == ViewTableEnum.Standard)
+            if (lmView.ViewTableType == ViewTableEnum.StandardViewTable)
                 return this.Resources["StandardViewTableBrush"] as SolidColorBrush;
             
-            else if (lmView.ViewTableType == ViewTableEnum.Validation)
+            else if (lmView.ViewTableType == ViewTableEnum.ValidationViewTable)
                 return this.Resources["ValidationViewTableBrush"] as SolidColorBrush;
             
             return Brushes.Black;
@@ -607,10 +607,10 @@ namespace LayerManagerUI.Views
         {
             bool hide = false;
 
-            if (lmView.ViewTableType == ViewTableEnum.Standard)            
+            if (lmView.ViewTableType == ViewTableEnum.StandardViewTable)            
                 hide = !(StandardViewFilter.IsChecked == true);
 
-            if (lmView.ViewTableType == ViewTableEnum.Validation)
+            if (lmView.ViewTableType == ViewTableEnum.ValidationViewTable)
                 hide = !(ValidationViewFilter.IsChecked == true);
 
             if(!hide)
@@ -939,7 +939,7 @@ namespace LayerManagerUI.Views
         {
             var newView = new LamaView()
             {
-                ViewTableType = ViewTableEnum.Standard
+                ViewTableType = ViewTableEnum.StandardViewTable
             };
 
             LmViewModel.Data.LamaViews.Add(newView);
@@ -949,7 +949,7 @@ namespace LayerManagerUI.Views
         {
             var newView = new LamaView()
             {
-                ViewTableType = ViewTableEnum.Validation
+                ViewTableType = ViewTableEnum.ValidationViewTable
             };
 
             LmViewModel.Data.LamaViews.Add(newView);

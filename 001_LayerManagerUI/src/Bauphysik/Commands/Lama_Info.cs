@@ -14,8 +14,9 @@ namespace Bauphysik.Commands
 
             try
             {
-                // Opens the help page with the system's default handler for the link.
-                ProcessStartInfo webLink = new ProcessStartInfo("https://docs.example/");
+                // Opens the help page with the system's default handler for the link; on .NET a link
+                // opens only through the shell.
+                ProcessStartInfo webLink = new ProcessStartInfo("https://docs.example/") { UseShellExecute = true };
                 Process.Start(webLink);
             }
             catch

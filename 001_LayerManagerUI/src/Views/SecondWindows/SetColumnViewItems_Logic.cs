@@ -91,9 +91,9 @@ namespace LayerManagerUI.Views.SecondWindows
                 case "Max.":
                     return NumberFunctions.Max;
                 case "":
-                    return NumberFunctions.Null;
+                    return NumberFunctions.None;
                 default:
-                    return NumberFunctions.Null;
+                    return NumberFunctions.None;
             }
         }
         /// <summary>
@@ -111,7 +111,7 @@ namespace LayerManagerUI.Views.SecondWindows
                     return "Min.";
                 if (functionValue == NumberFunctions.Max)
                     return "Max.";
-                if (functionValue == NumberFunctions.Null)
+                if (functionValue == NumberFunctions.None)
                     return "";
             }
 

@@ -37,7 +37,7 @@ namespace LayerManagerUI.Views.SecondWindows
     /// back to Equal.
     /// </summary>
     private readonly string[] numberFunctions = { "=", "!=", ">", ">=", "<", "<=", nameof(FilterFunction.Contains), nameof(FilterFunction.ContainsNot) };
-    private readonly string[] stringFunctions = { nameof(FilterFunction.Equal), nameof(FilterFunction.IsNotEqual), nameof(FilterFunction.Contains), nameof(FilterFunction.ContainsNot) };
+    private readonly string[] stringFunctions = { nameof(FilterFunction.Equal), nameof(FilterFunction.NotEqual), nameof(FilterFunction.Contains), nameof(FilterFunction.ContainsNot) };
     private Type dataType;
 
     public SetFilter(ColumnViewFilterList filters, string attributeName, Type attributeDataType)
@@ -102,7 +102,7 @@ namespace LayerManagerUI.Views.SecondWindows
       Rectangle rect = new Rectangle();
       // The index in the name is the only link from the drag handle back to its filter, so it goes
       // stale after any list change until Init runs again.
-      rect.Name = NameParserExt.WriteName("RectDragDrop", sourceIndex);
+      rect.Name = NameParser.WriteName("RectDragDrop", sourceIndex);
       rect.Style = Resources["RectangleDragDrop_ListBoxItem_Vertical"] as Style;
       rect.PreviewMouseMove += TabItem_PreviewMouseMove;
       rect.Margin = new Thickness(0, 0, 4, 0);
@@ -147,7 +147,7 @@ namespace LayerManagerUI.Views.SecondWindows
       // Button DELETE
       Button deleteButton = new Button();
       // The delete handler reads the index back from this name.
-      deleteButton.Name = NameParserExt.WriteName("BtnDelete", sourceIndex);
+      deleteButton.Name = NameParser.WriteName("BtnDelete", sourceIndex);
       deleteButton.Click += BtnDeleteItem_Click;
       deleteButton.Style = Resources["ItemButton"] as Style;
       // The delete button is docked before the value box is added, so the box fills the space left
@@ -185,7 +185,7 @@ namespace LayerManagerUI.Views.SecondWindows
       addText.HorizontalAlignment = HorizontalAlignment.Left;
 
       Button addButton = new Button();
-      addButton.Name = NameParserExt.WriteName("BtnAdd", 0);
+      addButton.Name = NameParser.WriteName("BtnAdd", 0);
       addButton.Style = Resources["AddItemButton_Small"] as Style;
       addButton.Content = addText;
       addButton.Height = 20;
@@ -201,7 +201,7 @@ namespace LayerManagerUI.Views.SecondWindows
     private DockPanel CreateItemPlaceholder(int index)
     {
       DockPanel placeHolderRectangle = new DockPanel();
-      placeHolderRectangle.Name = NameParserExt.WriteName("PlaceHolderItem", index);
+      placeHolderRectangle.Name = NameParser.WriteName("PlaceHolderItem", index);
       placeHolderRectangle.Style = Resources["PlaceHolderItem"] as Style;
       placeHolderRectangle.Height = 4;
       placeHolderRectangle.Background = Brushes.Transparent;
@@ -372,8 +372,8 @@ namespace LayerManagerUI.Views.SecondWindows
       {
         case "Equal":
           return FilterFunction.Equal;
-        case "IsNotEqual":
-          return FilterFunction.IsNotEqual;
+        case "NotEqual":
+          return FilterFunction.NotEqual;
         case "Contains":
           return FilterFunction.Contains;
         case "ContainsNot":
@@ -389,8 +389,8 @@ namespace LayerManagerUI.Views.SecondWindows
       {
         if (filterType == FilterFunction.Equal)
           return "Equal";
-        if (filterType == FilterFunction.IsNotEqual)
-          return "IsNotEqual";
+        if (filterType == FilterFunction.NotEqual)
+          return "NotEqual";
         if (filterType == FilterFunction.Contains)
           return "Contains";
         if (filterType == FilterFunction.ContainsNot)
@@ -414,15 +414,15 @@ namespace LayerManagerUI.Views.SecondWindows
         case "=":
           return FilterFunction.Equal;
         case "!=":
-          return FilterFunction.IsNotEqual;
+          return FilterFunction.NotEqual;
         case ">":
           return FilterFunction.GreaterThan;
         case ">=":
-          return FilterFunction.GreaterOrEqualThan;
+          return FilterFunction.GreaterEqualThan;
         case "<":
-          return FilterFunction.LessThan;
+          return FilterFunction.SmallerThan;
         case "<=":
-          return FilterFunction.LessOrEqualThan;
+          return FilterFunction.SmallerEqualThan;
         case "Contains":
           return FilterFunction.Contains;
         case "ContainsNot":
@@ -438,15 +438,15 @@ namespace LayerManagerUI.Views.SecondWindows
       {
         if (filterType == FilterFunction.Equal)
           return "=";
-        if (filterType == FilterFunction.IsNotEqual)
+        if (filterType == FilterFunction.NotEqual)
           return "!=";
         if (filterType == FilterFunction.GreaterThan)
           return ">";
-        if (filterType == FilterFunction.GreaterOrEqualThan)
+        if (filterType == FilterFunction.GreaterEqualThan)
           return ">=";
-        if (filterType == FilterFunction.LessThan)
+        if (filterType == FilterFunction.SmallerThan)
           return "<";
-        if (filterType == FilterFunction.LessOrEqualThan)
+        if (filterType == FilterFunction.SmallerEqualThan)
           return "<=";
         if (filterType == FilterFunction.Contains)
           return "Contains";

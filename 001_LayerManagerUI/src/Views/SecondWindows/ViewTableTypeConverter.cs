@@ -7,22 +7,22 @@ using LayerManager.Data;
 namespace LayerManagerUI.Views.SecondWindows
 {
   /// <summary>
-  /// Maps a ViewTableEnum to a bool for a check-style binding: HideParent is true, everything else
-  /// is false.
+  /// Maps a view's ViewTableType to the ValidationRuleCheckBox: ValidationViewTable is checked,
+  /// StandardViewTable unchecked.
   /// </summary>
   public class ViewTableTypeConverter : IValueConverter
   {
     /// <summary>
-    /// A non-bool value falls back to Normal, so a null never reaches the bound property.
+    /// A non-bool value falls back to StandardViewTable, so a null never reaches the bound property.
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
       switch (value)
       {
         case bool selectable:
-          return selectable ? ViewTableEnum.HideParent : ViewTableEnum.Normal;
+          return selectable ? ViewTableEnum.ValidationViewTable : ViewTableEnum.StandardViewTable;
         default:
-          return ViewTableEnum.Normal;
+          return ViewTableEnum.StandardViewTable;
       }
     }
 
@@ -30,10 +30,10 @@ namespace LayerManagerUI.Views.SecondWindows
     {
       if (value is ViewTableEnum viewTableEnum)
       {
-        if (viewTableEnum == ViewTableEnum.HideParent)
+        if (viewTableEnum == ViewTableEnum.ValidationViewTable)
           return true;
 
-        if (viewTableEnum == ViewTableEnum.Normal)
+        if (viewTableEnum == ViewTableEnum.StandardViewTable)
           return false;
       }
 
