@@ -2413,7 +2413,7 @@ namespace LayerManagerUI.Views
                 LayerRow layerRow = table.Rows[rowIndex] as LayerRow;
                 if (layerRow != null)
                 {
-                    // The bound Visible value has already been updated because of the binding's
+                    // The bound IsVisible value has already been updated because of the binding's
                     // PropertyChanged trigger. Here it is written to the layer and the views are
                     // redrawn.
                     layerRow.WriteLayer(false);
