@@ -89,12 +89,11 @@ namespace LayerManager.Parser
         }
 
         /// <summary>
-        /// Written under the element name ExportSettings, but ReadModelNode looks for CsvSettings
-        /// and ExcelSettings, so these values are not read back.
+        /// Written under the element name CsvSettings, where ReadModelNode looks for them.
         /// </summary>
         private void WriteCsvSettings(LamaModel lamaModel, XmlDocument xmlDoc, XmlNode settingsNode)
         {
-            XmlNode xmlNodeExportSettings = xmlDoc.CreateElement("ExportSettings");
+            XmlNode xmlNodeExportSettings = xmlDoc.CreateElement("CsvSettings");
             settingsNode.AppendChild(xmlNodeExportSettings);
 
             XmlNode xmlNodeHeader = xmlDoc.CreateElement("Header");
@@ -120,9 +119,8 @@ namespace LayerManager.Parser
 
         private void WriteExcelSettings(LamaModel lamaModel, XmlDocument xmlDoc, XmlNode settingsNode)
         {
-            // Uses the same ExportSettings element name as the CSV block, which gives the settings
-            // node two ExportSettings children.
-            XmlNode xmlNodeExportSettings = xmlDoc.CreateElement("ExportSettings");
+            // Written under ExcelSettings, apart from the CSV block, where ReadModelNode looks.
+            XmlNode xmlNodeExportSettings = xmlDoc.CreateElement("ExcelSettings");
             settingsNode.AppendChild(xmlNodeExportSettings);
 
             XmlNode xmlNodeHeader = xmlDoc.CreateElement("Header");
@@ -415,20 +413,16 @@ namespace LayerManager.Parser
                 lamaModel.Settings.CsvSettings.DecimalPlaces = (int)csvSettingsNode.InnerText.ConvertTo(typeof(int));
         }
 
-        /// <summary>
-        /// Writes into CsvSettings, not ExcelSettings, so Excel values read here overwrite the CSV
-        /// values read before them.
-        /// </summary>
         private static void ReadExcelSettingsNode(LamaModel lamaModel, XmlNode csvSettingsNode)
         {
             if (csvSettingsNode.Name == "Header")
-                lamaModel.Settings.CsvSettings.Header = (bool)csvSettingsNode.InnerText.ConvertTo(typeof(bool));
+                lamaModel.Settings.ExcelSettings.Header = (bool)csvSettingsNode.InnerText.ConvertTo(typeof(bool));
             if (csvSettingsNode.Name == "DecimalSeperator")
-                lamaModel.Settings.CsvSettings.DecimalSeperator = csvSettingsNode.InnerText.First();
+                lamaModel.Settings.ExcelSettings.DecimalSeperator = csvSettingsNode.InnerText.First();
             if (csvSettingsNode.Name == "MultipleSeperator")
-                lamaModel.Settings.CsvSettings.MultipleSeperator = csvSettingsNode.InnerText.First();
+                lamaModel.Settings.ExcelSettings.MultipleSeperator = csvSettingsNode.InnerText.First();
             if (csvSettingsNode.Name == "DecimalPlaces")
-                lamaModel.Settings.CsvSettings.DecimalPlaces = (int)csvSettingsNode.InnerText.ConvertTo(typeof(int));
+                lamaModel.Settings.ExcelSettings.DecimalPlaces = (int)csvSettingsNode.InnerText.ConvertTo(typeof(int));
         }
 
         private void ReadProjectNode(LamaModel lamaModel, XmlNode projectNode)
