@@ -460,15 +460,16 @@ namespace LayerManager.Helpers
                     if (extColumn != null && extColumn.IsMultiple)
                     {
                         List<string> listsTrans = fields[i].ToList<string>() ?? new List<string>();
-                        if (column.DataType == typeof(double))
+                        if (column.LamaDataType == typeof(double))
                         {
                             for (int j = 0; j < listsTrans.Count; j++)
                             {
-                                // Items are parsed with invariant culture but written back with
-                                // the current culture's ToString, so the '.' replacement only
-                                // applies where the culture uses a dot.
+                                // Items are parsed and written back with invariant culture, so
+                                // the '.' is replaced by the chosen separator on any machine.
+                                // Items that are no number, such as "multiple", stay as they are.
+                                if (!listsTrans[j].IsDoubleNumber()) continue;
                                 double val = (double)listsTrans[j].ConvertTo(typeof(double));
-                                string roundedString = Math.Round(val, decimalPlaces).ToString();
+                                string roundedString = Math.Round(val, decimalPlaces).ToString(CultureInfo.InvariantCulture);
                                 string replacedSep = roundedString.Replace('.', decimalSeperator);
                                 listsTrans[j] = replacedSep;
                             }
@@ -477,12 +478,11 @@ namespace LayerManager.Helpers
                     }
                     else
                     {
-                        if (column.DataType == typeof(double))
+                        if (column.LamaDataType == typeof(double) && fields[i].IsDoubleNumber())
                         {
-                            // An empty or unparsable cell becomes 0, so it is written as a rounded
-                            // zero, not left blank.
+                            // A blank cell or text such as "varies" is written as it is, not as 0.
                             double val = (double)fields[i].ConvertTo(typeof(double));
-                            string roundedString = Math.Round(val, decimalPlaces).ToString();
+                            string roundedString = Math.Round(val, decimalPlaces).ToString(CultureInfo.InvariantCulture);
                             string replacedSep = roundedString.Replace('.', decimalSeperator);
                             fields[i] = replacedSep;
                         }

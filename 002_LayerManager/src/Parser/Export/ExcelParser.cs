@@ -111,7 +111,7 @@ namespace LayerManager.Parser.Export
                                     {
                                         var list = new List<Object>();
                                         var stringList = DataHelpers.ToList<string>(value, settings.MultipleSeperator);
-                                        if (lmColumn.DataType == typeof(double))
+                                        if (lmColumn.LamaDataType == typeof(double))
                                         {
                                             foreach (var x in stringList)
                                             {
@@ -136,7 +136,7 @@ namespace LayerManager.Parser.Export
                                     }
                                     else
                                     {
-                                        if (lmColumn.DataType == typeof(double))
+                                        if (lmColumn.LamaDataType == typeof(double))
                                         {
                                             var y = value.Replace(settings.DecimalSeperator, '.');
                                             var z = (double)DataHelpers.ConvertTo(y, typeof(double));
