@@ -46,7 +46,7 @@ namespace LayerManager.Data
         internal string GetFilterFunctionString(FilterFunction filterFunction)
         {
             if (filterFunction == FilterFunction.Equal) return "=";
-            if (filterFunction == FilterFunction.NotEqual) return "!=";
+            if (filterFunction == FilterFunction.NotEqual) return "<>";
             if (filterFunction == FilterFunction.GreaterThan) return ">";
             if (filterFunction == FilterFunction.SmallerThan) return "<";
             if (filterFunction == FilterFunction.GreaterEqualThan) return ">=";

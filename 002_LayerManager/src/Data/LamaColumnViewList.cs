@@ -160,8 +160,7 @@ namespace LayerManager.Data
         internal string GetFilterExpression2() => GetFilterExpression2(null);
 
         /// <summary>
-        /// Unlike the first expression, column parts are concatenated with no AND and no
-        /// parentheses, so two filtered columns give "A = '1'B = '2'".
+        /// Joined like the first expression, e.g. "(A = '1')AND(B &gt; '2')".
         /// </summary>
         internal string GetFilterExpression2(List<LamaColumn> lmColumns)
         {
@@ -173,7 +172,7 @@ namespace LayerManager.Data
                         continue;
                 var colViewExpr = lmColView.Filters2.GetFilterExpression();
                 if (!string.IsNullOrEmpty(colViewExpr))
-                    finalExpr += colViewExpr;
+                    finalExpr = finalExpr == string.Empty ? "(" + colViewExpr + ")" : finalExpr + FilterOperand.AND.ToString() + "(" + colViewExpr + ")";
             }
             return finalExpr;
         }

@@ -132,10 +132,9 @@ namespace LayerManager.Data
                                     // Number is no calc Function
                                     if (lmColView.NumberFunction == NumberFunctions.None)
                                     {
-                                        // With no function, only the merged rows are compared; one
-                                        // distinct value is copied, more than one gives "varies".
-                                        // A group of one row keeps its own value.
-                                        List<string> toConvert = rowsToRemove.Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                                        // With no function, all rows of the group are compared; one
+                                        // distinct value is kept, more than one gives "varies".
+                                        List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
                                         IEnumerable<string> distinctCols = toConvert.Distinct();
 
                                         if (distinctCols.Count() > 1)
@@ -207,7 +206,7 @@ namespace LayerManager.Data
                                     // Number is no calc Function
                                     if (lmColView.NumberFunction == NumberFunctions.None)
                                     {
-                                        List<string> toConvert = rowsToRemove.Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                                        List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
                                         IEnumerable<string> distinctCols = toConvert.Distinct();
 
                                         if (distinctCols.Count() > 1)
@@ -259,11 +258,11 @@ namespace LayerManager.Data
                             }
                         }
 
-                        // Text columns use the same rule: one distinct value among the merged rows
+                        // Text columns use the same rule: one distinct value among the group's rows
                         // is kept, more than one gives "varies".
                         if (lmCol.LamaDataType == typeof(string))
                         {
-                            List<string> toConvert = rowsToRemove.Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                            List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
                             IEnumerable<string> distinctCols = toConvert.Distinct();
 
                             if (distinctCols.Count() > 1)
