@@ -64,7 +64,7 @@ namespace LayerManager.Data
                 if (vStr == IntermediateValue)
                     return;
 
-                if (e.Row is RhinoElementRow row && row.Table is RhinoTable table)
+                if (e.Row is RhinoCollectionRow row && row.Table is RhinoTable table)
                 {
                     string id = row.GetRhinoObjectID().ToString();
 
@@ -120,7 +120,7 @@ namespace LayerManager.Data
             if (LamaTables == null)
                 return;
 
-            if (e.Row is RhinoElementRow row && row.Table is RhinoCollectionTable table)
+            if (e.Row is RhinoCollectionRow row && row.Table is RhinoCollectionTable table)
             {
                 string id = row.GetRhinoObjectID().ToString();
 
