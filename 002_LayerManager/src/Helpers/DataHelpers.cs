@@ -265,7 +265,7 @@ namespace LayerManager.Helpers
             System.Collections.IEnumerable enumerable;
             if (value.GetType().IsGenericType && (enumerable = value as System.Collections.IEnumerable) != null)
             {
-                return ConvertToString(enumerable);
+                return ConcatToString(enumerable);
             }
 
             // A boxed nullable double is just a boxed double, so this matches every double and
@@ -337,9 +337,9 @@ namespace LayerManager.Helpers
             {
                 // Null and blank entries are skipped, so empty items vanish when a list is
                 // rebuilt, e.g. "a;;b" becomes "a;b".
-                string sObj = obj?.ToString() ?? string.Empty;
+                string sObj = Convert.ToString(obj, CultureInfo.InvariantCulture);
                 if (!string.IsNullOrWhiteSpace(sObj))
-                    AddToStringList(ref result, obj.ToString(), seperator);
+                    AddToStringList(ref result, sObj, seperator);
             }
 
             return result;
