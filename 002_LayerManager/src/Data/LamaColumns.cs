@@ -400,7 +400,7 @@ namespace LayerManager.Data
                 {
                     string newColumnName = value;
 
-                    if (Table is LamaTable lmTable && lmTable.LamaTables != null)
+                    if (Table is LamaTable lmTable && lmTable.LamaTables != null && lmTable.LamaTables.Contains(lmTable))
                     {
                         if (lmTable.LamaTables.LmData != null
                             && lmTable.LamaTables.LmData.LamaViews != null)
@@ -419,7 +419,7 @@ namespace LayerManager.Data
                         foreach (LamaTable table in lmTable.LamaTables)
                         {
                             LamaColumn column = table.GetLamaColumn(_lamaColumnName);
-                            if (column != null)
+                            if (column != null && column != this)
                             {
                                 column._lamaColumnName = newColumnName;
                                 column.ColumnName = newColumnName;
