@@ -227,11 +227,15 @@ namespace LayerManager.Data
                     // The values are copied into a new row before the old one is removed, because
                     // a removed DataRow is detached and cannot be inserted again. Removing first
                     // also shifts later rows down by one, so targetIndex counts positions after
-                    // the removal: with 5 rows, moving 0 to 4 ends with the row last.
+                    // the removal: with 5 rows, moving 0 to 4 ends with the row last. LamaTables is
+                    // unset meanwhile, so the row-deleting handlers leave the linked values alone.
                     DataRow targetRow = NewRow();
                     targetRow.ItemArray = Rows[sourceIndex].ItemArray;
+                    LamaTableList lamaTables = LamaTables;
+                    LamaTables = null;
                     Rows.RemoveAt(sourceIndex);
                     Rows.InsertAt(targetRow, targetIndex);
+                    LamaTables = lamaTables;
                 }
             }
         }
@@ -285,6 +289,10 @@ namespace LayerManager.Data
                 // when LamaTables is null.
                 if (!fullCopy)
                 {
+                    // A copied layer table gets new layer ids, so its rows make their own layers;
+                    // the element table's rows keep theirs, the ids of the element tables.
+                    if (copy is LayerTable && !(copy is ElementTable))
+                        foreach (LayerRow layerRow in copy.Rows) layerRow.SetLayerID(Guid.NewGuid());
                     foreach (DataColumn col in copy.Columns)
                     {
                         if (col is LeafColumn leafCol)
