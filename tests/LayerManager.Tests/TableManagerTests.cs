@@ -1,0 +1,132 @@
+using LayerManager.Data;
+using LayerManager.Helpers;
+using System;
+using System.Data;
+using System.Drawing;
+using System.Linq;
+using Xunit;
+
+namespace LayerManager.Tests
+{
+    [Collection("Lama")]
+    public class TableManagerTests
+    {
+        private static string[] RowNames(LamaTable table) => table.Rows.Cast<LayerRow>().Select(r => r.GetLayerName()).ToArray();
+
+        private static string[] ColumnNames(LamaTable table) => table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
+
+        // Job 13: the table manager creates a table of each kind, renames, deactivates, reorders,
+        // copies, clones, clears and deletes tables; OK rebuilds the Lama layers from them.
+        [Fact]
+        public void TableManagerEditsTablesAndOkRebuildsTheLayers()
+        {
+            using var lama = new TestLama();
+            var data = lama.Start();
+            var tables = data.LamaTables;
+            var wall = tables.GetTable("Wall");
+            var thickness = tables.GetTable("Thickness");
+            tables.Add(new RhinoElementTable("Table") { IsActive = true });
+            tables.Add(new DropdownTable("Table") { IsActive = true });
+            tables.Add(new BoolTable("Table") { IsActive = true });
+            tables.Add(new NumberTable("Table") { IsActive = true });
+            tables.Add(new TextTable("Table") { IsActive = true });
+            tables[2].Name = "Slab";
+            thickness.Name = "Depth";
+            tables[5].IsActive = false;
+            tables.Move(0, 1);
+            tables.Add(thickness.Copy(false));
+            tables.Add(thickness.CloneLama());
+            tables[4].ClearLamaTable();
+            var deleted = tables[3];
+            tables.Remove(deleted);
+            data.WriteLayers(true);
+
+            Assert.Equal(new[] { "Wall", "Depth", "Slab", "Table2", "Table3", "Table4", "Depth1", "Depth2" }, tables.Select(t => t.Name));
+            Assert.Equal(new[] { "ObjectID", "Depth" }, ColumnNames(wall));
+            Assert.Empty(tables[3].Rows);
+            Assert.Equal(new[] { "Thin", "Thick" }, RowNames(tables[6]));
+            Assert.Empty(tables[7].Rows);
+            Assert.NotEqual(thickness.Id, tables[6].Id);
+            Assert.Equal(new[] { "Wall", "Slab" }, RhinoHelpers.FindLayerByLamaId(tables.Elementtable.Id).GetChildren().Select(l => l.Name));
+            foreach (var t in tables.Where(t => t is LayerTable))
+                Assert.Equal(t.IsActive ? t.Name : null, RhinoHelpers.FindLayerByLamaId(t.Id)?.Name);
+            Assert.Null(RhinoHelpers.FindLayerByLamaId(deleted.Id));
+            foreach (var t in new[] { thickness, tables[6] })
+                Assert.Equal(new[] { "Thin", "Thick" }, RhinoHelpers.FindLayerByLamaId(t.Id).GetChildren().Select(l => l.Name));
+        }
+
+        // Job 14: rows of a drop-down table are added below the selection, edited (name, colour,
+        // multi-value cell), deleted and moved; renaming a value renames it in the linked element
+        // rows, and OK writes the row layers with their ids.
+        [Fact]
+        public void LayerTableRowsAreAddedEditedDeletedAndMoved()
+        {
+            using var lama = new TestLama();
+            var data = lama.Start();
+            var thickness = (DropdownTable)data.LamaTables.GetTable("Thickness");
+            var wall = (RhinoElementTable)data.LamaTables.GetTable("Wall");
+            var tags = new LeafColumn("Tags", typeof(string), data.LamaCategories[0].Id, true);
+            thickness.AddColumn(tags);
+            var wallRow = wall.NewRhinoElementRow();
+            wallRow.SetRhinoObjectID(Guid.NewGuid());
+            wallRow[wall.GetClassColumnByTable(thickness)] = "Thick";
+            wall.Rows.Add(wallRow);
+
+            thickness.AddLayerRow(thickness.NewLayerRow());
+            thickness.MoveRow(2, 1);
+            var added = thickness[1];
+            added.SetLayerName("Medium");
+            added.SetLayerColor(Color.Red);
+            added[tags] = new[] { "a", "b" }.ConcatToString();
+            thickness[2].SetLayerName("Heavy");
+            thickness.Rows.RemoveAt(0);
+            thickness.MoveRow(1, 0);
+            data.WriteLayers(true);
+
+            Assert.Equal(new[] { "Heavy", "Medium" }, RowNames(thickness));
+            Assert.Equal("Heavy", wallRow[wall.GetClassColumnByTable(thickness)]);
+            var medium = thickness[1];
+            Assert.Equal(Color.Red, medium.GetLayerColor());
+            Assert.Equal(new[] { "a", "b" }, DataHelpers.ConvertToString(medium[tags]).ToList<string>());
+            var layers = RhinoHelpers.FindLayerByLamaId(thickness.Id).GetChildren();
+            Assert.Equal(new[] { "Heavy", "Medium" }, layers.Select(l => l.Name));
+            Assert.Equal(new[] { thickness[0].GetLayerID(), medium.GetLayerID() }, layers.Select(l => l.GetLamaId()));
+        }
+
+        // Job 15: OK in the column manager of "Wall" deletes a column, adds a category before
+        // "General" with a new number column and an existing column moved, renamed and retyped
+        // into it, makes the link column multiple and renames "General".
+        [Fact]
+        public void ColumnManagerChangesCategoriesAndColumns()
+        {
+            using var lama = new TestLama();
+            var data = lama.Start();
+            var wall = (RhinoElementTable)data.LamaTables.GetTable("Wall");
+            var general = data.LamaCategories[0];
+            wall.AddLeafColumn("Height", typeof(string), general.Id, false);
+            wall.AddLeafColumn("Old", typeof(string), general.Id, false);
+            var link = wall.GetClassColumnByTable("Thickness");
+            var height = wall.GetLeafColumn("Height");
+            var physics = Guid.NewGuid();
+
+            wall.Columns.Remove(wall.GetLeafColumn("Old"));
+            var u = new LeafColumn("U", typeof(double), physics, false);
+            wall.Columns.Add(u);
+            u.SetOrdinal(1);
+            height.LamaColumnName = "Length";
+            height.LamaDataType = typeof(double);
+            height.CategoryID = physics;
+            height.SetOrdinal(2);
+            link.IsMultiple = true;
+            link.SetOrdinal(3);
+            data.LamaCategories.Insert(0, new LamaCategory("Physics", physics));
+            general.Name = "Main";
+
+            Assert.Equal(new[] { "Physics", "Main" }, data.LamaCategories.Select(c => c.Name));
+            Assert.Equal(new[] { "ObjectID", "U", "Length", "Thickness" }, ColumnNames(wall));
+            Assert.Equal(new[] { "U", "Length" }, wall.GetExtensionColumnsByCategory(physics).Select(c => c.LamaColumnName));
+            Assert.Equal(typeof(double), height.LamaDataType);
+            Assert.True(link.IsMultiple);
+        }
+    }
+}
