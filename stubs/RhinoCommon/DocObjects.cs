@@ -51,7 +51,6 @@ namespace Rhino.DocObjects
     public class ObjectAttributes : UserStringHolder
     {
         public int LayerIndex { get; set; }
-        public string Name { get; set; }
     }
 
     public class RhinoObject
@@ -62,16 +61,9 @@ namespace Rhino.DocObjects
         public GeometryBase Geometry { get; internal set; }
         public bool IsDeleted { get; internal set; }
         public bool IsSelected { get; internal set; }
-        public bool IsHighlighted { get; private set; }
 
         public bool CommitChanges() => Document != null && !IsDeleted;
-        public void Highlight(bool enable) => IsHighlighted = enable;
-        public int Select(bool on)
-        {
-            if (Document == null) return 0;
-            Document.Objects.Select(Id, on);
-            return 1;
-        }
+        public void Highlight(bool enable) { }
     }
 
     public class ObjRef
@@ -84,29 +76,18 @@ namespace Rhino.DocObjects
 
         public Guid ObjectId { get; }
         public RhinoObject Object() => _object ?? _doc?.Objects.FindId(ObjectId);
-        public GeometryBase Geometry() => Object()?.Geometry;
         public Surface Surface() => Object()?.Geometry as Surface;
     }
 
-    public class ObjectEnumeratorSettings
-    {
-        public bool DeletedObjects { get; set; }
-    }
+    public class ObjectEnumeratorSettings { }
 
     public class RhinoObjectEventArgs : EventArgs
     {
         public RhinoObjectEventArgs(RhinoObject obj) { TheObject = obj; }
         public RhinoObject TheObject { get; }
-        public Guid ObjectId => TheObject.Id;
     }
 
-    public class RhinoObjectSelectionEventArgs : EventArgs
-    {
-        public RhinoObjectSelectionEventArgs(RhinoDoc doc, RhinoObject[] objs, bool selected) { Document = doc; RhinoObjects = objs; Selected = selected; }
-        public RhinoDoc Document { get; }
-        public RhinoObject[] RhinoObjects { get; }
-        public bool Selected { get; }
-    }
+    public class RhinoObjectSelectionEventArgs : EventArgs { }
 }
 
 namespace Rhino.DocObjects.Tables
@@ -117,7 +98,6 @@ namespace Rhino.DocObjects.Tables
         private readonly List<Layer> _layers = new List<Layer>();
         internal LayerTable(RhinoDoc doc) { _doc = doc; }
 
-        public int Count => _layers.Count;
         public Layer this[int index] => _layers[index];
         public int CurrentLayerIndex { get; private set; } = -1;
         public Layer CurrentLayer => CurrentLayerIndex >= 0 ? _layers[CurrentLayerIndex] : null;
@@ -135,14 +115,11 @@ namespace Rhino.DocObjects.Tables
             return layer.Index;
         }
 
-        public int Add(string name, Color color) => Add(new Layer { Name = name, Color = color });
-
         public Layer FindId(Guid id) => _layers.FirstOrDefault(l => !l.IsDeleted && id != Guid.Empty && l.Id == id);
-        public Layer FindIndex(int index) => index >= 0 && index < _layers.Count ? _layers[index] : null;
 
         public bool SetCurrentLayerIndex(int index, bool quiet)
         {
-            if (FindIndex(index) is not Layer layer || layer.IsDeleted) return false;
+            if (index < 0 || index >= _layers.Count || _layers[index].IsDeleted) return false;
             CurrentLayerIndex = index;
             return true;
         }
@@ -157,8 +134,6 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
-        public bool Delete(int layerIndex, bool quiet) => Delete(FindIndex(layerIndex), quiet);
-
         public IEnumerator<Layer> GetEnumerator() => _layers.GetEnumerator();
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -168,8 +143,6 @@ namespace Rhino.DocObjects.Tables
         private readonly RhinoDoc _doc;
         private readonly List<RhinoObject> _objects = new List<RhinoObject>();
         internal ObjectTable(RhinoDoc doc) { _doc = doc; }
-
-        public int Count => _objects.Count(o => !o.IsDeleted);
 
         /// <summary>Adds an object on the current layer, or on the attributes' layer, and raises the add event.</summary>
         public Guid Add(GeometryBase geometry, ObjectAttributes attributes = null)
@@ -190,15 +163,6 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
-        public bool Undelete(Guid objectId)
-        {
-            var obj = _objects.FirstOrDefault(o => o.IsDeleted && o.Id == objectId);
-            if (obj == null) return false;
-            obj.IsDeleted = false;
-            _doc.OnUndelete(obj);
-            return true;
-        }
-
         public RhinoObject FindId(Guid id) => _objects.FirstOrDefault(o => !o.IsDeleted && o.Id == id);
         public RhinoObject Find(Guid id) => FindId(id);
 
@@ -206,7 +170,7 @@ namespace Rhino.DocObjects.Tables
             layer == null ? [] : _objects.Where(o => !o.IsDeleted && o.Attributes.LayerIndex == layer.Index).ToArray();
 
         public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) =>
-            _objects.Where(o => settings.DeletedObjects || !o.IsDeleted).ToList();
+            _objects.Where(o => !o.IsDeleted).ToList();
 
         public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) =>
             _objects.Where(o => !o.IsDeleted && o.IsSelected).ToList();
@@ -217,7 +181,7 @@ namespace Rhino.DocObjects.Tables
             var obj = FindId(objectId);
             if (obj == null || obj.IsSelected == select) return false;
             obj.IsSelected = select;
-            _doc.OnSelect([obj], select);
+            _doc.OnSelect(select);
             return true;
         }
 

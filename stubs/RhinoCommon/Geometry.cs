@@ -44,11 +44,7 @@ namespace Rhino.Geometry
 
     public class Point : GeometryBase
     {
-        public Point() { }
-        public Point(Point3d location) { Location = location; }
-        public Point3d Location { get; set; }
         public override ObjectType ObjectType => ObjectType.Point;
-        public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
     }
 
     public class Surface : GeometryBase

@@ -53,14 +53,14 @@ namespace Rhino.Collections
     /// <summary>A named dictionary of values that a document archive keeps.</summary>
     public class ArchivableDictionary : Dictionary<string, object>
     {
-        public ArchivableDictionary(int version, string name) { Version = version; Name = name; }
-        public int Version { get; }
-        public string Name { get; }
+        private readonly int _version;
+        private readonly string _name;
+        public ArchivableDictionary(int version, string name) { _version = version; _name = name; }
         public bool Set(string key, string value) { this[key] = value; return true; }
 
         internal ArchivableDictionary Clone()
         {
-            var copy = new ArchivableDictionary(Version, Name);
+            var copy = new ArchivableDictionary(_version, _name);
             foreach (var pair in this) copy[pair.Key] = pair.Value;
             return copy;
         }

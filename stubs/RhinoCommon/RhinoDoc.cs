@@ -46,33 +46,13 @@ namespace Rhino
         /// <summary>Makes a new empty document the active one, as opening a new drawing does.</summary>
         public static RhinoDoc Create() => ActiveDoc = new RhinoDoc();
 
-        /// <summary>Raises the save event, as the host does when the user saves the drawing.</summary>
-        public void Save() => BeginSaveDocument?.Invoke(this, new DocumentSaveEventArgs(this));
-
         internal void OnAdd(RhinoObject obj) => AddRhinoObject?.Invoke(this, new RhinoObjectEventArgs(obj));
         internal void OnDelete(RhinoObject obj) => DeleteRhinoObject?.Invoke(this, new RhinoObjectEventArgs(obj));
-        internal void OnUndelete(RhinoObject obj) => UndeleteRhinoObject?.Invoke(this, new RhinoObjectEventArgs(obj));
-        internal void OnSelect(RhinoObject[] objs, bool selected)
-        {
-            var args = new RhinoObjectSelectionEventArgs(this, objs, selected);
-            (selected ? SelectObjects : DeselectObjects)?.Invoke(this, args);
-        }
-        internal void OnDeselectAll() => DeselectAllObjects?.Invoke(this, new RhinoDeselectAllObjectsEventArgs(this));
+        internal void OnSelect(bool selected) => (selected ? SelectObjects : DeselectObjects)?.Invoke(this, new RhinoObjectSelectionEventArgs());
+        internal void OnDeselectAll() => DeselectAllObjects?.Invoke(this, new RhinoDeselectAllObjectsEventArgs());
     }
 
-    public class DocumentEventArgs : EventArgs
-    {
-        public DocumentEventArgs(RhinoDoc doc) { Document = doc; }
-        public RhinoDoc Document { get; }
-    }
+    public class DocumentSaveEventArgs : EventArgs { }
 
-    public class DocumentSaveEventArgs : DocumentEventArgs
-    {
-        public DocumentSaveEventArgs(RhinoDoc doc) : base(doc) { }
-    }
-
-    public class RhinoDeselectAllObjectsEventArgs : DocumentEventArgs
-    {
-        public RhinoDeselectAllObjectsEventArgs(RhinoDoc doc) : base(doc) { }
-    }
+    public class RhinoDeselectAllObjectsEventArgs : EventArgs { }
 }
