@@ -5,7 +5,7 @@ using System.Collections;
 
 namespace Microsoft.Office.Interop.Excel
 {
-    public enum XlSaveAsAccessMode { xlNoChange = 1, xlShared = 2, xlExclusive = 3 }
+    public enum XlSaveAsAccessMode { xlNoChange = 1 }
 
     public interface Application
     {

@@ -9,16 +9,13 @@ namespace LicenseSpring
     {
         public Configuration(string apiKey, string sharedKey, string productCode, string appName, string appVersion, object extendedOptions)
         {
-            ProductCode = productCode;
         }
-        public string ProductCode { get; }
     }
 
     public class LicenseID
     {
-        private LicenseID(string key) { Key = key; }
-        public string Key { get; }
-        public static LicenseID FromKey(string key) => new LicenseID(key);
+        private LicenseID() { }
+        public static LicenseID FromKey(string key) => new LicenseID();
     }
 
     public interface ILicense

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Rhino.DocObjects
 {
-    public enum ObjectType { None, Point, Curve, Surface, Brep, Mesh, Annotation }
+    public enum ObjectType { None, Point, Surface }
 
     /// <summary>Key-value strings attached to a layer or to an object's attributes.</summary>
     public abstract class UserStringHolder
@@ -60,7 +60,7 @@ namespace Rhino.DocObjects
         public ObjectAttributes Attributes { get; set; } = new ObjectAttributes();
         public GeometryBase Geometry { get; internal set; }
         public bool IsDeleted { get; internal set; }
-        public bool IsSelected { get; internal set; }
+        internal bool IsSelected { get; set; }
 
         public bool CommitChanges() => Document != null && !IsDeleted;
         public void Highlight(bool enable) { }

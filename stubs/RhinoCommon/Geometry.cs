@@ -6,18 +6,18 @@ namespace Rhino.Geometry
 {
     public struct Point3d
     {
-        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
+        internal Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public double X { get; }
+        public double Y { get; }
+        public double Z { get; }
     }
 
     public struct BoundingBox
     {
-        public BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
+        internal BoundingBox(Point3d min, Point3d max) { Min = min; Max = max; }
         public static BoundingBox Unset => new BoundingBox(new Point3d(double.NaN, double.NaN, double.NaN), new Point3d(double.NaN, double.NaN, double.NaN));
-        public Point3d Min { get; set; }
-        public Point3d Max { get; set; }
+        public Point3d Min { get; internal set; }
+        public Point3d Max { get; internal set; }
         public bool IsValid => !double.IsNaN(Min.X) && Min.X <= Max.X && Min.Y <= Max.Y && Min.Z <= Max.Z;
 
         public void Union(BoundingBox other)

@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace Rhino.Commands
 {
-    public enum Result { Success, Cancel, Nothing, Failure, UnknownCommand }
+    public enum Result { Success, Cancel, Failure, UnknownCommand }
     public enum RunMode { Interactive, Scripted }
 
     public abstract class Command
@@ -21,7 +21,7 @@ namespace Rhino.Commands
 
 namespace Rhino.PlugIns
 {
-    public enum LoadReturnCode { Success, ErrorShowDialog, ErrorNoDialog }
+    public enum LoadReturnCode { Success }
 
     public abstract class PlugIn
     {
@@ -92,14 +92,14 @@ namespace Rhino.FileIO
 
     public class FileWriteOptions
     {
-        public bool WriteGeometryOnly { get; set; }
-        public bool WriteSelectedObjectsOnly { get; set; }
+        public bool WriteGeometryOnly { get; }
+        public bool WriteSelectedObjectsOnly { get; }
     }
 
     public class FileReadOptions
     {
-        public bool ImportMode { get; set; }
-        public bool ImportReferenceMode { get; set; }
+        public bool ImportMode { get; }
+        public bool ImportReferenceMode { get; }
     }
 }
 
@@ -134,7 +134,7 @@ namespace Rhino.UI
 
 namespace Rhino.Input
 {
-    public enum GetResult { NoResult, Cancel, Object }
+    public enum GetResult { Cancel }
 }
 
 namespace Rhino.Input.Custom

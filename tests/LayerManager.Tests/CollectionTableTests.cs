@@ -8,7 +8,7 @@ namespace LayerManager.Tests
     [Collection("Lama")]
     public class CollectionTableTests
     {
-        // Issue 5 item 5: in the collection grid, giving an object another element or removing its
+        // In the collection grid, giving an object another element or removing its
         // row clears the relations that point at it.
         [Fact]
         public void ChangingOrRemovingAnObjectInTheCollectionClearsItsRelations()

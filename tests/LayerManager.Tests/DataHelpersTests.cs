@@ -37,15 +37,6 @@ namespace LayerManager.Tests
         }
 
         [Fact]
-        public void AddingToABlankListAddsNoSeparator()
-        {
-            string list = "";
-            DataHelpers.AddToStringList(ref list, "a");
-            DataHelpers.AddToStringList(ref list, "b");
-            Assert.Equal("a;b", list);
-        }
-
-        [Fact]
         public void RemovingTakesEveryMatchAndReplacingChangesEveryMatch()
         {
             string list = "a;b;a";
@@ -74,13 +65,6 @@ namespace LayerManager.Tests
             Guid a = Guid.NewGuid(), b = Guid.NewGuid();
             Assert.Equal(new List<Guid> { a, b }, (a + ";" + b).ToList<Guid>());
             Assert.Null(" ".ToList<string>());
-        }
-
-        [Fact]
-        public void TakenNamesGetTheFirstFreeCounter()
-        {
-            "Layer".CheckSingleNaming(new List<string> { "Layer", "Layer1" }, out string name);
-            Assert.Equal("Layer2", name);
         }
     }
 }

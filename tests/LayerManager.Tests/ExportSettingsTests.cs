@@ -12,7 +12,7 @@ namespace LayerManager.Tests
     [Collection("Lama")]
     public class ExportSettingsTests
     {
-        // Issue 5 item 2: written export settings read back into the settings they came from.
+        // Written export settings read back into the settings they came from.
         [Fact]
         public void CsvAndExcelSettingsReadBackIntoTheirOwnSettings()
         {
@@ -62,12 +62,6 @@ namespace LayerManager.Tests
             File.Delete(file);
             return lines;
         }
-
-        // Issue 5 item 3: the CSV export of a view rounds number columns to the decimal places and
-        // writes the decimal separator of the settings, whatever the machine's culture.
-        [Fact]
-        public void CsvExportAppliesDecimalPlacesAndSeparatorToNumberColumns() =>
-            Assert.EndsWith(";A;x;1.26;1.5|2", ExportRooms(view => { })[0]);
 
         // A grouped view's "varies" and "multiple" in number columns are no numbers and stay as they are.
         [Fact]

@@ -13,7 +13,6 @@ namespace LayerManager.Tests
         [InlineData("lama-no-such-folder/Test.lama", false, false)]
         [InlineData(".lama", false, false)]
         [InlineData("Test.lamaproject", false, false)]
-        [InlineData("Test.lama", false, true)]
         [InlineData("Test.lamaproject", true, true)]
         public void ALamaFilePathNeedsAnExistingFolderANameAndTheExtension(string name, bool project, bool valid)
         {

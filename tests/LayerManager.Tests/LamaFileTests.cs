@@ -18,7 +18,7 @@ namespace LayerManager.Tests
         private static string[] RowNames(LamaData data, string table) =>
             ((LayerTable)data.LamaTables.GetTable(table)).Rows.Cast<LayerRow>().Select(r => r.GetLayerName()).ToArray();
 
-        // Job 2: Lama_Manage reads the file, the manager adds a model and a project and connects
+        // Lama_Manage reads the file, the manager adds a model and a project and connects
         // the new project, and OK writes the file and starts on the connected project.
         [Fact]
         public void ManagerAddsModelAndProjectConnectsAndOkSaves()
@@ -50,7 +50,7 @@ namespace LayerManager.Tests
             Assert.Equal(new[] { "Thin", "Thick" }, RowNames(parser.ReadLamaData(lama.ModelId, lama.ProjectId), "Thickness"));
         }
 
-        // Job 3: save-as copies the file and writes the base into the copy; loading the copy gives
+        // Save-as copies the file and writes the base into the copy; loading the copy gives
         // the base and the data back, and the old file is left as it was.
         [Fact]
         public void SaveAsCopiesTheFileAndLoadReadsTheCopy()
@@ -73,7 +73,7 @@ namespace LayerManager.Tests
             Assert.Equal(new[] { "Thin", "Thick" }, RowNames(loaded.ReadLamaData(lama.ModelId, lama.ProjectId), "Thickness"));
         }
 
-        // Job 4: metadata fields with values on the base, the models and the projects are written
+        // Metadata fields with values on the base, the models and the projects are written
         // and read back; a deleted field leaves no value behind.
         [Fact]
         public void MetaDataFieldsAndValuesAreWrittenAndReadBack()
@@ -107,7 +107,7 @@ namespace LayerManager.Tests
             Assert.Equal("Draft", read.Models[0].Projects[0].MetaDataValues[stage.Id]);
         }
 
-        // Job 7: saving the drawing writes the Lama data, and the settings written into the drawing
+        // Saving the drawing writes the Lama data, and the settings written into the drawing
         // bring the same file, model and project back when it is opened again.
         [Fact]
         public void DrawingSaveWritesDataAndSettingsComeBackFromTheDrawing()
@@ -146,7 +146,7 @@ namespace LayerManager.Tests
             return string.Join("\n", tables.Concat(categories).Concat(views));
         }
 
-        // Job 20: what the table, column and view managers made is written with WriteLamaData and
+        // What the table, column and view managers made is written with WriteLamaData and
         // read back the same: tables, columns, rows, categories and views.
         [Fact]
         public void WriteThenReadGivesBackTheSameTablesColumnsCategoriesAndViews()

@@ -52,7 +52,7 @@ namespace LayerManager.Tests
     [Collection("Lama")]
     public class PanelTests
     {
-        // Job 8: an object drawn with an element's layer current gets that element; when it is
+        // An object drawn with an element's layer current gets that element; when it is
         // deleted, the objects that link it lose the link.
         [Fact]
         public void NewObjectTakesTheElementOfTheCurrentLayerAndDeletingItRemovesItsLinks()
@@ -73,7 +73,7 @@ namespace LayerManager.Tests
             Assert.Equal("", wall.Attributes.GetUserString(door.Id.ToString()));
         }
 
-        // Job 9: selecting objects fills the panel with their element and attribute values;
+        // Selecting objects fills the panel with their element and attribute values;
         // deselecting empties it.
         [Fact]
         public void SelectionShowsTheElementAndAttributesOfTheSelectedObjects()
@@ -96,7 +96,7 @@ namespace LayerManager.Tests
             Assert.Empty(wall.Rows);
         }
 
-        // Job 10: the editor gives the selection an element, a thickness and two linked doors
+        // The editor gives the selection an element, a thickness and two linked doors
         // (picked one after the other), which reach the objects; removing the element clears them.
         [Fact]
         public void EditorWritesElementAttributeAndLinksToTheObjectsAndRemovesThem()
@@ -138,7 +138,7 @@ namespace LayerManager.Tests
             Assert.All(selection, obj => Assert.Empty(obj.Attributes.GetUserStrings()));
         }
 
-        // Job 11: the grid lists every selected object with its element and attributes, an edit in
+        // The grid lists every selected object with its element and attributes, an edit in
         // it reaches the object, and a view over it shows the rows its filter keeps.
         [Fact]
         public void CollectionGridListsTheSelectionWritesEditsAndShowsAView()
@@ -170,7 +170,7 @@ namespace LayerManager.Tests
             Assert.Equal([objects[1].Id.ToString(), objects[2].Id.ToString()], shown.Rows.Cast<DataRow>().Select(r => r["ObjectID"].ToString()));
         }
 
-        // Job 12: the layer tables offered are the element table and the active attribute tables;
+        // The layer tables offered are the element table and the active attribute tables;
         // "Show" puts each object on the layer of its value (a row's "Show" with Ctrl puts the rest
         // on Default), and a row's visibility and colour reach its layer.
         [Fact]
@@ -184,7 +184,8 @@ namespace LayerManager.Tests
             (string, string) Layers() => (lama.Doc.Layers[thin.Attributes.LayerIndex].Name, lama.Doc.Layers[thick.Attributes.LayerIndex].Name);
 
             // SetLayerComboBoxItemsSource
-            Assert.Equal(["Element", "Thickness"], data.LamaTables.LayerTables().Where(t => t.IsActive).Select(t => t.Name).Prepend(data.LamaTables.Elementtable.Name));
+            Assert.Equal("Element", data.LamaTables.Elementtable.Name);
+            Assert.Equal([thickness], data.LamaTables.LayerTables());
 
             data.ReadRhinoObjects(); // BtnShowLayers_Click, nothing selected
             data.ShowLayer(thickness, false);

@@ -9,7 +9,7 @@ namespace LayerManager.Tests
     [Collection("Lama")]
     public class StartStopTests
     {
-        // Job 1: Lama_StartStop starts Lama on the connected file and stops it again.
+        // Lama_StartStop starts Lama on the connected file and stops it again.
         [Fact]
         public void StartReadsTheFileAndBuildsTheLayerTreeAndStopClearsTheData()
         {

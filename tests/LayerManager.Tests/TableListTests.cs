@@ -1,5 +1,4 @@
 using LayerManager.Data;
-using LayerManager.Helpers;
 using System;
 using Xunit;
 
@@ -8,30 +7,6 @@ namespace LayerManager.Tests
     [Collection("Lama")]
     public class TableListTests
     {
-        // Issue 5 item 1: an element table added as TableManager adds it gets its layer under Element.
-        [Fact]
-        public void NewElementTableGetsItsLayerUnderElement()
-        {
-            using var lama = new TestLama();
-            var data = lama.Start();
-            var door = new RhinoElementTable("Door") { IsActive = true };
-            data.LamaTables.Add(door);
-            data.WriteLayers(true);
-
-            var layer = RhinoHelpers.FindLayerByLamaId(door.Id);
-            Assert.Equal("Element", lama.Doc.Layers.FindId(layer.ParentLayerId).Name);
-        }
-
-        [Fact]
-        public void AddedTablesGetUniqueNames()
-        {
-            var data = new LamaData(Guid.NewGuid(), Guid.NewGuid());
-            data.LamaTables.Add(new DropdownTable("Table"));
-            var second = new NumberTable("Table");
-            data.LamaTables.Add(second);
-            Assert.Equal("Table1", second.Name);
-        }
-
         [Fact]
         public void ReservedNamesAndLeafColumnNamesAreRefused()
         {

@@ -1,5 +1,6 @@
 using LayerManager.Data;
 using LayerManager.Helpers;
+using LayerManager.Parser;
 using System;
 using System.Data;
 using System.Drawing;
@@ -15,7 +16,7 @@ namespace LayerManager.Tests
 
         private static string[] ColumnNames(LamaTable table) => table.Columns.Cast<DataColumn>().Select(c => c.ColumnName).ToArray();
 
-        // Job 13: the table manager creates a table of each kind, renames, deactivates, reorders,
+        // The table manager creates a table of each kind, renames, deactivates, reorders,
         // copies, clones, clears and deletes tables; OK rebuilds the Lama layers from them.
         [Fact]
         public void TableManagerEditsTablesAndOkRebuildsTheLayers()
@@ -55,7 +56,7 @@ namespace LayerManager.Tests
                 Assert.Equal(new[] { "Thin", "Thick" }, RhinoHelpers.FindLayerByLamaId(t.Id).GetChildren().Select(l => l.Name));
         }
 
-        // Job 14: rows of a drop-down table are added below the selection, edited (name, colour,
+        // Rows of a drop-down table are added below the selection, edited (name, colour,
         // multi-value cell), deleted and moved; renaming a value renames it in the linked element
         // rows, and OK writes the row layers with their ids.
         [Fact]
@@ -93,7 +94,7 @@ namespace LayerManager.Tests
             Assert.Equal(new[] { thickness[0].GetLayerID(), medium.GetLayerID() }, layers.Select(l => l.GetLamaId()));
         }
 
-        // Job 15: OK in the column manager of "Wall" deletes a column, adds a category before
+        // OK in the column manager of "Wall" deletes a column, adds a category before
         // "General" with a new number column and an existing column moved, renamed and retyped
         // into it, makes the link column multiple and renames "General".
         [Fact]
@@ -108,6 +109,10 @@ namespace LayerManager.Tests
             var link = wall.GetClassColumnByTable("Thickness");
             var height = wall.GetLeafColumn("Height");
             var physics = Guid.NewGuid();
+            var row = wall.NewRhinoElementRow();
+            row.SetRhinoObjectID(Guid.NewGuid());
+            row[height] = "2.50";
+            wall.Rows.Add(row);
 
             wall.Columns.Remove(wall.GetLeafColumn("Old"));
             var u = new LeafColumn("U", typeof(double), physics, false);
@@ -122,11 +127,17 @@ namespace LayerManager.Tests
             data.LamaCategories.Insert(0, new LamaCategory("Physics", physics));
             general.Name = "Main";
 
-            Assert.Equal(new[] { "Physics", "Main" }, data.LamaCategories.Select(c => c.Name));
             Assert.Equal(new[] { "ObjectID", "U", "Length", "Thickness" }, ColumnNames(wall));
             Assert.Equal(new[] { "U", "Length" }, wall.GetExtensionColumnsByCategory(physics).Select(c => c.LamaColumnName));
-            Assert.Equal(typeof(double), height.LamaDataType);
-            Assert.True(link.IsMultiple);
+            Assert.Equal("2.5", row[height]);
+
+            Assert.True(new LamaMainParser().WriteLamaData(data));
+            var read = lama.Read();
+            var readWall = (RhinoElementTable)read.LamaTables.GetTable("Wall");
+            Assert.Equal(new[] { "Physics", "Main" }, read.LamaCategories.Select(c => c.Name));
+            Assert.Equal(new[] { "ObjectID", "U", "Length", "Thickness" }, ColumnNames(readWall));
+            Assert.Equal(typeof(double), readWall.GetLeafColumn("Length").LamaDataType);
+            Assert.True(readWall.GetClassColumnByTable("Thickness").IsMultiple);
         }
     }
 }

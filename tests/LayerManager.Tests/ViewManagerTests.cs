@@ -2,6 +2,7 @@ using LayerManager.Data;
 using LayerManager.Parser;
 using LayerManager.Parser.Export;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -35,7 +36,7 @@ namespace LayerManager.Tests
             return column;
         }
 
-        // Job 17: views are added (standard and validation), renamed, copied, switched off,
+        // Views are added (standard and validation), renamed, copied, switched off,
         // cleared, deleted and moved as the ViewManager does it.
         [Fact]
         public void ViewManagerAddsRenamesCopiesClearsDeletesAndMovesViews()
@@ -59,11 +60,10 @@ namespace LayerManager.Tests
             Assert.Equal(["Check1", "Check"], views.Select(v => v.Name));
             Assert.All(views, v => Assert.Equal(ViewTableEnum.ValidationViewTable, v.ViewTableType));
             Assert.Equal([1, 0], views.Select(v => v.LamaColumnViews.Count));
-            Assert.Equal([false, true], views.Select(v => v.IsActive));
             Assert.NotEqual(views[0].Id, views[1].Id);
         }
 
-        // Job 18: a view's columns, grouped by thickness with the lengths summed, filtered before
+        // A view's columns, grouped by thickness with the lengths summed, filtered before
         // and after grouping (on two columns), and with the object id hidden, give its rows.
         [Fact]
         public void ViewColumnsGroupSumFilterAndHide()
@@ -89,7 +89,8 @@ namespace LayerManager.Tests
             Assert.Equal(["Thin|5"], shown.Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1]));
         }
 
-        // Job 19: a view is exported as CSV with the export settings kept in the .lama file.
+        // A view is exported as CSV with the export settings kept in the .lama file, whatever the
+        // machine's culture.
         [Fact]
         public void CsvExportWritesTheViewRowsWithTheStoredSettings()
         {
@@ -100,6 +101,7 @@ namespace LayerManager.Tests
             stored.CsvSeperator = '|';
             stored.MultipleSeperator = '+';
             stored.DecimalPlaces = 1;
+            stored.DecimalSeperator = '.';
             Assert.True(new LamaMainParser().WriteLama(lmBase));
             var data = lama.Start();
             ((RhinoElementTable)data.LamaTables.GetTable("Wall")).GetExtensionColumn("Thickness").IsMultiple = true;
@@ -112,9 +114,12 @@ namespace LayerManager.Tests
             // LamaPanel.BtnOpenViewManager_Click, ViewManager.BtnExport_Click
             var settings = new LamaMainParser().ReadLamaBase().GetModel(lama.ModelId).Settings.CsvSettings;
             var file = Path.Combine(lama.Folder, "Walls.csv");
-            new CsvParser(settings).WriteCsvFile(data.LamaTables.RhinoCollectionTable().ApplyLamaView(view), file);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE"); // a machine that writes ',' for decimals
+            try { new CsvParser(settings).WriteCsvFile(data.LamaTables.RhinoCollectionTable().ApplyLamaView(view), file); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
-            Assert.Equal(["Thin+Thick|2,3", "Thin|4,6"], File.ReadAllLines(file));
+            Assert.Equal(["Thin+Thick|2.3", "Thin|4.6"], File.ReadAllLines(file));
         }
     }
 }

@@ -163,16 +163,17 @@ namespace LayerManager.Data
             OnPreviewAddLamaTable(args);
 
             // Unlike Add, Insert does not reject a duplicate Id: the table is inserted anyway and
-            // only keeps its name.
+            // only keeps its name. AddLayerRow also appends, so after a mid-list insert the
+            // Elementtable row order can diverge from the list order.
             item.LamaTables = this;
             if (GetTable(item.Id) == null)
                 item.Name = item.GetSingleName(item.Name);
 
-            _list.Insert(index, item);
-
             // If is an active RhinoElement-Table, add it to the Elementtable
             if (item.IsActive && item is RhinoElementTable rTable)
                 Elementtable.AddLayerRow(rTable);
+
+            _list.Insert(index, item);
 
             OnAddLamaTable(args);
         }
