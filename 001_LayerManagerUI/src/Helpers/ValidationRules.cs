@@ -37,6 +37,7 @@ namespace LayerManagerUI.Helpers
         protected override bool Converts(string text) => text.IsBool();
     }
 
+    /// <summary>An object id, e.g. "0f8fad5b-d9cb-469f-a165-70867728950e".</summary>
     public class GuidValidationRule : TypeValidationRule
     {
         protected override bool Converts(string text) => text.IsGuid();

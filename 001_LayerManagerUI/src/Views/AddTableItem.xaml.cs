@@ -107,7 +107,7 @@ namespace LayerManagerUI.Views
             ListBoxItem item = new ListBoxItem();
             // The index into the full tables list is encoded in the item name, and Button_Click
             // decodes it, so positions survive filtering.
-            item.Name = NameParserExt.WriteName(tables[index].Name, index, NameParserExt.TypeEnum.Table);
+            item.Name = NameParserExt.WriteName("ListBoxItem", index, NameParserExt.TypeEnum.Table);
 
             DockPanel dockPanelHeader = new DockPanel();
             dockPanelHeader.Name = $"Table_DockPanelHeader_{index}";

@@ -1073,8 +1073,8 @@ namespace LayerManagerUI.Views
                     if (MiscHelpers.IsValidLamaFilePath(LmDoc.LamaFilePath))
                     {
                         var writer = new LamaMainParser(LmDoc);
-                        writer.WriteLama(LmBase);
                         LicenseMainParser.WriteLamaLicense(writer, LmLicense);
+                        writer.WriteLama(LmBase);
                     }
                     else
                     {
@@ -1087,8 +1087,8 @@ namespace LayerManagerUI.Views
                             string filename = saveFileDialog.FileName;
                             LmDoc.LamaFilePath = filename;
                             var writer = new LamaMainParser(LmDoc);
-                            writer.WriteLama(LmBase);
                             LicenseMainParser.WriteLamaLicense(writer, LmLicense);
+                            writer.WriteLama(LmBase);
                         }
                     }
                 }
@@ -1113,8 +1113,8 @@ namespace LayerManagerUI.Views
                 LmDoc.LamaFilePath = pathAfter;
 
                 var writer = new LamaMainParser(LmDoc);
-                writer.WriteLama(LmBase);
                 LicenseMainParser.WriteLamaLicense(writer, LmLicense);
+                writer.WriteLama(LmBase);
 
                 // These are list box indices, which Raise_SelectionChanged reapplies directly
                 // after the rebuild.

@@ -120,7 +120,7 @@ namespace LayerManagerUI.Views
             // depends on this to detect a switch.
             get
             {
-                _isVerticalWindow = Height > Width;
+                _isVerticalWindow = ActualHeight > ActualWidth;
                 return _isVerticalWindow;
             }
         }
@@ -295,7 +295,7 @@ namespace LayerManagerUI.Views
 
             // Keeps two equal columns beside a 35-unit margin, e.g. a width of 235 gives (235 -
             // 35) / 2 = 100. Widths of 35 or less fall back to 35.
-            GridColumnWidth = Width > 35 ? (Width - 35) / 2 : 35;
+            GridColumnWidth = ActualWidth > 35 ? (ActualWidth - 35) / 2 : 35;
             
             // WindowOrientationChanged must run before IsVerticalWindow is read anywhere else,
             // because reading that property overwrites the cached orientation it compares against.
@@ -445,7 +445,7 @@ namespace LayerManagerUI.Views
                 ListBoxItem viewItem = new ListBoxItem();
                 viewItem.AddHandler(UIElement.PreviewMouseLeftButtonDownEvent, new MouseButtonEventHandler(ListBoxItem_MouseLeftButtonDown));
                 // The view is later applied by this name in UpdateRhinoCollDataGrid.
-                viewItem.Name = v.Name;
+                viewItem.Tag = v.Name;
 
                 DockPanel itemPanel = new DockPanel();
                 itemPanel.Name = NameParserExt.WriteName("DockPanelHeader", indexView, NameParserExt.TypeEnum.Element);
@@ -579,7 +579,7 @@ namespace LayerManagerUI.Views
                     var lastDataGrid = WPFHelper.FindChild<DataGrid>(DataDockPanel);
                     if (lastDataGrid != null) DataDockPanel.Children.Remove(lastDataGrid);
 
-                    string viewName = itemView.Name;
+                    string viewName = itemView.Tag as string;
                     if (string.IsNullOrWhiteSpace(viewName)) return;
 
                     var viewSelected = rhinoCollTableModelView.ApplyView(viewName);
@@ -664,7 +664,7 @@ namespace LayerManagerUI.Views
                 int selectionIndex = -1;
                 if (item != null)
                 {
-                    var items = ListBoxViews.Items.Cast<ListBoxItem>().Where(i => i.Name == item.Name);
+                    var items = ListBoxViews.Items.Cast<ListBoxItem>().Where(i => Equals(i.Tag, item.Tag));
                     var firstItem = items.FirstOrDefault();
                     selectionIndex = ListBoxViews.Items.IndexOf(firstItem);
                 }
@@ -1427,7 +1427,7 @@ namespace LayerManagerUI.Views
                     var rowIndex = expanderGrid.RowDefinitions.Count - 1;
 
                     Button button = new Button();
-                    button.Name = NameParserExt.WriteName(relatedTable.Name, i, NameParserExt.TypeEnum.Table);
+                    button.Name = NameParserExt.WriteName("Button", i, NameParserExt.TypeEnum.Table);
                     button.Style = Resources["BtnSetRelation"] as Style;
                     button.Content = new System.Windows.Shapes.Path() { Stroke = Brushes.LightGray };
                     Grid.SetColumn(button, 1);
@@ -1435,7 +1435,7 @@ namespace LayerManagerUI.Views
                     expanderGrid.Children.Add(button);
 
                     TextBoxThatDoesntResizeWithText textBox = new TextBoxThatDoesntResizeWithText();
-                    textBox.Name = NameParserExt.WriteName(relatedTable.Name, i, NameParserExt.TypeEnum.Table);
+                    textBox.Name = NameParserExt.WriteName("TextBox", i, NameParserExt.TypeEnum.Table);
                     textBox.Style = Resources["RhinoTextBox"] as Style;
                     textBox.Text = relationGuids[i].ToString();
                     Grid.SetColumn(textBox, 2);
@@ -1451,7 +1451,7 @@ namespace LayerManagerUI.Views
 
             Button button2 = new Button();
             var index = relationGuids == null ? 0 : relationGuids.Count;
-            button2.Name = NameParserExt.WriteName(relatedTable.Name, index, NameParserExt.TypeEnum.Table);
+            button2.Name = NameParserExt.WriteName("Button", index, NameParserExt.TypeEnum.Table);
             button2.Style = Resources["BtnSetRelation"] as Style;
             button2.Content = new System.Windows.Shapes.Path() { Stroke = Brushes.LightGray };
             Grid.SetColumn(button2, 1);
@@ -1459,7 +1459,7 @@ namespace LayerManagerUI.Views
             expanderGrid.Children.Add(button2);
 
             TextBoxThatDoesntResizeWithText textBox2 = new TextBoxThatDoesntResizeWithText();
-            textBox2.Name = NameParserExt.WriteName(relatedTable.Name, index, NameParserExt.TypeEnum.Table);
+            textBox2.Name = NameParserExt.WriteName("TextBox", index, NameParserExt.TypeEnum.Table);
             textBox2.Style = Resources["RhinoTextBox"] as Style;
             textBox2.Text = "";
             Grid.SetColumn(textBox2, 2);

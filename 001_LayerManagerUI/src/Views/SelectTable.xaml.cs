@@ -107,9 +107,9 @@ namespace LayerManagerUI.Views
             // parseable by NameParserExt.
             int index = tables.IndexOf(table);
 
-            // Create and configure list box item named after the table and its index
+            // Create and configure list box item named after its index
             ListBoxItem listBoxItem = new ListBoxItem();
-            listBoxItem.Name = NameParserExt.WriteName(tables[index].Name, index, NameParserExt.TypeEnum.Table);
+            listBoxItem.Name = NameParserExt.WriteName("ListBoxItem", index, NameParserExt.TypeEnum.Table);
 
             // Create a dock panel for the list box item named <see cref="Table_DockPanelHeader_X"/> where X is the index
             DockPanel itemDockPanel = new DockPanel();

@@ -992,7 +992,7 @@ namespace LayerManagerUI.Views {
 
             string fileName = saveFileDialog.FileName;
 
-            // The model is read fresh from the base by ModelId. A missing base or model ends the
+            // The base and its model of ModelId are only checked: a missing base or model ends the
             // export without writing.
             LamaMainParser handler = new LamaMainParser();
             LamaBase lmBase = handler.ReadLamaBase();
@@ -1167,7 +1167,7 @@ namespace LayerManagerUI.Views {
     #endregion
     #region key gestures
     /// <summary>
-    /// Left Ctrl with +, -, Down or Up adds, removes or moves rows, for layer tables only.
+    /// Left Ctrl with +, -, Down or Up adds, removes or moves rows, for non-bool layer tables.
     /// </summary>
     private void dataGrid_KeyDown(object sender, KeyEventArgs e) {
       Key key = e.Key;
@@ -1179,7 +1179,7 @@ namespace LayerManagerUI.Views {
         int index = NameParserExt.GetIndex(dataGrid.Name);
         LamaTable lmTable = this.LmDataModelView.LmData.LamaTables[index];
 
-        if (lmTable is ILayerTable) {
+        if (lmTable is ILayerTable && !(lmTable is BoolTable)) {
           if (e.Key == Key.OemPlus) {
             e.Handled = true;
             this.AddRow(dataGrid);

@@ -241,7 +241,7 @@ namespace LayerManager.Data
         /// Row-table references are stored as Guids, bool tables as bool, numbers as double;
         /// dropdown, text and any other table as string.
         /// </summary>
-        internal static Type GetDatatypeByTable(LamaTable lmTable)
+        private Type GetDatatypeByTable(LamaTable lmTable)
         {
             if (lmTable is RhinoTable) return typeof(Guid);
             else if (lmTable is DropdownTable) return typeof(string);

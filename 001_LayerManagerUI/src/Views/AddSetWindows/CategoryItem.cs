@@ -10,6 +10,12 @@ namespace LayerManagerUI.Views.AddSetWindows
     /// </summary>
     public class CategoryItem
     {
+        // 1. Fields
+        public string Name { get; set; }
+        public Guid CategoryID { get; }
+        public List<ColumnItem> ColumnItems { get; } = new List<ColumnItem>();
+
+        // 2. Constructor
         /// <summary>
         /// A new category, named and given a new id as a new LamaCategory is; ManageColumns makes
         /// its name unique.
@@ -21,9 +27,5 @@ namespace LayerManagerUI.Views.AddSetWindows
             Name = category.Name;
             CategoryID = category.Id;
         }
-
-        public string Name { get; set; }
-        public Guid CategoryID { get; }
-        public List<ColumnItem> ColumnItems { get; } = new List<ColumnItem>();
     }
 }

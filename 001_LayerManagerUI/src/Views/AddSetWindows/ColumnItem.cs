@@ -10,6 +10,7 @@ namespace LayerManagerUI.Views.AddSetWindows
     /// </summary>
     public class ColumnItem : INotifyPropertyChanged
     {
+        // 1. Fields
         public enum ColumnType { ClassColumn, LeafColumn }
 
         /// <summary>
@@ -21,9 +22,57 @@ namespace LayerManagerUI.Views.AddSetWindows
         private Type _dataType;
         private bool _isMultiple;
 
-        /// <summary>A new class column that links the given table, typed as ClassColumn types it.</summary>
+        public ColumnType ColType { get; }
+        public string Name { get; set; }
+        public Guid ColumnID { get; }
+        /// <summary>The linked table of a class column; empty for a leaf column.</summary>
+        public Guid TableID { get; }
+
+        public Type DataType
+        {
+            get => _dataType;
+            set
+            {
+                if (_dataType == value) return;
+                _dataType = value;
+                RaisePropertyChanged(nameof(DataTypeValue));
+            }
+        }
+
+        public bool IsMultiple
+        {
+            get => _isMultiple;
+            set
+            {
+                if (_isMultiple == value) return;
+                _isMultiple = value;
+                RaisePropertyChanged(nameof(IsMultiple));
+            }
+        }
+
+        /// <summary>
+        /// The slider position of DataType; a type the slider does not offer (an element's object
+        /// ids) shows as text. Setting the position that is already shown leaves DataType as it is,
+        /// so a linked element table keeps its Guid type.
+        /// </summary>
+        public double DataTypeValue
+        {
+            get => Math.Max(0, Array.IndexOf(_sliderTypes, _dataType));
+            set
+            {
+                int index = (int)Math.Round(value);
+                if (index == (int)DataTypeValue) return;
+                DataType = _sliderTypes[index];
+            }
+        }
+
+        // 2. Constructor
+        /// <summary>
+        /// A new class column that links the given table; the ClassColumn that OK makes of it takes
+        /// its type from the table.
+        /// </summary>
         public ColumnItem(LamaTable table)
-            : this(table.Name, Guid.NewGuid(), ColumnType.ClassColumn, ClassColumn.GetDatatypeByTable(table), false)
+            : this(table.Name, Guid.NewGuid(), ColumnType.ClassColumn, null, false)
         {
             TableID = table.Id;
         }
@@ -44,53 +93,17 @@ namespace LayerManagerUI.Views.AddSetWindows
             _isMultiple = isMultiple;
         }
 
+        // 3. Event
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public ColumnType ColType { get; }
-        public string Name { get; set; }
-        public Guid ColumnID { get; }
-        /// <summary>The linked table of a class column; empty for a leaf column.</summary>
-        public Guid TableID { get; }
-
-        public Type DataType
+        // 3.1 Method
+        public void RaisePropertyChanged(string propertyName)
         {
-            get => _dataType;
-            set
+            PropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
             {
-                if (_dataType == value) return;
-                _dataType = value;
-                OnPropertyChanged(nameof(DataType));
-                OnPropertyChanged(nameof(DataTypeValue));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
-
-        public bool IsMultiple
-        {
-            get => _isMultiple;
-            set
-            {
-                if (_isMultiple == value) return;
-                _isMultiple = value;
-                OnPropertyChanged(nameof(IsMultiple));
-            }
-        }
-
-        /// <summary>
-        /// The slider position of DataType; a type the slider does not offer (an element's object
-        /// ids) shows as text. Setting the position that is already shown leaves DataType as it is,
-        /// so a linked element table keeps its Guid type.
-        /// </summary>
-        public double DataTypeValue
-        {
-            get => Math.Max(0, Array.IndexOf(_sliderTypes, _dataType));
-            set
-            {
-                int index = (int)Math.Round(value);
-                if (index < 0 || index >= _sliderTypes.Length || index == (int)DataTypeValue) return;
-                DataType = _sliderTypes[index];
-            }
-        }
-
-        private void OnPropertyChanged(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
     }
 }

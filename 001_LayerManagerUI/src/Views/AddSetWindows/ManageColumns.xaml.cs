@@ -1114,9 +1114,8 @@ namespace LayerManagerUI.Views.AddSetWindows
                 }
                 foreach (ColumnItem tabItem in lamaCat.ColumnItems)
                 {
-                    // Leaf column names are not reserved among this table's columns, and the item
-                    // being renamed is skipped so it can keep its own name.
-                    if (tabItem.ColType == ColumnItem.ColumnType.LeafColumn || tabItem.ColumnID == colItem.ColumnID) continue;
+                    // The item being renamed is skipped so it can keep its own name.
+                    if (tabItem.ColumnID == colItem.ColumnID) continue;
 
                     illegalNames.Add(tabItem.Name);
                 }

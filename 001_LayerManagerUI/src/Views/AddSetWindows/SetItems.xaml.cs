@@ -1,35 +1,28 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
-using LayerManagerUI.Helpers;
 
 namespace LayerManagerUI.Views.AddSetWindows
 {
   /// <summary>
   /// Edits the values of a multi-value cell: adds, changes and removes them. Values are picked from
   /// the options where the caller gives them (a drop-down table's rows, or true/false) and typed
-  /// otherwise, where each must be valid for the column's data type. An element table's values are
-  /// object ids, linked by picking in the viewport: here they can only be removed. OK leaves the
-  /// values in newValueList.
+  /// otherwise. An element table's values are object ids, linked by picking in the viewport: here
+  /// they can only be removed. OK leaves the values in newValueList.
   /// </summary>
   public partial class SetItems : Window
   {
     public List<string> newValueList { get; private set; }
 
-    private readonly Type dataType;
     private readonly ObservableCollection<object> options;
     private readonly bool isElementTable;
 
     public SetItems(List<string> values, Type dataType, ObservableCollection<object> options, bool isDropdownTable, bool isElementTable)
     {
-      this.dataType = dataType ?? typeof(string);
-      // A drop-down table's values are its rows only, even when no rows were handed over.
-      this.options = options ?? (isDropdownTable ? new ObservableCollection<object>() : null);
+      this.options = options;
       this.isElementTable = isElementTable;
 
       InitializeComponent();
@@ -72,8 +65,6 @@ namespace LayerManagerUI.Views.AddSetWindows
 
     private void BtnOk_Click(object sender, RoutedEventArgs e)
     {
-      Regex forbidden = WPFHelper.GetRegexFromType(dataType);
-      ValidationRule rule = WPFHelper.GetValidationRuleFromType(dataType);
       List<string> values = new List<string>();
 
       foreach (DockPanel row in ValuesStackPanel.Children.OfType<DockPanel>())
@@ -88,14 +79,6 @@ namespace LayerManagerUI.Views.AddSetWindows
         TextBox textBox = (TextBox)editor;
         string text = textBox.Text.Trim();
         if (text.Length == 0) continue;
-        // The same checks as typing in a cell: no forbidden character (such as the separator of
-        // multiple values) and the whole text valid for the data type.
-        if ((forbidden != null && forbidden.IsMatch(text)) || !rule.Validate(text, CultureInfo.InvariantCulture).IsValid)
-        {
-          MessageBox.Show("'" + text + "' is not a valid value.", "Values");
-          textBox.Focus();
-          return;
-        }
         values.Add(text);
       }
 

@@ -95,7 +95,7 @@ public partial class SelectColumnViewItem
         var index = CheckItems.IndexOf(checkItem);
 
         ListBoxItem listBoxItem = new ListBoxItem();
-        listBoxItem.Name = NameParserExt.WriteName(checkItem.Name, index, NameParserExt.TypeEnum.Table);
+        listBoxItem.Name = NameParserExt.WriteName("ListBoxItem", index, NameParserExt.TypeEnum.Table);
 
         DockPanel dockPanel = new DockPanel();
         TextBlock text = new TextBlock();

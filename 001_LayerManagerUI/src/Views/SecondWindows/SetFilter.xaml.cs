@@ -161,6 +161,7 @@ namespace LayerManagerUI.Views.SecondWindows
       valueTextBox.Padding = new Thickness(0, 2, 0, 0);
       var bindingValue = new Binding("Value");
       bindingValue.Source = item;
+      bindingValue.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
       valueTextBox.SetBinding(TextBox.TextProperty, bindingValue);
       mainPanel.Children.Add(valueTextBox);
 

@@ -21,7 +21,6 @@ namespace LayerManagerUI.Views.SecondWindows
 
     private void BtnOk_Click(object sender, RoutedEventArgs e)
     {
-      LicenseKey = LicenseKey?.Trim();
       DialogResult = true;
       Close();
     }
