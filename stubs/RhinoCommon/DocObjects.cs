@@ -124,12 +124,11 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
 
-        /// <summary>A layer that holds objects, has children or is current is not deleted.</summary>
+        /// <summary>A layer that holds objects or is current is not deleted.</summary>
         public bool Delete(Layer layer, bool quiet)
         {
             if (layer == null || layer.IsDeleted || layer.Index == CurrentLayerIndex) return false;
             if (_doc.Objects.FindByLayer(layer).Length > 0) return false;
-            if (layer.Id != Guid.Empty && _layers.Any(l => !l.IsDeleted && l.ParentLayerId == layer.Id)) return false;
             layer.IsDeleted = true;
             return true;
         }

@@ -95,6 +95,7 @@ namespace LayerManager.Tests
             model.Projects.AddMetaDataItem(stage);
             project.MetaDataValues[stage.Id] = "Draft";
             lmBase.Models.DeleteMetaDataItem(owner.Id);
+            lmBase.Models.Add(model.Copy(false)); // CopyModel_Click, keeping the projects
             Assert.True(parser.WriteLama(lmBase));
 
             var read = parser.ReadLama();
@@ -105,6 +106,7 @@ namespace LayerManager.Tests
             Assert.Equal("Design", read.Models[0].MetaDataValues[phase.Id]);
             Assert.Equal("Stage", read.Models[0].Projects.MetaDataItems.Single().Name);
             Assert.Equal("Draft", read.Models[0].Projects[0].MetaDataValues[stage.Id]);
+            Assert.Equal("Stage", read.Models[1].Projects.MetaDataItems.Single().Name);
         }
 
         // Job 7: saving the drawing writes the Lama data, and the settings written into the drawing
@@ -174,10 +176,22 @@ namespace LayerManager.Tests
             height.NumberFunction = NumberFunctions.Sum;
             height.Filters1.Add(new ColumnViewFilter("Height") { FunctionValue = FilterFunction.GreaterThan, Value = "2" });
             data.LamaViews.Add(view);
+            // a hidden column, also in a copied view; inclusive bounds; a name that is no XML
+            // name; a copied table, whose leaf column takes a new name
+            height.IsVisible = false;
+            data.LamaViews.Add(view.Copy(false));
+            levels.GetMinColumn().IsEqual = false;
+            levels.GetMaxColumn().IsEqual = true;
+            levels.Name = "2F";
+            data.LamaTables.Add(wall.Copy(false));
 
             Assert.True(new LamaMainParser().WriteLamaData(data));
 
             Assert.Equal(Describe(data), Describe(lama.Read()));
+            var read = lama.Read();
+            Assert.All(read.LamaViews, v => Assert.False(v.LamaColumnViews.GetColumnView("Height").IsVisible));
+            var bounds = (NumberTable)read.LamaTables.GetTable("2F");
+            Assert.Equal([false, true], new[] { bounds.GetMinColumn().IsEqual, bounds.GetMaxColumn().IsEqual });
         }
     }
 }

@@ -65,12 +65,19 @@ namespace LayerManager.Tests
             Assert.Equal("Wall", wall.GetElementName());
             Assert.Equal("Door", doorObj.GetElementName());
             wall.Attributes.SetUserString(door.Id.ToString(), doorObj.Id.ToString());
+            // a second wall links the door too; both are loaded as selected
+            var wall2 = Draw.Object(lama.Doc, data.LamaTables.GetTable("Wall"));
+            wall2.Attributes.SetUserString(door.Id.ToString(), doorObj.Id.ToString());
+            foreach (var w in new[] { wall, wall2 }) lama.Doc.Objects.Select(w.Id, true);
+            data.ReadSelectedRhinoObjects();
 
             lama.Doc.Objects.Delete(doorObj.Id, true);
             // LayerManagerUIPlugin.Wait, once the deletion has settled
             data.LamaTables.RemoveRelationValue(doorObj.GetElementId(), doorObj.Id);
 
             Assert.Equal("", wall.Attributes.GetUserString(door.Id.ToString()));
+            data.WriteRhinoObjects();
+            Assert.Equal("", wall2.Attributes.GetUserString(door.Id.ToString()));
         }
 
         // Job 9: selecting objects fills the panel with their element and attribute values;
@@ -193,6 +200,13 @@ namespace LayerManager.Tests
             Assert.Equal(("Wall", "Wall"), Layers());
             data.ShowLayer(thickness.GetRowByLayerName("Thick"), true); // BtnShowLayers_MouseRightButtonDown
             Assert.Equal(("Default", "Thick"), Layers());
+            // a wall that reaches no thickness, only two doors, goes where a wall without one goes
+            var door = Draw.AddDoor(data);
+            var linked = Draw.Wall(lama.Doc, data);
+            linked.Attributes.SetUserString(door.Id.ToString(), Draw.Object(lama.Doc, door).Id + ";" + Draw.Object(lama.Doc, door).Id);
+            data.ReadRhinoObjects();
+            data.ShowLayer(thickness, true);
+            Assert.Equal("Default", lama.Doc.Layers[linked.Attributes.LayerIndex].Name);
 
             // VisibilityCheckBox_Changed, SetColor_PreviewMouseDown
             var row = thickness.GetRowByLayerName("Thin");

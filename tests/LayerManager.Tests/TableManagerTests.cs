@@ -53,6 +53,18 @@ namespace LayerManager.Tests
             Assert.Null(RhinoHelpers.FindLayerByLamaId(deleted.Id));
             foreach (var t in new[] { thickness, tables[6] })
                 Assert.Equal(new[] { "Thin", "Thick" }, RhinoHelpers.FindLayerByLamaId(t.Id).GetChildren().Select(l => l.Name));
+            // deleting a table with rows removes its layer too
+            var withRows = tables[6];
+            tables.Remove(withRows);
+            data.WriteLayers(true);
+            Assert.Null(RhinoHelpers.FindLayerByLamaId(withRows.Id));
+            // a copy of an element table starts without its objects, which keep their element
+            var obj = Draw.Object(lama.Doc, wall);
+            data.ReadRhinoObjects();
+            tables.Add(wall.Copy(false));
+            data.WriteRhinoObjects();
+            Assert.Empty(tables[^1].Rows);
+            Assert.Equal("Wall", obj.GetElementName());
         }
 
         // Job 14: rows of a drop-down table are added below the selection, edited (name, colour,

@@ -47,6 +47,19 @@ namespace LayerManager.Tests
             Assert.Equal(new[] { "A" }, Column(table.ApplyLamaView(view), "Room"));
         }
 
+        // ">" on a number column compares numbers, also on grouped rows; a value that is no number keeps no row.
+        [Fact]
+        public void NumberComparisonsCompareNumbers()
+        {
+            var (table, view) = Rooms("A,x,85.56", "B,y,120", "C,z,1", "D,z,2", "E,w,");
+            view.LamaColumnViews.GetColumnView("Kind").ReducedBy = true;
+            view.LamaColumnViews.GetColumnView("Length").Filters2.Add(Filter("100", FilterFunction.GreaterThan));
+            Assert.Equal(new[] { "y" }, Column(table.ApplyLamaView(view), "Kind"));
+
+            view.LamaColumnViews.GetColumnView("Length").Filters2[0].Value = "abc";
+            Assert.Empty(table.ApplyLamaView(view).Rows);
+        }
+
         [Fact]
         public void FiltersOfOneColumnJoinByTheirOperandAndColumnsJoinWithAnd()
         {

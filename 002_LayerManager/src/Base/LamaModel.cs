@@ -55,6 +55,8 @@ namespace LayerManager.Base
                 cpy.MetaDataValues.Add(metaDataValue.Key, metaDataValue.Value);
             // The data is rebound to the copy's id, which differs from Id unless fullCopy is set.
             cpy.ModelData = ModelData?.CopyAs(cpy.Id, Guid.Empty);
+            // The project fields keep their ids, which key the copied projects' values.
+            cpy.Projects.MetaDataItems = Projects.MetaDataItems.Copy(true);
 
             foreach (var proj in this.Projects) {
                 // Projects.Add sets each project's LmModel to the copy, but the project data was

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace LayerManager.Data
 {
@@ -32,6 +33,10 @@ namespace LayerManager.Data
             if (functionString == null) return string.Empty;
             var filterValue = GetFilterValue(Value, FunctionValue);
             var filter = Name + " " + functionString + " '" + filterValue + "'";
+            // ">", "<", ">=" and "<=", offered for number columns only, compare numbers: the column
+            // "#Name" that ViewTable.FilterTable adds; a value that is no number keeps no row.
+            if (FunctionValue >= FilterFunction.GreaterThan && FunctionValue <= FilterFunction.SmallerEqualThan)
+                filter = double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double number) ? "[#" + Name + "] " + functionString + " " + number.ToString(CultureInfo.InvariantCulture) : "FALSE";
             return includeOperand ? operand + " " + filter : filter;
         }
         private string GetFilterValue(string value, FilterFunction functionValue)

@@ -43,14 +43,15 @@ namespace LayerManager.Data
         }
         #endregion
         /// <summary>
-        /// IsVisible is not copied, so a copy is always visible. Both filter lists are re-pointed
-        /// at the new column view because their Copy keeps the old owner on a full copy.
+        /// Both filter lists are re-pointed at the new column view because their Copy keeps the
+        /// old owner on a full copy.
         /// </summary>
         internal LamaColumnView Copy(bool fullCopy)
         {
             var newLmColView = fullCopy ? new LamaColumnView(Id, RelatedLamaColumnName) :
                 new LamaColumnView(RelatedLamaColumnName);
             newLmColView.ReducedBy = ReducedBy;
+            newLmColView.IsVisible = IsVisible;
             newLmColView.NumberFunction = NumberFunction;
             newLmColView.Filters1 = Filters1.Copy(fullCopy);
             newLmColView.Filters2 = Filters2.Copy(fullCopy);

@@ -206,7 +206,7 @@ namespace LayerManager.Data
               string valueString = rhinoRow.GetRhinoObjectID().ToString();
               // valueString starts as the object id and is passed by ref; valueToSet receives the
               // cell value reached through the related tables.
-              var a = LamaTables.TryGetCellValueByRelatedTable(rhinoTable, layerTable, ref valueString, out string valueToSet);
+              if (!LamaTables.TryGetCellValueByRelatedTable(rhinoTable, layerTable, ref valueString, out string valueToSet)) valueToSet = string.Empty;
 
               // function to get default and reuse
               Func<bool, Layer> GetDefaultLayer = b => b ? RhinoHelpers.FindOrCreateDefaultLayer() : null;
@@ -279,7 +279,7 @@ namespace LayerManager.Data
             if (dataRow is RhinoElementRow rhinoRow)
             {
               string valueString = rhinoRow.GetRhinoObjectID().ToString();
-              var a = LamaTables.TryGetCellValueByRelatedTable(rhinoTable, layerTable, ref valueString, out string valueToSet);
+              if (!LamaTables.TryGetCellValueByRelatedTable(rhinoTable, layerTable, ref valueString, out string valueToSet)) valueToSet = string.Empty;
 
               Func<bool, Layer> GetDefaultLayer = b => b ? RhinoHelpers.FindOrCreateDefaultLayer() : null;
 

@@ -277,22 +277,24 @@ namespace LayerManager.Data
                 }
 
                 // Rows are imported after the columns exist because ImportLamaRow matches cells by
-                // column name, and source columns with no counterpart are skipped.
+                // column name, and source columns with no counterpart are skipped. Copy(false) of an
+                // element table takes none of its rows, so the objects keep their element.
                 foreach (DataRow dataRow in Rows)
                 {
-                    if (dataRow is LamaRow lamaRow)
+                    if (dataRow is LamaRow lamaRow && (fullCopy || !(this is RhinoElementTable)))
                         copy.ImportLamaRow(lamaRow);
                 }
+
+                // A copied layer table gets new layer ids, so its rows make their own layers;
+                // the element table's rows keep theirs, the ids of the element tables.
+                if (!fullCopy && copy is LayerTable && !(copy is ElementTable))
+                    foreach (LayerRow layerRow in copy.Rows) layerRow.SetLayerID(Guid.NewGuid());
 
                 // For a copy that is not full, each leaf column name is made distinct from the
                 // extension column names of every extension table in LamaTables. This is skipped
                 // when LamaTables is null.
                 if (!fullCopy)
                 {
-                    // A copied layer table gets new layer ids, so its rows make their own layers;
-                    // the element table's rows keep theirs, the ids of the element tables.
-                    if (copy is LayerTable && !(copy is ElementTable))
-                        foreach (LayerRow layerRow in copy.Rows) layerRow.SetLayerID(Guid.NewGuid());
                     foreach (DataColumn col in copy.Columns)
                     {
                         if (col is LeafColumn leafCol)
@@ -311,7 +313,7 @@ namespace LayerManager.Data
                                 allValues.Distinct();
 
                                 DataHelpers.CheckSingleNaming(col.ColumnName, allValues, out string singleValue);
-                                leafCol._lamaColumnName = singleValue;
+                                leafCol.ColumnName = leafCol._lamaColumnName = singleValue;
                             }
                         }
                     }

@@ -773,14 +773,10 @@ namespace LayerManager.Data
                     if (classColumn == null)
                         continue;
 
-                    // get the row retaining the value
-                    var row = lamaTable.GetRow(classColumn, value);
-                    if (row == null)
-                        continue;
-
-                    // remove it from said cell
-                    if(row is LamaRow dRow)
-                        dRow.RemoveValue(classColumn, value);
+                    // remove it from every row retaining the value
+                    foreach (var row in lamaTable.GetRows(classColumn, value))
+                        if(row is LamaRow dRow)
+                            dRow.RemoveValue(classColumn, value);
                 }
             }
         }
@@ -806,14 +802,10 @@ namespace LayerManager.Data
                     if (classColumn == null)
                         continue;
 
-                    // get the row retaining the value
-                    var row = lamaTable.GetRow(classColumn, value);
-                    if (row == null)
-                        continue;
-
-                    // replace it from said cell
-                    if (row is LamaRow dRow)
-                        dRow.ReplaceValue(classColumn, value, newValue);
+                    // replace it in every row retaining the value
+                    foreach (var row in lamaTable.GetRows(classColumn, value))
+                        if (row is LamaRow dRow)
+                            dRow.ReplaceValue(classColumn, value, newValue);
                 }
             }
         }

@@ -2,6 +2,7 @@ using LayerManager.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 
@@ -299,7 +300,14 @@ namespace LayerManager.Data
             if (string.IsNullOrWhiteSpace(filterExpression))
                 return;
 
+            // Number columns are read as numbers into "#Name" columns, where text that is no
+            // number stays empty, for the number comparisons of ColumnViewFilter.
+            var numberColumns = GetLamaColumns().Where(c => c.LamaDataType == typeof(int) || c.LamaDataType == typeof(double)).Select(c => (c, Columns.Add("#" + c.ColumnName, typeof(double)))).ToList();
+            foreach (DataRow row in Rows)
+                foreach (var (text, number) in numberColumns)
+                    row[number] = double.TryParse(DataHelpers.ConvertToString(row[text]), NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : DBNull.Value;
             DataRow[] matchingRows = Select(filterExpression);
+            numberColumns.ForEach(c => Columns.Remove(c.Item2));
             // Walks backwards so removing a row does not shift the rows still to be checked.
             for (int i = Rows.Count - 1; i >= 0; i--)
             {

@@ -167,6 +167,10 @@ namespace LayerManager.Parser
                 numberFunctionsAtt.Value = columnView.NumberFunction.ToString();
                 columnViewsNode.Attributes.Append(numberFunctionsAtt);
 
+                XmlAttribute isVisibleAtt = xmlDoc.CreateAttribute("IsVisible");
+                isVisibleAtt.Value = columnView.IsVisible.ToString();
+                columnViewsNode.Attributes.Append(isVisibleAtt);
+
 
                 //creating filters for first filter row
 
@@ -268,6 +272,17 @@ namespace LayerManager.Parser
             // DataHelpers.ConvertTo as a bool.
             active.Value = DataHelpers.ConvertToString(lmTable.IsActive);
             tableNode.Attributes.Append(active);
+
+            // A number table keeps whether its bounds are inclusive.
+            if (lmTable is NumberTable numberTable)
+            {
+                XmlAttribute minIsEqual = xmlDoc.CreateAttribute("MinIsEqual");
+                minIsEqual.Value = DataHelpers.ConvertToString(numberTable.GetMinColumn().IsEqual);
+                tableNode.Attributes.Append(minIsEqual);
+                XmlAttribute maxIsEqual = xmlDoc.CreateAttribute("MaxIsEqual");
+                maxIsEqual.Value = DataHelpers.ConvertToString(numberTable.GetMaxColumn().IsEqual);
+                tableNode.Attributes.Append(maxIsEqual);
+            }
 
             WriteColumnsToXML(xmlDoc, tableNode, lmTable);
         }
@@ -462,6 +477,12 @@ namespace LayerManager.Parser
 
                     string active = tableNode.Attributes["IsActive"].Value;
                     lmTable.IsActive = (bool)DataHelpers.ConvertTo(active, typeof(bool), false);
+                    // Missing bounds, as in older files, read as the constructor sets them.
+                    if (lmTable is NumberTable numberTable)
+                    {
+                        numberTable.GetMinColumn().IsEqual = (bool)DataHelpers.ConvertTo(tableNode.Attributes["MinIsEqual"]?.Value ?? bool.TrueString, typeof(bool), false);
+                        numberTable.GetMaxColumn().IsEqual = (bool)DataHelpers.ConvertTo(tableNode.Attributes["MaxIsEqual"]?.Value ?? bool.FalseString, typeof(bool), false);
+                    }
 
                     ReadLayerManagerTableColumnsNode(tableNode, lmTable);
 
@@ -526,6 +547,8 @@ namespace LayerManager.Parser
                 // NumberFunctions is the only optional attribute here; when it is missing, an
                 // empty string is passed to SetNumberFunction.
                 string attr2_NumberFkt = columnViewNode.Attributes["NumberFunctions"]?.Value??string.Empty;
+                // A missing IsVisible, as in older files, reads as visible.
+                string attr2_IsVisible = columnViewNode.Attributes["IsVisible"]?.Value ?? bool.TrueString;
 
                 Guid id2_guid = (Guid)DataHelpers.ConvertTo(attr2_Id, typeof(Guid), false);
                 bool ReducedBy_bool = (bool)DataHelpers.ConvertTo(attr2_ReducedBy, typeof(bool), false);
@@ -534,6 +557,7 @@ namespace LayerManager.Parser
                 var columnView = new LamaColumnView(id2_guid, attr2_ColumnName);
                 columnView.ReducedBy = ReducedBy_bool;
                 columnView.SetNumberFunction(attr2_NumberFkt);
+                columnView.IsVisible = (bool)DataHelpers.ConvertTo(attr2_IsVisible, typeof(bool), false);
 
                 // add  Filters Row 1
                 var filterListRow1 = xmlDoc.SelectNodes("//LamaColumnView[@Id='" + id2_guid.ToString() + "']/Filter1/Filter");

@@ -84,8 +84,8 @@ namespace LayerManager.Parser
 
 
         /// <summary>
-        /// Each colour is stored in an element named after its table, so a table name has to be a
-        /// valid XML element name.
+        /// Each colour is stored in an element named after its table, the name encoded as an XML
+        /// name.
         /// </summary>
         private void WriteRhinoTableColors(XmlDocument xmlDoc, XmlNode projectDataNode, List<RhinoElementTable> rhinoElementTables)
         {
@@ -98,7 +98,7 @@ namespace LayerManager.Parser
 
             foreach (RhinoElementTable rt in rhinoElementTables)
             {
-                XmlNode tbl_node = xmlDoc.CreateElement(rt.Name);
+                XmlNode tbl_node = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(rt.Name));
 
 
                 string innerColorText = DataHelpers.ConvertToString(rt.LayerColor);
@@ -121,7 +121,7 @@ namespace LayerManager.Parser
 
             foreach (System.Data.DataRow dataRow in lmTable.Rows)
             {
-                XmlNode dataRowNode = xmlDoc.CreateElement(lmTable.Name.ToString());
+                XmlNode dataRowNode = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(lmTable.Name));
 
                 XmlAttribute idAtt = xmlDoc.CreateAttribute("Id");
                 idAtt.Value = lmTable.Id.ToString();
@@ -136,7 +136,7 @@ namespace LayerManager.Parser
 
                 foreach (System.Data.DataColumn dataCol in lmTable.Columns)
                 {
-                    XmlNode cols = xmlDoc.CreateElement(dataCol.ColumnName);
+                    XmlNode cols = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(dataCol.ColumnName));
 
                     string innerText = DataHelpers.ConvertToString(dataRow[dataCol]);
                     cols.InnerText = innerText;
@@ -233,7 +233,7 @@ namespace LayerManager.Parser
                 {
                     // A colour element is matched to its table by name; names that are not a
                     // RhinoElementTable are ignored.
-                    var table = data.LamaTables.GetTable(node.Name);
+                    var table = data.LamaTables.GetTable(XmlConvert.DecodeName(node.Name));
                     if (table == null) continue;
 
                     var rTable = table as RhinoElementTable;
@@ -264,7 +264,7 @@ namespace LayerManager.Parser
 
 
 
-            var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + data.LamaTables.Elementtable.Name);
+            var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + XmlConvert.EncodeLocalName(data.LamaTables.Elementtable.Name));
             if (rowNodes != null && rowNodes.Count > 0)
                 ReadLayerManagerTableDataNodes(rowNodes, data.LamaTables.Elementtable);
             return true;
@@ -285,7 +285,7 @@ namespace LayerManager.Parser
                 // Only tables that implement ILayerTable are filled here.
                 if (table as ILayerTable == null) continue;
 
-                var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + table.Name);
+                var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + XmlConvert.EncodeLocalName(table.Name));
                 if (rowNodes != null && rowNodes.Count > 0) 
                     ReadLayerManagerTableDataNodes(rowNodes, table);
             }
