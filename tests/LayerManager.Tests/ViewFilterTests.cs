@@ -35,6 +35,19 @@ namespace LayerManager.Tests
 
         private static string[] Column(DataTable table, string name) => table.Rows.Cast<DataRow>().Select(r => r[name].ToString()).ToArray();
 
+        // ">" on a number column compares numbers, also on grouped rows; a value that is no number keeps no row.
+        [Fact]
+        public void NumberComparisonsCompareNumbers()
+        {
+            var (table, view) = Rooms("A,x,85.56", "B,y,120", "C,z,1", "D,z,2", "E,w,");
+            view.LamaColumnViews.GetColumnView("Kind").ReducedBy = true;
+            view.LamaColumnViews.GetColumnView("Length").Filters2.Add(Filter("100", FilterFunction.GreaterThan));
+            Assert.Equal(new[] { "y" }, Column(table.ApplyLamaView(view), "Kind"));
+
+            view.LamaColumnViews.GetColumnView("Length").Filters2[0].Value = "abc";
+            Assert.Empty(table.ApplyLamaView(view).Rows);
+        }
+
         [Fact]
         public void FiltersOfOneColumnJoinByTheirOperandAndColumnsJoinWithAnd()
         {
