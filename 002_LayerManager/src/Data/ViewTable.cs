@@ -300,9 +300,9 @@ namespace LayerManager.Data
             if (string.IsNullOrWhiteSpace(filterExpression))
                 return;
 
-            // Number columns are read as numbers into "#Name" columns, where text that is no
-            // number stays empty, for the number comparisons of ColumnViewFilter.
-            var numberColumns = GetLamaColumns().Where(c => c.LamaDataType == typeof(int) || c.LamaDataType == typeof(double)).Select(c => (c, Columns.Add("#" + c.ColumnName, typeof(double)))).ToList();
+            // The number columns that the expression compares are read as numbers into "#Name"
+            // columns, where text that is no number stays empty, for ColumnViewFilter.
+            var numberColumns = GetLamaColumns().Where(c => (c.LamaDataType == typeof(int) || c.LamaDataType == typeof(double)) && filterExpression.Contains("[#" + c.ColumnName + "]")).Select(c => (c, Columns.Add("#" + c.ColumnName, typeof(double)))).ToList();
             foreach (DataRow row in Rows)
                 foreach (var (text, number) in numberColumns)
                     row[number] = double.TryParse(DataHelpers.ConvertToString(row[text]), NumberStyles.Float, CultureInfo.InvariantCulture, out double value) ? value : DBNull.Value;
