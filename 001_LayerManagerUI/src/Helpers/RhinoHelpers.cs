@@ -186,9 +186,9 @@ namespace LayerManagerUI.Helpers
         {
             var containsOnlyPlanar = true;
 
-            // A ref with no surface gives null here and throws.
+            // A ref with no single surface counts as not planar.
             foreach (var objRef in objRefs)
-                if (objRef.Surface().IsPlanar())
+                if (objRef.Surface()?.IsPlanar() == true)
                     objRefsPlanar.Add(objRef);
                 else
                     containsOnlyPlanar = false;

@@ -39,7 +39,7 @@ namespace LayerManagerUI.Helpers
             {
                 if (column >= 0 && column < dataGrid.Columns.Count)
                 {
-                    dataGrid.ScrollIntoView(rowContainer, dataGrid.Columns[column]);
+                    dataGrid.ScrollIntoView(rowContainer.Item, dataGrid.Columns[column]);
                     cell = (DataGridCell)presenter.ItemContainerGenerator.ContainerFromIndex(column);
                 }
             }

@@ -83,8 +83,7 @@ namespace LayerManagerUI.ModelViews
         internal void SetActiveViewTables()
         {
             LmViewTables.Clear();
-            // LamaViews is not covered by this null check.
-            if (LmData != null && LmData.LamaTables != null && RhinoCollTable != null)
+            if (LmData != null && LmData.LamaTables != null && LmData.LamaViews != null && RhinoCollTable != null)
             {
                 foreach (LamaView lmView in LmData.LamaViews)
                 {

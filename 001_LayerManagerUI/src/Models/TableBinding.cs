@@ -19,9 +19,7 @@ namespace LayerManagerUI.Models
             set
             {
                 _table = value;
-                // The event names "dt", not "Table", so a binding to Table itself is not refreshed
-                // by it.
-                RaisePropertyChanged("dt");
+                RaisePropertyChanged(nameof(Table));
             }
         }
 
@@ -56,6 +54,7 @@ namespace LayerManagerUI.Models
             {
                 Table = lmTable;
                 UpdateDynamicList(lmTable);
+                RaisePropertyChanged(nameof(dynamicList));
             }
         }
         /// <summary>

@@ -260,6 +260,17 @@ namespace LayerManagerUI.Views
 
                     isInternalSelection_ToggleButton = false;
                 }
+                else if (ToggleButton_CheckedTwiceSingle(button, true))
+                {
+                    // Ctrl+click on the only checked filter re-enables all, as a plain click does.
+                    isInternalSelection_ToggleButton = true;
+                    ElementTableFilter.IsChecked = true;
+                    DropDownTableFilter.IsChecked = true;
+                    BoolTableFilter.IsChecked = true;
+                    TextTableFilter.IsChecked = true;
+                    NumberTableFilter.IsChecked = true;
+                    isInternalSelection_ToggleButton = false;
+                }
 
 
                 if (listBoxOptions == null) return;

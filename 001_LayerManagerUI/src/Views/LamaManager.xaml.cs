@@ -439,6 +439,8 @@ namespace LayerManagerUI.Views
                 return null;
 
             var tabItem = ListBoxProjects.SelectedItem as ListBoxItem;
+            if (tabItem == null)
+                return null;
             var index = NameParserExt.GetIndex(tabItem.Name);
             if (index >= 0 && model.Projects.Count > index)
                 return model.Projects[index];
@@ -1045,10 +1047,10 @@ namespace LayerManagerUI.Views
                 LmDoc.ActiveProjectId = Guid.Empty;
 
                 // The licence and the base are read through the same parser bound to the new path.
-                // An empty file is given a default model with one project.
+                // An empty or unreadable file is given a default model with one project.
                 var lamaMainParser = new LamaMainParser(LmDoc);
                 LmLicense = LicenseMainParser.ReadLamaLicense(lamaMainParser);
-                LmBase = lamaMainParser.ReadLama();
+                LmBase = lamaMainParser.ReadLama() ?? new LamaBase();
                 if (LmBase != null && LmBase.Models.Count == 0)
                 {
                     LmBase.Models.AddDefault();
@@ -1181,9 +1183,8 @@ namespace LayerManagerUI.Views
                     LamaModel model = LmBase.Models[indexItem];
                     LmBase.Models.Remove(model);
                     InitListBoxModels();
-                    // Index 0 is a list box index, which is the top placeholder. That is below
-                    // "+", so it passes the range check and is selected as is.
-                    Raise_ModelSelectionChangedEvent(0);
+                    // After a delete through the item button, the first model is selected.
+                    Raise_ModelSelectionChangedEventByListIndex(0);
                 }
             }
         }

@@ -54,7 +54,7 @@ namespace LayerManagerUI.Views
         /// <summary>
         /// Summarises the values of one column across all selected objects. More than one distinct
         /// value marks the column as "varies". With ["A","A"], Value is "A". With ["A","B"],
-        /// IsVaries and IsNull are true and Value is "". A null or empty list gives IsNull with
+        /// IsVaries is true, IsNull is false and Value is "". A null or empty list gives IsNull with
         /// IsVaries false.
         /// </summary>
         private class ComboBoxElement
@@ -79,14 +79,14 @@ namespace LayerManagerUI.Views
             {
                 get { return _value; }
                 // Assigning a non-null value clears IsVaries. After that, the element is treated
-                // as having a single concrete value. A null value is stored as "" and only sets
-                // IsNull.
+                // as having a single concrete value. A null value is stored as "" and sets IsNull
+                // unless the values vary.
                 set
                 {
                     _value = value ?? "";
                     if (value != null) _isVaries = false;
 
-                    _isNull = value == null;
+                    _isNull = value == null && !_isVaries;
                 }
             }
 
@@ -806,8 +806,7 @@ namespace LayerManagerUI.Views
             // Update Panel (if only one element is selected)
             if (comboBox.Text != "")
             {
-                // Matches on substring, so the first element name containing the text is chosen.
-                int newSelectionIndex = elementNames.FindIndex(a => a.Contains(comboBox.Text));
+                int newSelectionIndex = elementNames.IndexOf(comboBox.Text);
                 if (newSelectionIndex == -1) return;
 
                 // Fires SelectionChanged even if the index did not change, so the category
@@ -2500,7 +2499,7 @@ namespace LayerManagerUI.Views
                 if (row == null) return;
 
                 var index = LayerDataGrid.Items.IndexOf(row);
-                if (lmTable.Rows.Count >= index
+                if (lmTable.Rows.Count > index
                     && lmTable.Rows[index] is LayerRow lmLayerRow)
                 {
                     var showDefault = Keyboard.IsKeyDown(Key.LeftCtrl);

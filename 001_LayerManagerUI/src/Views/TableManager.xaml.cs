@@ -925,6 +925,9 @@ namespace LayerManagerUI.Views {
           if (result == MessageBoxResult.Yes) {
 
             ListBoxItem selectedItem = this.elementListBox.SelectedItem as ListBoxItem;
+            // List positions before the rebuild; the deleted tab and its placeholder take two.
+            int selectedIndex = this.elementListBox.SelectedIndex;
+            int deletedIndex = this.elementListBox.Items.IndexOf(parent);
 
             this.elementListBox.DataContext = null;
 
@@ -934,9 +937,11 @@ namespace LayerManagerUI.Views {
             this.InitElementTabItems();
 
             if (selectedItem == null || selectedItem.Equals(parent))
-              selectedItem = (ListBoxItem)this.elementListBox.Items.GetItemAt(0);
+              selectedIndex = 0;
+            else if (selectedIndex > deletedIndex)
+              selectedIndex -= 2;
 
-            this.Raise_SelectionChangedEvent(selectedItem.TabIndex);
+            this.Raise_SelectionChangedEvent(selectedIndex);
           }
         }
       }

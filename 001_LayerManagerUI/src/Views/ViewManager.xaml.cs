@@ -146,16 +146,16 @@ namespace LayerManagerUI.Views
         }
 
         /// <summary>
-        /// The list box holds a placeholder before each view and after each shown view, so view i
-        /// sits at 1 + 2*i. With three views and no filter: placeholders at 0, 2, 4 and 6, views at
-        /// 1, 3 and 5, and the "+" item at 7. Invalid list indices map to -1.
+        /// The list box holds a leading placeholder and one after each shown view, so a view sits
+        /// at 1 + 2*(shown views before it). With three views and no filter: placeholders at 0, 2,
+        /// 4 and 6, views at 1, 3 and 5, and the "+" item at 7. Invalid or hidden views map to -1.
         /// </summary>
         private int ConvertToListBoxIndex(int listIndex)
         {
-            Func<int, bool> isValidIndex = (x) => -1 < x && x < LmViewModel.Data.LamaViews.Count();
+            Func<int, bool> isValidIndex = (x) => -1 < x && x < LmViewModel.Data.LamaViews.Count() && !IsHidedByFilter(LmViewModel.Data.LamaViews[x]);
 
-            // For example, list index 2 gives 1 + 2*2 = 5.
-            return isValidIndex(listIndex) ? (1 + (2 * listIndex)) : -1;
+            // For example, list index 2 with view 0 hidden gives 1 + 2*1 = 3.
+            return isValidIndex(listIndex) ? (1 + (2 * LmViewModel.Data.LamaViews.Take(listIndex).Count(v => !IsHidedByFilter(v)))) : -1;
         }
 
         /// <summary>
@@ -803,11 +803,10 @@ namespace LayerManagerUI.Views
         {
             var activeView = GetSelectedView();
 
-            int lastSelectedIndex = LmViewModel.Data.LamaViews.IndexOf(activeView);
-
+            // The copy is appended, so it is selected at the end of the list.
             LmViewModel.Data.LamaViews.Add(activeView.Copy(false));
             InitListBox();
-            RaiseSelectionChangedEventByListIndex(lastSelectedIndex + 1);
+            RaiseSelectionChangedEventByListIndex(LmViewModel.Data.LamaViews.Count - 1);
         }
 
         private void MenuClearView_Click(object sender, RoutedEventArgs e)

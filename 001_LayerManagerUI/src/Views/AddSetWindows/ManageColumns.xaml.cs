@@ -464,7 +464,7 @@ namespace LayerManagerUI.Views.AddSetWindows
 
             if (colItem.ColType == ColumnItem.ColumnType.ClassColumn)
             {
-                LamaTable lamaTable = Data.LamaTables.GetTable(colItem.Name);
+                LamaTable lamaTable = Data.LamaTables.GetTable(colItem.TableID);
                 // Type checks run in order and later ones override earlier ones; a text table
                 // gives 0, bool 1, number 2.
                 if (lamaTable is IExtensionTable) dataTypeSlider.Value = 0;
@@ -861,6 +861,10 @@ namespace LayerManagerUI.Views.AddSetWindows
                     CategoryItem category = categoryItems[indexCategory];
 
                     ListBoxItem selectedItem = listBox.SelectedItem as ListBoxItem;
+                    // List positions before the rebuild; the removed column and its placeholder
+                    // take two.
+                    int selectedIndex = listBox.SelectedIndex;
+                    int removedIndex = listBox.Items.IndexOf(listBoxItem);
 
                     // Each column row binds its own DataContext, so clearing the list's one before
                     // the rebuild does not affect the rows.
@@ -872,8 +876,9 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                     // When the removed column was selected, or nothing was, selection falls back
                     // to the first item.
-                    if (selectedItem == null || selectedItem.Equals(listBoxItem)) selectedItem = (ListBoxItem)listBox.Items.GetItemAt(0);
-                    Raise_SelectionChangedEvent(listBox, selectedItem.TabIndex);
+                    if (selectedItem == null || selectedItem.Equals(listBoxItem)) selectedIndex = 0;
+                    else if (selectedIndex > removedIndex) selectedIndex -= 2;
+                    Raise_SelectionChangedEvent(listBox, selectedIndex);
                 }
             }
         }
@@ -1135,7 +1140,8 @@ namespace LayerManagerUI.Views.AddSetWindows
             List<string> leafNames = new List<string>();
             foreach (LamaTable lamaTable in Data.LamaTables)
             {
-                if (lamaTable.Id == colItem.ColumnID) continue;
+                // The edited table's stored leaves are skipped; its current ones are reserved above.
+                if (lamaTable.Id == LmTable.Id) continue;
                 ILeafTable leafParent = lamaTable as ILeafTable;
                 if (leafParent != null)
                 {
