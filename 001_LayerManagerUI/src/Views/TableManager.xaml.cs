@@ -1567,8 +1567,9 @@ namespace LayerManagerUI.Views {
         this.InitElementTabItems();
 
         // Turns a table index into its list position: placeholder, tab, placeholder, tab and so
-        // on. Table n sits at 2n+1 while no filter hides a table. For example, table 2 is at 5.
-        newIndex = (newIndex * 2) + 1;
+        // on. Table n sits at 2m+1, m being the shown tables before it. For example, table 2 with
+        // none hidden is at 5.
+        newIndex = (this.LmDataModelView.LmData.LamaTables.Take(newIndex).Count(t => !this.IsHidedByFilter(t)) * 2) + 1;
         this.Raise_SelectionChangedEvent(newIndex);
 
       }
