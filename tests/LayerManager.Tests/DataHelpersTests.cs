@@ -26,6 +26,7 @@ namespace LayerManager.Tests
             string text = Color.FromArgb(10, 20, 30).ConvertToString();
             Assert.Equal("10,20,30", text);
             Assert.Equal(Color.FromArgb(10, 20, 30), text.ConvertTo(typeof(Color)));
+            Assert.Equal(Color.FromArgb(10, 20, 30), ((object)Color.FromArgb(10, 20, 30)).ConvertTo(typeof(Color)));
         }
 
         [Fact]

@@ -63,6 +63,11 @@ namespace LayerManager.Tests
             return lines;
         }
 
+        // Numbers are rounded and take the chosen separator whatever the machine's culture.
+        [Fact]
+        public void CsvExportWritesNumbersWithTheChosenSeparator() =>
+            Assert.EndsWith(";x;1.26;1.5|2", ExportRooms(view => { })[0]);
+
         // A grouped view's "varies" and "multiple" in number columns are no numbers and stay as they are.
         [Fact]
         public void CsvExportKeepsTheTextOfGroupedNumberColumns() =>

@@ -19,5 +19,12 @@ namespace LayerManager.Tests
             string path = name == "" ? " " : Path.Combine(Path.GetTempPath(), name);
             Assert.Equal(valid, path.IsValidLamaFilePath(project ? LamaFileExtension.lamaproject : LamaFileExtension.lama));
         }
+
+        [Fact]
+        public void TheFolderOfAWindowsPathIsFound()
+        {
+            Assert.True(TryGetFolderPath(@"C:\Plans\Test.lama", out string folder));
+            Assert.Equal(@"C:\Plans", folder);
+        }
     }
 }

@@ -192,6 +192,8 @@ namespace LayerManager.Tests
             Assert.All(read.LamaViews, v => Assert.False(v.LamaColumnViews.GetColumnView("Height").IsVisible));
             var bounds = (NumberTable)read.LamaTables.GetTable("2F");
             Assert.Equal([false, true], new[] { bounds.GetMinColumn().IsEqual, bounds.GetMaxColumn().IsEqual });
+            // a class column keeps its own id beside the id of the table it links
+            Assert.Equal(wall.GetClassColumns().Select(c => (c.Id, c.TableId)), ((RhinoTable)read.LamaTables.GetTable("Wall")).GetClassColumns().Select(c => (c.Id, c.TableId)));
         }
     }
 }

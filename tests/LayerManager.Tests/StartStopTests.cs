@@ -33,5 +33,20 @@ namespace LayerManager.Tests
             Assert.False(LamaDoc.Instance.IsRunning);
             Assert.Null(LamaDoc.Instance.ActiveLamaData);
         }
+
+        // Deleting the Default layer while it holds objects keeps them there instead of failing.
+        [Fact]
+        public void DeletingTheDefaultLayerKeepsItsObjects()
+        {
+            using var lama = new TestLama();
+            lama.Start();
+            var defaultLayer = RhinoHelpers.FindOrCreateDefaultLayer();
+            lama.Doc.Layers.SetCurrentLayerIndex(defaultLayer.Index, true);
+            var obj = lama.Doc.Objects.FindId(lama.Doc.Objects.Add(new Rhino.Geometry.Point()));
+            lama.Doc.Layers.SetCurrentLayerIndex(0, true);
+
+            RhinoHelpers.DeleteLamaLayer(defaultLayer);
+            Assert.Equal(defaultLayer.Index, obj.Attributes.LayerIndex);
+        }
     }
 }

@@ -126,7 +126,7 @@ namespace LayerManager.Base {
         // custom
         internal void Rename(LamaModel item, string newName) {
             int idx = IndexOf(item);
-            if (idx >= 0 && idx < Count) {
+            if (idx >= 0 && idx < Count && _list[idx].Name != newName) {
                 CheckSingleNaming(newName, out string actuallName);
                 _list[idx].Name = actuallName;
             }

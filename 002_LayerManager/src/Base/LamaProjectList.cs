@@ -121,7 +121,7 @@ namespace LayerManager.Base
         // custom
         internal void RenameProject(LamaProject project, string newName) {
             int idx = this.IndexOf(project);
-            if (idx >= 0 && idx < Count) {
+            if (idx >= 0 && idx < Count && _list[idx].Name != newName) {
                 CheckSingleNaming(newName, out string actuallName);
                 _list[idx].Name = actuallName;
             }

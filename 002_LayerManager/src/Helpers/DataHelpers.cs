@@ -73,9 +73,9 @@ namespace LayerManager.Helpers
                 return GetDefault(type);
 
 
-            // Any non-null object goes through its string form, so a Color arrives in its ToString
-            // form rather than the "r,g,b" form ToColor expects.
-            return ConvertTo(value.ToString(), type);
+            // Any non-null object goes through its string form; a Color gives the "r,g,b" form
+            // ToColor expects.
+            return ConvertTo(value.ConvertToString(), type);
         }
         internal static object ConvertTo(this string value, Type type)
         {
@@ -169,9 +169,8 @@ namespace LayerManager.Helpers
             return ret;
         }
         /// <summary>
-        /// Expects "r,g,b" as written by ToRGBString. int.Parse runs outside the try, so
-        /// non-numeric parts throw; fewer than three parts or values outside 0..255 are caught and
-        /// give black.
+        /// Expects "r,g,b" as written by ToRGBString. Non-numeric parts, fewer than three parts or
+        /// values outside 0..255 are caught and give black.
         /// </summary>
         internal static Color ToColor(this string s)
         {
@@ -179,9 +178,9 @@ namespace LayerManager.Helpers
             if (!string.IsNullOrEmpty(s))
             {
                 string[] strings = s.Split(',');
-                var numbers = strings.Select(item => int.Parse(item)).ToArray();
                 try
                 {
+                    var numbers = strings.Select(item => int.Parse(item)).ToArray();
                     color = Color.FromArgb(numbers[0], numbers[1], numbers[2]);
                 }
                 catch { }

@@ -57,9 +57,8 @@ namespace LayerManager.Helpers
             if (string.IsNullOrWhiteSpace(filePath))
                 return false;
 
-            // Only forward slashes are recognised here, while TryGetFileName splits on
-            // backslashes.
-            int lastIndex = filePath.LastIndexOf("/");
+            // Backslashes, as TryGetFileName expects, and forward slashes both separate folders.
+            int lastIndex = filePath.LastIndexOfAny(new[] { '\\', '/' });
 
             if (lastIndex >= 0)
             {

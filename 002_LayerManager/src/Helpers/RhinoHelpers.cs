@@ -106,20 +106,21 @@ namespace LayerManager.Helpers {
         internal static void DeleteLamaLayer(Layer layer) {
             if (layer == null) return;
 
-            // The ids are cleared before deletion so that, if Delete refuses the layer, it no
-            // longer counts as a managed layer and lookups by id skip it.
-            layer.ClearId();
-            layer.ClearLamaId();
-
             var rhObjs = Rhino.RhinoDoc.ActiveDoc.Objects.FindByLayer(layer);
 
             // Objects are moved to the Default layer first because a layer that still holds
-            // objects cannot be deleted.
+            // objects cannot be deleted. It is looked up while the ids are still set, so that
+            // deleting the Lama layer or the Default layer itself still finds it.
             if (rhObjs != null && rhObjs.Length > 0) {
                 var defaultLayer = FindOrCreateDefaultLayer();
                 foreach (var rhObj in rhObjs)
                     rhObj.SetLayer(defaultLayer);
             }
+
+            // The ids are cleared before deletion so that, if Delete refuses the layer, it no
+            // longer counts as a managed layer and lookups by id skip it.
+            layer.ClearId();
+            layer.ClearLamaId();
 
             Rhino.RhinoDoc.ActiveDoc.Layers.Delete(layer, true);
         }

@@ -255,8 +255,7 @@ namespace LayerManager.Parser
             xmlNodeLamaProject.Attributes.Append(xmlNodeProjectAttribute);
             #endregion Project Description
             #region Project Analysis
-            // Stored as a bool string such as "True", but ReadProjectNode always passes false, so
-            // this flag is not restored on read.
+            // Stored as a bool string such as "True", which ReadProjectNode reads back.
             xmlNodeProjectAttribute = xmlDoc.CreateAttribute("TrainingIsActive");
             xmlNodeProjectAttribute.Value = project.TrainingIsActive.ToString();
             xmlNodeLamaProject.Attributes.Append(xmlNodeProjectAttribute);
@@ -431,9 +430,9 @@ namespace LayerManager.Parser
             string description = projectNode.Attributes["Name"].Value;
             Guid guid = (Guid)strId.ConvertTo(typeof(Guid), false);
 
-            // Projects are always created with false for the third argument, whatever the file
-            // holds.
-            LamaProject lamaProject = new LamaProject(description, guid, false);
+            // A missing TrainingIsActive reads as false.
+            bool trainingIsActive = (bool)(projectNode.Attributes["TrainingIsActive"]?.Value).ConvertTo(typeof(bool));
+            LamaProject lamaProject = new LamaProject(description, guid, trainingIsActive);
 
             var xmlSelectedNodes = projectNode.SelectNodes(
                 "//LamaProject[@Id='" + lamaProject.Id.ToString() + "']/ProjectValues/MetaDataValue");

@@ -338,9 +338,8 @@ namespace LayerManager.Parser
                     ClassColumn cCol = dtCol as ClassColumn;
                     if (cCol != null)
                     {
-                        // This appends a second attribute named Id to the same element. On read,
-                        // Attributes["Id"] returns the first one, which is the column Id.
-                        XmlAttribute idAtt = xmlDoc.CreateAttribute("Id");
+                        // Written as TableId, apart from the column's own Id.
+                        XmlAttribute idAtt = xmlDoc.CreateAttribute("TableId");
                         idAtt.Value = cCol.TableId.ToString();
                         columnNode.Attributes.Append(idAtt);
                     }
@@ -667,9 +666,8 @@ namespace LayerManager.Parser
                 // name,  type,  catId, (tableId, id), iseditable, ismultiple
                 if (columnNode.Name == nameof(ClassColumn))
                 {
-                    // Attributes["Id"] returns the first Id, the column Id written before the
-                    // table Id, so table_guer gets the same value as column_guid.
-                    string tableIdString = columnNode.Attributes["Id"].Value;
+                    // Older files kept only the table Id, under Id.
+                    string tableIdString = columnNode.Attributes["TableId"]?.Value ?? columnNode.Attributes["Id"].Value;
                     Guid table_guer = (Guid)DataHelpers.ConvertTo(tableIdString, typeof(Guid), false);
                     ClassColumn column = new ClassColumn(name, type, cat_guid, table_guer, predType, isMultiple) { Id = column_guid };
 

@@ -55,7 +55,8 @@ namespace LayerManager.Parser.Export
                 // the map.
                 for (int j = 1; j <= cols; j++)
                 {
-                    string header = excelRange.Cells[1, j].Value2.ToString();
+                    // An empty header cell gives an empty name, which matches no column.
+                    string header = Convert.ToString((object)excelRange.Cells[1, j].Value2);
 
                     DataColumn col = table.Columns.Cast<DataColumn>().Where(c => c.ColumnName == header).FirstOrDefault();
 
@@ -74,7 +75,9 @@ namespace LayerManager.Parser.Export
                     // Data starts at row 2 because row 1 holds the headers.
                     for (int i = 2; i <= rows; i++)
                     {
-                        string objectId = excelRange.Cells[i, headLine].Value2.ToString();
+                        // A row with an empty key cell names no row and is skipped.
+                        string objectId = Convert.ToString((object)excelRange.Cells[i, headLine].Value2);
+                        if (string.IsNullOrEmpty(objectId)) continue;
                         DataRow row = table.GetRow(nameColumn, objectId);
 
                         // A key with no matching row appends a new empty row, which is then taken
@@ -208,17 +211,18 @@ namespace LayerManager.Parser.Export
 
                 try
                 {
-                    // Any exception from SaveAs is ignored, so the workbook is still closed and
-                    // Excel quit.
+                    // An exception from SaveAs reaches the caller, after the workbook is closed
+                    // and Excel quit.
                     excelWorkbook.SaveAs(path, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Excel.XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
                 }
-                catch { }
+                finally
+                {
+                    excelWorkbook.Close(Type.Missing, Type.Missing, Type.Missing);
+                    app.Quit();
 
-                excelWorkbook.Close(Type.Missing, Type.Missing, Type.Missing);
-                app.Quit();
-                
-                Marshal.ReleaseComObject(excelWorkbook);
-                Marshal.ReleaseComObject(app);
+                    Marshal.ReleaseComObject(excelWorkbook);
+                    Marshal.ReleaseComObject(app);
+                }
             }
         }
 
