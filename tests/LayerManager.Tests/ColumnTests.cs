@@ -22,6 +22,10 @@ namespace LayerManager.Tests
 
             Assert.Equal("2.5", table[0][column]);
             Assert.Equal("0", table[1][column]);
+
+            // A new number column predicts by regression.
+            table.AddLeafColumn("Width", typeof(int), Guid.Empty, false);
+            Assert.Equal(LayerManager.Learning.PredictionType.LinearRegression, table.GetLeafColumn("Width").PredType);
         }
     }
 }

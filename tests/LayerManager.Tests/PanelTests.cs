@@ -74,6 +74,12 @@ namespace LayerManager.Tests
             lama.Doc.Objects.Delete(doorObj.Id, true);
             // LayerManagerUIPlugin.Wait, once the deletion has settled
             data.LamaTables.RemoveRelationValue(doorObj.GetElementId(), doorObj.Id);
+            // removing or replacing the link again leaves the emptied cell as it is
+            var wallTable = (RhinoElementTable)data.LamaTables.GetTable("Wall");
+            var wallRow = (LamaRow)wallTable.Rows[0];
+            wallRow.RemoveValue(wallTable.GetClassColumnByTable(door.Id), doorObj.Id);
+            wallRow.ReplaceValue(wallTable.GetClassColumnByTable(door.Id), doorObj.Id, wall.Id);
+            Assert.Equal("", wallRow[wallTable.GetClassColumnByTable(door.Id)].ToString());
 
             Assert.Equal("", wall.Attributes.GetUserString(door.Id.ToString()));
             data.WriteRhinoObjects();

@@ -1,5 +1,8 @@
 using LayerManager.Data;
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using Xunit;
 
 namespace LayerManager.Tests
@@ -52,6 +55,29 @@ namespace LayerManager.Tests
 
             data.LamaTables.Remove(wall);
             Assert.Null(data.LamaTables.Elementtable.GetRowByLayerID(wall.Id));
+        }
+
+        // Tables combine into one, an element table with the drop-down rows its objects link, and
+        // the geometry table of the objects with their element table.
+        [Fact]
+        public void CombinedTablesJoinTheRowsOfTheirTables()
+        {
+            using var lama = new TestLama();
+            var data = lama.Start();
+            var wall = (RhinoElementTable)data.LamaTables.GetTable("Wall");
+            var thickness = (DropdownTable)data.LamaTables.GetTable("Thickness");
+            thickness.AddLeafColumn("Length", typeof(double), Guid.Empty, false);
+            thickness.GetRowByLayerName("Thick")["Length"] = "2";
+            var obj = Draw.Wall(lama.Doc, data, "Thick");
+            wall.AddRow(obj);
+
+            var row = Assert.Single(data.LamaTables.GetCombinedTable(new List<LamaTable> { wall, thickness }).Rows.Cast<DataRow>());
+            Assert.Equal(new[] { obj.Id.ToString(), "Thick", "2" }, new[] { "ObjectID", "Thickness", "Length" }.Select(c => row[c].ToString()));
+            Assert.Single(wall.Rows);
+
+            var geometry = data.LamaTables.GetTable("RhinoGeometryTable");
+            row = Assert.Single(data.LamaTables.GetCombinedTable(new List<LamaTable> { geometry, wall }).Rows.Cast<DataRow>());
+            Assert.Equal(new[] { obj.Id.ToString(), "Point", "Thick" }, new[] { "ObjectID", "GeometryType", "Thickness" }.Select(c => row[c].ToString()));
         }
     }
 }

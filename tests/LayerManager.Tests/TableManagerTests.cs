@@ -104,6 +104,12 @@ namespace LayerManager.Tests
             var layers = RhinoHelpers.FindLayerByLamaId(thickness.Id).GetChildren();
             Assert.Equal(new[] { "Heavy", "Medium" }, layers.Select(l => l.Name));
             Assert.Equal(new[] { thickness[0].GetLayerID(), medium.GetLayerID() }, layers.Select(l => l.GetLamaId()));
+            // copying the wall row over a row takes the linked name and clears what the wall lacks
+            var bare = new DropdownTable("Thickness");
+            bare.AddLayerRow("Thin");
+            bare[0].CopyValues(wallRow, true);
+            Assert.Equal("Heavy", bare[0].GetLayerName());
+            Assert.Equal(DBNull.Value, bare[0]["IsVisible"]);
         }
 
         // OK in the column manager of "Wall" deletes a column, adds a category before

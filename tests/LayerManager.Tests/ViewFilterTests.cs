@@ -92,6 +92,10 @@ namespace LayerManager.Tests
             var viewTable = table.ApplyLamaView(view);
             Assert.Equal(new[] { "varies", "varies" }, Column(viewTable, "Room"));
             Assert.Equal(new[] { "varies", "3" }, Column(viewTable, "Length"));
+
+            (table, view) = Rooms(typeof(int), false, "A,x,1", "B,x,2", "C,x,2");
+            view.LamaColumnViews.GetColumnView("Kind").ReducedBy = true;
+            Assert.Equal(new[] { "varies" }, Column(table.ApplyLamaView(view), "Length"));
         }
 
         [Theory]

@@ -23,7 +23,7 @@ namespace LayerManager.Data
 
         public CombinedTable(LamaTable lmTable)
         {
-            Id = new Guid("6dc51ad41-c4da-461f-bb33-72f52f5fdd3d");
+            Id = new Guid("6dc51ad4-c4da-461f-bb33-72f52f5fdd3d");
             Name = "CombinedTable";
             // When the first table is a RhinoGeometryTable the object id column is used as the
             // join key; otherwise a column named after the joined table is used.
@@ -31,11 +31,12 @@ namespace LayerManager.Data
             TableCount = 1;
 
             #region Add Columns and rows
+            // Columns and rows belong to lmTable, so copies of them are added.
             foreach (DataColumn col in lmTable.Columns)
-                lmTable.Columns.Add(col);
+                Columns.Add(col is LamaColumn lmCol ? lmCol.CopyLamaColumn(true) : new DataColumn(col.ColumnName, col.DataType));
 
             foreach (DataRow row in lmTable.Rows)
-                lmTable.Rows.Add(row);
+                ImportRow(row);
             #endregion
         }
 
@@ -55,7 +56,7 @@ namespace LayerManager.Data
                     }
                     else
                     {
-                        Columns.Add(tblCol);
+                        Columns.Add(tblCol is LamaColumn lmCol ? lmCol.CopyLamaColumn(true) : new DataColumn(tblCol.ColumnName, tblCol.DataType));
                     }
                 }
                 #endregion
@@ -83,7 +84,8 @@ namespace LayerManager.Data
 
                     foreach (DataColumn tblColumn in rhElTable.Columns)
                     {
-                        if (tblColumn is LamaColumn tblColumnL)
+                        // The row keeps its own object id, as the column pass above keeps its column.
+                        if (tblColumn is LamaColumn tblColumnL && !(tblColumn is ObjectIDColumn))
                         {
                             LamaColumn combCol = GetLamaColumn(tblColumnL.LamaColumnName);
                             // Returning here stops the whole merge and skips the TableCount
@@ -113,7 +115,7 @@ namespace LayerManager.Data
                         }
                         else
                         {
-                            Columns.Add(tblCol);
+                            Columns.Add(tblCoLamaCol.CopyLamaColumn(true));
                         }
                     }
                 }
@@ -137,7 +139,8 @@ namespace LayerManager.Data
 
                     foreach (DataColumn tblColumn in layerTable.Columns)
                     {
-                        if (tblColumn is LamaColumn tblColumnL)
+                        // The row keeps its own object id, as the column pass above keeps its column.
+                        if (tblColumn is LamaColumn tblColumnL && !(tblColumn is ObjectIDColumn))
                         {
                             LamaColumn combCol = GetLamaColumn(tblColumnL.LamaColumnName);
                             if (combCol == null)

@@ -349,8 +349,6 @@ namespace LayerManager.Data
             LamaDataType = dataType;
             CategoryID = categoryID;
             IsMultiple = isMultiple;
-            // Predicts from DataType, which these constructors never set, so the result depends on
-            // the DataColumn default rather than LamaDataType.
             PredType = GetPredictionType();
             RmModel = new LamaLearning(Id);
         }
@@ -378,9 +376,9 @@ namespace LayerManager.Data
 
         internal override PredictionType GetPredictionType()
         {
-            if (DataType == typeof(Int32)) return PredictionType.LinearRegression;
-            else if (DataType == typeof(Double)) return PredictionType.LinearRegression;
-            else if (DataType == typeof(String)) return PredictionType.Default;
+            if (LamaDataType == typeof(Int32)) return PredictionType.LinearRegression;
+            else if (LamaDataType == typeof(Double)) return PredictionType.LinearRegression;
+            else if (LamaDataType == typeof(String)) return PredictionType.Default;
             return PredictionType.Default;
         }
 
@@ -781,9 +779,9 @@ namespace LayerManager.Data
             else
             {
                 RhinoApp.WriteLine("Single");
-                // For single-value cells, a match clears the cell to DBNull; otherwise nothing
-                // changes.
-                if (columnValue.ToString() == value.ToString())
+                // For single-value cells, a match clears the cell to DBNull; otherwise, and for an
+                // empty cell, nothing changes.
+                if (columnValue != null && columnValue.ToString() == value.ToString())
                 {
                     RhinoApp.WriteLine("None");
                     SetValue(lmCol, DBNull.Value);
@@ -808,8 +806,8 @@ namespace LayerManager.Data
             else
             {
                 // A single-value cell is only replaced when its current value matches by string
-                // form.
-                if (columnValue.ToString() == value.ToString())
+                // form; an empty cell is left as it is.
+                if (columnValue != null && columnValue.ToString() == value.ToString())
                     SetValue(lmCol, newValue);
             }
         }

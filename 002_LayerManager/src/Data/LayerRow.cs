@@ -286,7 +286,7 @@ namespace LayerManager.Data
                         // also be the column name in each table.
                         this[targetLmCol.LamaColumnName] = row[targetLmCol.LamaColumnName];
                     }
-                    else if (overrideValues) this[targetLmCol.LamaColumnName] = null;
+                    else if (overrideValues) this[targetLmCol.LamaColumnName] = DBNull.Value;
                 }
             }
         }

@@ -27,11 +27,11 @@ namespace LayerManager.Data
         //-------------VIRTUAL OVERRIDES--------------------
         protected override Type GetRowType()
         {
-            return typeof(RhinoElementRow);
+            return typeof(RhinoGeometryRow);
         }
         protected override DataRow NewRowFromBuilder(DataRowBuilder builder)
         {
-            return new RhinoElementRow(builder);
+            return new RhinoGeometryRow(builder);
         }
 
         //-------------PUBLIC-------------------------
