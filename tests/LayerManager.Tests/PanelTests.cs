@@ -72,6 +72,9 @@ namespace LayerManager.Tests
             data.ReadSelectedRhinoObjects();
 
             lama.Doc.Objects.Delete(doorObj.Id, true);
+            var walls = (RhinoElementTable)data.LamaTables.GetTable("Wall");
+            walls.RemoveRow(doorObj); // not a wall: the walls stay
+            Assert.Equal(2, walls.Rows.Count);
             // LayerManagerUIPlugin.Wait, once the deletion has settled
             data.LamaTables.RemoveRelationValue(doorObj.GetElementId(), doorObj.Id);
 
@@ -204,10 +207,17 @@ namespace LayerManager.Tests
             // a wall that reaches no thickness, only two doors, goes where a wall without one goes
             var door = Draw.AddDoor(data);
             var linked = Draw.Wall(lama.Doc, data);
-            linked.Attributes.SetUserString(door.Id.ToString(), Draw.Object(lama.Doc, door).Id + ";" + Draw.Object(lama.Doc, door).Id);
+            var doors = new[] { Draw.Object(lama.Doc, door), Draw.Object(lama.Doc, door) };
+            linked.Attributes.SetUserString(door.Id.ToString(), doors[0].Id + ";" + doors[1].Id);
             data.ReadRhinoObjects();
             data.ShowLayer(thickness, true);
             Assert.Equal("Default", lama.Doc.Layers[linked.Attributes.LayerIndex].Name);
+            // once its doors are thick, it goes on the layer its doors reach
+            door.AddClassColumn(thickness, data.LamaCategories[0].Id, false);
+            foreach (var d in doors) d.Attributes.SetUserString(thickness.Id.ToString(), thickness.GetRowByLayerName("Thick").GetLayerID().ToString());
+            data.ReadRhinoObjects();
+            data.ShowLayer(thickness, true);
+            Assert.Equal("Thick", lama.Doc.Layers[linked.Attributes.LayerIndex].Name);
 
             // VisibilityCheckBox_Changed, SetColor_PreviewMouseDown
             var row = thickness.GetRowByLayerName("Thin");

@@ -434,8 +434,7 @@ namespace LayerManager.Data
         }
 
         /// <summary>
-        /// Returns early on an empty table. When no row has the object's id, null is passed to
-        /// Rows.Remove.
+        /// Returns early on an empty table. When no row has the object's id, nothing is removed.
         /// </summary>
         public void RemoveRow(RhinoObject rhObj)
         {
@@ -443,7 +442,7 @@ namespace LayerManager.Data
 
             DataRow row = Rows.Cast<DataRow>()
                             .Where(r => r is RhinoRow rhRow && rhRow.GetRhinoObjectID() == rhObj.Id).FirstOrDefault();
-            Rows.Remove(row);
+            if (row != null) Rows.Remove(row);
         }
 
         #region extension stuff

@@ -546,9 +546,8 @@ namespace LayerManager.Data
                     // iterate through each value in the list and find the corresponding table
                     foreach (object subValue in subValues)
                     {
-                        // Assigns the full cell text, not the individual subValue, so every
-                        // iteration passes the same layerValue to the recursive step.
-                        layerValue = DataHelpers.ConvertToString(row[col]);
+                        // Each value of the cell is followed on its own to the related table.
+                        layerValue = DataHelpers.ConvertToString(subValue);
 
                         if (tableId == LayerTable.Id) // if the cell is related to a layertable, we found our match
                             return true;
