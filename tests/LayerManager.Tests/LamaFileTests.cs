@@ -48,6 +48,14 @@ namespace LayerManager.Tests
             Assert.Equal(new[] { lama.ProjectId, newProjectId }, read.GetModel(lama.ModelId).Projects.Select(p => p.Id));
             Assert.Single(read.Models[1].Projects);
             Assert.Equal(new[] { "Thin", "Thick" }, RowNames(parser.ReadLamaData(lama.ModelId, lama.ProjectId), "Thickness"));
+
+            // CopyModel_Click: the copy's columns stay in the copy's own categories
+            var copy = model.Copy(false);
+            lmBase.Models.Add(copy);
+            Assert.True(parser.WriteLama(lmBase));
+            var copied = parser.ReadLamaData(copy.Id);
+            var column = ((RhinoElementTable)copied.LamaTables.GetTable("Wall")).GetExtensionColumn("Thickness");
+            Assert.Equal("General", copied.LamaCategories.GetCategory(column.CategoryID)?.Name);
         }
 
         // Save-as copies the file and writes the base into the copy; loading the copy gives

@@ -452,6 +452,15 @@ namespace LayerManager.Data
       _copy.LamaCategories.LmData= _copy;
       _copy.LamaViews.LmData= _copy;
 
+      // Copied categories have new Ids, so each extension column is moved to the copied category
+      // with the same name as its old one.
+      foreach (IExtensionTable extTable in _copy.LamaTables.IExtensionTables())
+        foreach (ExtensionColumn extCol in extTable.GetExtensionColumns())
+        {
+          LamaCategory catCopy = _copy.LamaCategories.GetCategory(LamaCategories.GetCategory(extCol.CategoryID)?.Name);
+          if (catCopy != null) extCol.CategoryID = catCopy.Id;
+        }
+
       return _copy;
     }
 
