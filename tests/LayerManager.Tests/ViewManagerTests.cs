@@ -46,6 +46,9 @@ namespace LayerManager.Tests
             views.Add(new LamaView { ViewTableType = ViewTableEnum.StandardViewTable });
             views.Add(new LamaView { ViewTableType = ViewTableEnum.ValidationViewTable });
             Assert.Equal(["View", "View1"], views.Select(v => v.Name));
+            views.Rename(views[1], "View1"); // a rename confirmed without change
+            views.Rename(views[0], "View1"); // a clash with another view
+            Assert.Equal(["View11", "View1"], views.Select(v => v.Name));
 
             views[1].Name = "Check"; // TextBox_LostFocus
             AddColumn(views[1], "Thickness");

@@ -83,20 +83,19 @@ namespace LayerManager.Data
             return GetEnumerator();
         }
         /// <summary>
-        /// Nothing happens when the item is not in the list.
+        /// Nothing happens when the item is not in the list. The item's own name is no clash.
         /// </summary>
         internal void Rename(LamaColumnView item, string newName)
         {
             var index = IndexOf(item);
             if (index >= 0 && index < Count)
             {
-                CheckSingleNaming(newName, out var newGoodName);
+                DataHelpers.CheckSingleNaming(newName, _list.Where(i => i != item).Select(i => i.RelatedLamaColumnName).ToList(), out var newGoodName);
                 _list[index].RelatedLamaColumnName = newGoodName;
             }
         }
         /// <summary>
-        /// The name is checked against every listed name, including the item's own current name
-        /// when renaming.
+        /// The name is checked against every listed name.
         /// </summary>
         internal bool CheckSingleNaming(string name, out string newName)
         {

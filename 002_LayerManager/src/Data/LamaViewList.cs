@@ -73,14 +73,14 @@ namespace LayerManager.Data
             return GetEnumerator();
         }
         /// <summary>
-        /// Nothing happens when the item is not in the list.
+        /// Nothing happens when the item is not in the list. The item's own name is no clash.
         /// </summary>
         internal void Rename(LamaView item, string newName)
         {
             var index = IndexOf(item);
             if (index >= 0 && index < Count)
             {
-                CheckSingleNaming(newName, out var newGoodName);
+                DataHelpers.CheckSingleNaming(newName, _list.Where(i => i != item).Select(i => i.Name).ToList(), out var newGoodName);
                 _list[index].Name = newGoodName;
             }
         }
