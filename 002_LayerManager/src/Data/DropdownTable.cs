@@ -145,7 +145,7 @@ namespace LayerManager.Data
                             // get the related column
                             DataColumn relatedColumn = classTable.GetClassColumnByTable(Id);
                             if (relatedColumn == null)
-                                return;
+                                continue;
 
                             // get all rows which contain an out of date value
                             List<DataRow> rows = lmTable.GetRows(relatedColumn, IntermediateValue, true);
@@ -204,7 +204,7 @@ namespace LayerManager.Data
                         // get the related column
                         DataColumn relatedColumn = classTable.GetClassColumnByTable(Id);
                         if (relatedColumn == null)
-                            return;
+                            continue;
 
                         // get all rows which contain an out of date value
                         List<DataRow> rows = lmTable.GetRows(relatedColumn, oldValue);

@@ -39,6 +39,7 @@ namespace LayerManager.Data
         public void Clear()
         {
             _list.Clear();
+            OnRemoveLamaColumnViewEvent?.Invoke();
         }
 
         public bool Contains(LamaColumnView item)
@@ -63,11 +64,14 @@ namespace LayerManager.Data
         }
         public bool Remove(LamaColumnView item)
         {
-            return _list.Remove(item);
+            var removed = _list.Remove(item);
+            if (removed) OnRemoveLamaColumnViewEvent?.Invoke();
+            return removed;
         }
         public void RemoveAt(int index)
         {
             _list.RemoveAt(index);
+            OnRemoveLamaColumnViewEvent?.Invoke();
         }
 
 

@@ -39,10 +39,9 @@ namespace LayerManager.Data
             }
             set
             {
-                // The back-reference is set on the old instance before the field is replaced, so a
-                // newly assigned table does not get LamaTables set here; the getter links it on
-                // first read. A null value leaves the field null, and the next get then throws.
-                if (value != null) elementtable.LamaTables = this;
+                // The newly assigned table is linked to this list. A null value leaves the field
+                // null, and the next get then throws.
+                if (value != null) value.LamaTables = this;
 
                 elementtable = value;
             }
@@ -163,17 +162,17 @@ namespace LayerManager.Data
             OnPreviewAddLamaTable(args);
 
             // Unlike Add, Insert does not reject a duplicate Id: the table is inserted anyway and
-            // only keeps its name. AddLayerRow also appends, so after a mid-list insert the
-            // Elementtable row order can diverge from the list order.
+            // only keeps its name.
             item.LamaTables = this;
             if (GetTable(item.Id) == null)
                 item.Name = item.GetSingleName(item.Name);
 
-            // If is an active RhinoElement-Table, add it to the Elementtable
+            _list.Insert(index, item);
+
+            // If is an active RhinoElement-Table, add it to the Elementtable, placed by the table's
+            // position in this list, so the table must be in the list first.
             if (item.IsActive && item is RhinoElementTable rTable)
                 Elementtable.AddLayerRow(rTable);
-
-            _list.Insert(index, item);
 
             OnAddLamaTable(args);
         }

@@ -32,6 +32,7 @@ namespace LayerManager.Data
         public void Clear()
         {
             _list.Clear();
+            OnRemoveLamaViewEvent?.Invoke();
         }
         public bool Contains(LamaView item)
         {
@@ -54,11 +55,14 @@ namespace LayerManager.Data
         }
         public bool Remove(LamaView item)
         {
-            return _list.Remove(item);
+            var removed = _list.Remove(item);
+            if (removed) OnRemoveLamaViewEvent?.Invoke();
+            return removed;
         }
         public void RemoveAt(int index)
         {
             _list.RemoveAt(index);
+            OnRemoveLamaViewEvent?.Invoke();
         }
 
         public IEnumerator<LamaView> GetEnumerator()

@@ -73,12 +73,11 @@ namespace LayerManager.Data
                 {
                     if (t is IClassTable classTable)
                     {
-                        // A related class table without a column for this table ends the whole
-                        // loop, so later related tables are left untouched.
+                        // A related class table without a column for this table is skipped.
                         DataColumn column = classTable.GetClassColumnByTable(Id);
 
                         if (column == null)
-                            return;
+                            continue;
 
                         List<DataRow> rows = t.GetRows(column, id);
 
