@@ -39,6 +39,7 @@ namespace LayerManager.Data
         public void Clear()
         {
             _list.Clear();
+            OnRemoveLamaColumnViewEvent?.Invoke();
         }
 
         public bool Contains(LamaColumnView item)
@@ -63,11 +64,14 @@ namespace LayerManager.Data
         }
         public bool Remove(LamaColumnView item)
         {
-            return _list.Remove(item);
+            var removed = _list.Remove(item);
+            if (removed) OnRemoveLamaColumnViewEvent?.Invoke();
+            return removed;
         }
         public void RemoveAt(int index)
         {
             _list.RemoveAt(index);
+            OnRemoveLamaColumnViewEvent?.Invoke();
         }
 
 
@@ -83,20 +87,19 @@ namespace LayerManager.Data
             return GetEnumerator();
         }
         /// <summary>
-        /// Nothing happens when the item is not in the list.
+        /// Nothing happens when the item is not in the list. The item's own name is no clash.
         /// </summary>
         internal void Rename(LamaColumnView item, string newName)
         {
             var index = IndexOf(item);
             if (index >= 0 && index < Count)
             {
-                CheckSingleNaming(newName, out var newGoodName);
+                DataHelpers.CheckSingleNaming(newName, _list.Where(i => i != item).Select(i => i.RelatedLamaColumnName).ToList(), out var newGoodName);
                 _list[index].RelatedLamaColumnName = newGoodName;
             }
         }
         /// <summary>
-        /// The name is checked against every listed name, including the item's own current name
-        /// when renaming.
+        /// The name is checked against every listed name.
         /// </summary>
         internal bool CheckSingleNaming(string name, out string newName)
         {

@@ -32,6 +32,7 @@ namespace LayerManager.Data
         public void Clear()
         {
             _list.Clear();
+            OnRemoveLamaViewEvent?.Invoke();
         }
         public bool Contains(LamaView item)
         {
@@ -54,11 +55,14 @@ namespace LayerManager.Data
         }
         public bool Remove(LamaView item)
         {
-            return _list.Remove(item);
+            var removed = _list.Remove(item);
+            if (removed) OnRemoveLamaViewEvent?.Invoke();
+            return removed;
         }
         public void RemoveAt(int index)
         {
             _list.RemoveAt(index);
+            OnRemoveLamaViewEvent?.Invoke();
         }
 
         public IEnumerator<LamaView> GetEnumerator()
@@ -73,14 +77,14 @@ namespace LayerManager.Data
             return GetEnumerator();
         }
         /// <summary>
-        /// Nothing happens when the item is not in the list.
+        /// Nothing happens when the item is not in the list. The item's own name is no clash.
         /// </summary>
         internal void Rename(LamaView item, string newName)
         {
             var index = IndexOf(item);
             if (index >= 0 && index < Count)
             {
-                CheckSingleNaming(newName, out var newGoodName);
+                DataHelpers.CheckSingleNaming(newName, _list.Where(i => i != item).Select(i => i.Name).ToList(), out var newGoodName);
                 _list[index].Name = newGoodName;
             }
         }
