@@ -452,14 +452,7 @@ namespace LayerManager.Data
       _copy.LamaCategories.LmData= _copy;
       _copy.LamaViews.LmData= _copy;
 
-      // Copied categories have new Ids, so each extension column is moved to the copied category
-      // with the same name as its old one.
-      foreach (IExtensionTable extTable in _copy.LamaTables.IExtensionTables())
-        foreach (ExtensionColumn extCol in extTable.GetExtensionColumns())
-        {
-          LamaCategory catCopy = _copy.LamaCategories.GetCategory(LamaCategories.GetCategory(extCol.CategoryID)?.Name);
-          if (catCopy != null) extCol.CategoryID = catCopy.Id;
-        }
+      MoveExtensionColumnsToCopiedCategories(_copy);
 
       return _copy;
     }
@@ -480,29 +473,32 @@ namespace LayerManager.Data
       _copy.LamaViews.LmData = _copy;
 
       if (!fullCopy)
-      {
-        // Copied categories have new Ids, so each extension column is moved to the copied category
-        // with the same name as its old one.
-        foreach (IExtensionTable extTable in _copy.LamaTables.IExtensionTables())
-        {
-          // Categories
-          List<ExtensionColumn> extCols = extTable.GetExtensionColumns();
-          if (extCols == null || extCols.Count == 0) continue;
-
-          foreach (ExtensionColumn extCol in extCols)
-          {
-            LamaCategory category = LamaCategories.GetCategory(extCol.CategoryID);
-            if (category == null) continue;
-
-            LamaCategory catCopy = _copy.LamaCategories.GetCategory(category.Name);
-            if (catCopy == null) continue;
-
-            extCol.CategoryID = catCopy.Id;
-          }
-        }
-      }
+        MoveExtensionColumnsToCopiedCategories(_copy);
 
       return _copy;
+    }
+
+    private void MoveExtensionColumnsToCopiedCategories(LamaData _copy)
+    {
+      // Copied categories have new Ids, so each extension column is moved to the copied category
+      // with the same name as its old one.
+      foreach (IExtensionTable extTable in _copy.LamaTables.IExtensionTables())
+      {
+        // Categories
+        List<ExtensionColumn> extCols = extTable.GetExtensionColumns();
+        if (extCols == null || extCols.Count == 0) continue;
+
+        foreach (ExtensionColumn extCol in extCols)
+        {
+          LamaCategory category = LamaCategories.GetCategory(extCol.CategoryID);
+          if (category == null) continue;
+
+          LamaCategory catCopy = _copy.LamaCategories.GetCategory(category.Name);
+          if (catCopy == null) continue;
+
+          extCol.CategoryID = catCopy.Id;
+        }
+      }
     }
     #endregion
   }
