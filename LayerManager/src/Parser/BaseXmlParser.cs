@@ -238,10 +238,10 @@ namespace LayerManager.Parser
             #endregion Value
         }
 
-        private void WriteProjectNode(XmlDocument xmlDoc, XmlNode categoriesNode, LamaProject project)
+        private void WriteProjectNode(XmlDocument xmlDoc, XmlNode projectsNode, LamaProject project)
         {
             XmlNode xmlNodeLamaProject = xmlDoc.CreateElement("LamaProject");
-            categoriesNode.AppendChild(xmlNodeLamaProject);
+            projectsNode.AppendChild(xmlNodeLamaProject);
 
             #region Project Id
             XmlAttribute xmlNodeProjectAttribute = xmlDoc.CreateAttribute("Id");
@@ -340,10 +340,10 @@ namespace LayerManager.Parser
         private void ReadModelNode(LamaModelList lamaModels, XmlNode modelNode)
         {
             string strId = modelNode.Attributes["Id"].Value;
-            string strDescription = modelNode.Attributes["Name"].Value;
+            string name = modelNode.Attributes["Name"].Value;
             Guid modelId = (Guid)strId.ConvertTo(typeof(Guid), false);
 
-            LamaModel lamaModel = new LamaModel(strDescription, modelId);
+            LamaModel lamaModel = new LamaModel(name, modelId);
 
 
             var xmlSelectedNodes = modelNode.SelectNodes(
@@ -412,27 +412,27 @@ namespace LayerManager.Parser
                 lamaModel.Settings.CsvSettings.DecimalPlaces = (int)csvSettingsNode.InnerText.ConvertTo(typeof(int));
         }
 
-        private static void ReadExcelSettingsNode(LamaModel lamaModel, XmlNode csvSettingsNode)
+        private static void ReadExcelSettingsNode(LamaModel lamaModel, XmlNode excelSettingsNode)
         {
-            if (csvSettingsNode.Name == "Header")
-                lamaModel.Settings.ExcelSettings.Header = (bool)csvSettingsNode.InnerText.ConvertTo(typeof(bool));
-            if (csvSettingsNode.Name == "DecimalSeperator")
-                lamaModel.Settings.ExcelSettings.DecimalSeperator = csvSettingsNode.InnerText.First();
-            if (csvSettingsNode.Name == "MultipleSeperator")
-                lamaModel.Settings.ExcelSettings.MultipleSeperator = csvSettingsNode.InnerText.First();
-            if (csvSettingsNode.Name == "DecimalPlaces")
-                lamaModel.Settings.ExcelSettings.DecimalPlaces = (int)csvSettingsNode.InnerText.ConvertTo(typeof(int));
+            if (excelSettingsNode.Name == "Header")
+                lamaModel.Settings.ExcelSettings.Header = (bool)excelSettingsNode.InnerText.ConvertTo(typeof(bool));
+            if (excelSettingsNode.Name == "DecimalSeperator")
+                lamaModel.Settings.ExcelSettings.DecimalSeperator = excelSettingsNode.InnerText.First();
+            if (excelSettingsNode.Name == "MultipleSeperator")
+                lamaModel.Settings.ExcelSettings.MultipleSeperator = excelSettingsNode.InnerText.First();
+            if (excelSettingsNode.Name == "DecimalPlaces")
+                lamaModel.Settings.ExcelSettings.DecimalPlaces = (int)excelSettingsNode.InnerText.ConvertTo(typeof(int));
         }
 
         private void ReadProjectNode(LamaModel lamaModel, XmlNode projectNode)
         {
             string strId = projectNode.Attributes["Id"].Value;
-            string description = projectNode.Attributes["Name"].Value;
-            Guid guid = (Guid)strId.ConvertTo(typeof(Guid), false);
+            string name = projectNode.Attributes["Name"].Value;
+            Guid projectId = (Guid)strId.ConvertTo(typeof(Guid), false);
 
             // A missing TrainingIsActive reads as false.
             bool trainingIsActive = (bool)(projectNode.Attributes["TrainingIsActive"]?.Value).ConvertTo(typeof(bool));
-            LamaProject lamaProject = new LamaProject(description, guid, trainingIsActive);
+            LamaProject lamaProject = new LamaProject(name, projectId, trainingIsActive);
 
             var xmlSelectedNodes = projectNode.SelectNodes(
                 "//LamaProject[@Id='" + lamaProject.Id.ToString() + "']/ProjectValues/MetaDataValue");
@@ -446,12 +446,12 @@ namespace LayerManager.Parser
         private void ReadMetaDataKeysNode(MetaDataItemList metaDataItems, XmlNode metaDataKeyNode)
         {
             string id = metaDataKeyNode.Attributes["Id"].Value;
-            string description = metaDataKeyNode.Attributes["Name"].Value;
-            Guid guid = (Guid)id.ConvertTo(typeof(Guid), false);
+            string name = metaDataKeyNode.Attributes["Name"].Value;
+            Guid itemId = (Guid)id.ConvertTo(typeof(Guid), false);
 
             // Only the id and name are stored in the file; the third argument is always empty and
             // the type is always SingleLine.
-            MetaDataItem item = new MetaDataItem(guid, description, string.Empty, MetaDataTypeEnum.SingleLine);
+            MetaDataItem item = new MetaDataItem(itemId, name, string.Empty, MetaDataTypeEnum.SingleLine);
 
             metaDataItems.Add(item);
         }
@@ -460,11 +460,11 @@ namespace LayerManager.Parser
         {
             string id = metaDataValueNode.Attributes["Id"].Value;
             string value = metaDataValueNode.InnerText;
-            Guid guid = (Guid)id.ConvertTo(typeof(Guid), false);
+            Guid keyId = (Guid)id.ConvertTo(typeof(Guid), false);
 
             // Assigning through the indexer means a duplicate id keeps the last value and never
             // throws.
-            metaDataValues[guid] = value;
+            metaDataValues[keyId] = value;
         }
     }
 }

@@ -53,11 +53,11 @@ namespace LayerManager.Parser
 
             #region DocSettings Knoten
             // Uses the first match anywhere in the document.
-            XmlNode xmlNodeDocSettings = xmlDoc.SelectSingleNode("//LamaDocSettings/ParserId");
-            if (xmlNodeDocSettings == null)
+            XmlNode xmlNodeParserId = xmlDoc.SelectSingleNode("//LamaDocSettings/ParserId");
+            if (xmlNodeParserId == null)
             { return false; }
 
-            parserId = (Guid)(xmlNodeDocSettings.InnerText).ConvertTo(typeof(Guid), false);
+            parserId = (Guid)(xmlNodeParserId.InnerText).ConvertTo(typeof(Guid), false);
             return true;
             #endregion
         }
@@ -72,11 +72,11 @@ namespace LayerManager.Parser
             if (xmlDoc.DocumentElement == null) { return false; }
 
             #region DocSettings Knoten
-            XmlNode xmlNodeDocSettings = xmlDoc.SelectSingleNode("//LamaDocSettings/ProjectId");
-            if (xmlNodeDocSettings == null)
+            XmlNode xmlNodeProjectId = xmlDoc.SelectSingleNode("//LamaDocSettings/ProjectId");
+            if (xmlNodeProjectId == null)
             { return false; }
 
-            projectId = (Guid)(xmlNodeDocSettings.InnerText).ConvertTo(typeof(Guid), false);
+            projectId = (Guid)(xmlNodeProjectId.InnerText).ConvertTo(typeof(Guid), false);
             return true;
             #endregion
         }
@@ -91,11 +91,11 @@ namespace LayerManager.Parser
             if (xmlDoc.DocumentElement == null) { return false; }
 
             #region DocSettings Knoten
-            XmlNode xmlNodeDocSettings = xmlDoc.SelectSingleNode("//LamaDocSettings/ModelId");
-            if (xmlNodeDocSettings == null)
+            XmlNode xmlNodeModelId = xmlDoc.SelectSingleNode("//LamaDocSettings/ModelId");
+            if (xmlNodeModelId == null)
             { return false; }
 
-            modelId = (Guid)(xmlNodeDocSettings.InnerText).ConvertTo(typeof(Guid), false);
+            modelId = (Guid)(xmlNodeModelId.InnerText).ConvertTo(typeof(Guid), false);
             return true;
             #endregion
         }
