@@ -37,7 +37,7 @@ namespace LayerManager.Parser
             DeleteProjectData(lmData.ProjectId, xmlDoc);
 
             //get xmldoment root Lama-Element
-            XmlNode root = XmlHelpers.GetOrCreateNode(xmlDoc, "Lama");
+            XmlHelpers.GetOrCreateNode(xmlDoc, "Lama");
             
             //set file version
             XmlHelpers.SetLamaFileVersion(xmlDoc, "1.0");
@@ -91,20 +91,19 @@ namespace LayerManager.Parser
         {
             if (rhinoElementTables == null) return;
 
-            XmlNode dataRowNode = xmlDoc.CreateElement("RhinoElementTableColors");
-            projectDataNode.AppendChild(dataRowNode);
+            XmlNode colorsNode = xmlDoc.CreateElement("RhinoElementTableColors");
+            projectDataNode.AppendChild(colorsNode);
 
 
 
-            foreach (RhinoElementTable rt in rhinoElementTables)
+            foreach (RhinoElementTable rhinoTable in rhinoElementTables)
             {
-                XmlNode tbl_node = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(rt.Name));
+                XmlNode colorNode = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(rhinoTable.Name));
 
 
-                string innerColorText = DataHelpers.ConvertToString(rt.LayerColor);
-                tbl_node.InnerText = innerColorText;
+                colorNode.InnerText = DataHelpers.ConvertToString(rhinoTable.LayerColor);
 
-                dataRowNode.AppendChild(tbl_node);
+                colorsNode.AppendChild(colorNode);
             }
         }
 
@@ -114,7 +113,7 @@ namespace LayerManager.Parser
         /// per column named after the column. Values are written in column order, because reading
         /// matches children to columns by position.
         /// </summary>
-        private void WriteTableDataNode(XmlDocument xmlDoc, XmlNode tablesNode, LamaTable lmTable)
+        private void WriteTableDataNode(XmlDocument xmlDoc, XmlNode projectDataNode, LamaTable lmTable)
         {
             if (lmTable == null) return;
 
@@ -127,7 +126,7 @@ namespace LayerManager.Parser
                 idAtt.Value = lmTable.Id.ToString();
                 dataRowNode.Attributes.Append(idAtt);
 
-                tablesNode.AppendChild(dataRowNode);
+                projectDataNode.AppendChild(dataRowNode);
 
 
                 // A table with no columns still gets one empty element for each row.
@@ -136,11 +135,10 @@ namespace LayerManager.Parser
 
                 foreach (System.Data.DataColumn dataCol in lmTable.Columns)
                 {
-                    XmlNode cols = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(dataCol.ColumnName));
+                    XmlNode cellNode = xmlDoc.CreateElement(XmlConvert.EncodeLocalName(dataCol.ColumnName));
 
-                    string innerText = DataHelpers.ConvertToString(dataRow[dataCol]);
-                    cols.InnerText = innerText;
-                    dataRowNode.AppendChild(cols);
+                    cellNode.InnerText = DataHelpers.ConvertToString(dataRow[dataCol]);
+                    dataRowNode.AppendChild(cellNode);
                 }
 
             }
@@ -177,8 +175,8 @@ namespace LayerManager.Parser
         {
 
             // check if xml file may be valid
-            XmlNode projectNode = xmlDoc.SelectSingleNode("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData");
-            if (projectNode == null) 
+            XmlNode projectDataNode = xmlDoc.SelectSingleNode("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData");
+            if (projectDataNode == null) 
                 return false;
 
 
@@ -220,16 +218,16 @@ namespace LayerManager.Parser
 
 
 
-            XmlNode rowColorNode = xmlDoc.SelectSingleNode("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/RhinoElementTableColors");
-            if (rowColorNode == null) return false;
+            XmlNode colorsNode = xmlDoc.SelectSingleNode("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/RhinoElementTableColors");
+            if (colorsNode == null) return false;
 
 
 
 
-            var rowNodes = rowColorNode.ChildNodes;
-            if (rowNodes != null && rowNodes.Count > 0)
+            var colorNodes = colorsNode.ChildNodes;
+            if (colorNodes != null && colorNodes.Count > 0)
             {
-                foreach (XmlNode node in rowNodes)
+                foreach (XmlNode node in colorNodes)
                 {
                     // A colour element is matched to its table by name; names that are not a
                     // RhinoElementTable are ignored.
@@ -240,8 +238,7 @@ namespace LayerManager.Parser
 
                     if (rTable != null)
                     {
-                        string innerText = node.InnerText;
-                        rTable.LayerColor = (Color)DataHelpers.ConvertTo(innerText, typeof(Color));
+                        rTable.LayerColor = (Color)DataHelpers.ConvertTo(node.InnerText, typeof(Color));
                     }
                 }
             }
@@ -301,10 +298,10 @@ namespace LayerManager.Parser
         {
             if (xmlDoc.DocumentElement == null) return false;
 
-            var rGeo = data.LamaTables.RhinoGeometryTable();
-            var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + rGeo.Name);
+            var geometryTable = data.LamaTables.RhinoGeometryTable();
+            var rowNodes = xmlDoc.SelectNodes("//LamaProject[@Id='" + data.ProjectId.ToString() + "']/ProjectData/" + geometryTable.Name);
             if (rowNodes != null && rowNodes.Count > 0)
-                ReadLayerManagerTableDataNodes(rowNodes, rGeo);
+                ReadLayerManagerTableDataNodes(rowNodes, geometryTable);
 
             return true;
         }
@@ -316,9 +313,9 @@ namespace LayerManager.Parser
         /// </summary>
         private void ReadLayerManagerTableDataNodes(XmlNodeList rowNodes, LamaTable lmTable)
         {//Each Row
-            BoolTable bt = lmTable as BoolTable;
-            if (bt != null)
-                bt.Rows.Clear();
+            BoolTable boolTable = lmTable as BoolTable;
+            if (boolTable != null)
+                boolTable.Rows.Clear();
 
 
             foreach (XmlNode rowNode in rowNodes)
