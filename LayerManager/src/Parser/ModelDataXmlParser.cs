@@ -39,7 +39,7 @@ namespace LayerManager.Parser
             DeleteModelData(lmData.ModelId, xmlDoc);
 
             //get xmldoment root Lama-Element
-            XmlNode root = XmlHelpers.GetOrCreateNode(xmlDoc, "Lama");
+            XmlHelpers.GetOrCreateNode(xmlDoc, "Lama");
             
             //set model data version
             XmlHelpers.SetLamaFileVersion(xmlDoc, "1.0");
@@ -89,9 +89,9 @@ namespace LayerManager.Parser
 
             // Each table is written with a Typ attribute, and ReadModel only rebuilds a table
             // whose Typ matches one of the types it knows.
-            foreach (LamaTable Table in lmData.LamaTables)
+            foreach (LamaTable table in lmData.LamaTables)
             {
-                WriteTableColumnsNode(xmlDoc, tablesNode, Table);
+                WriteTableColumnsNode(xmlDoc, tablesNode, table);
             }
 
 
@@ -137,9 +137,9 @@ namespace LayerManager.Parser
             viewTypeAtt.Value = view.ViewTableType.ToString();
             viewNode.Attributes.Append(viewTypeAtt);
 
-            XmlAttribute viewFilterAtt = xmlDoc.CreateAttribute("IsActive");
-            viewFilterAtt.Value = view.IsActive.ToString();
-            viewNode.Attributes.Append(viewFilterAtt);
+            XmlAttribute viewIsActiveAtt = xmlDoc.CreateAttribute("IsActive");
+            viewIsActiveAtt.Value = view.IsActive.ToString();
+            viewNode.Attributes.Append(viewIsActiveAtt);
 
 
 
@@ -148,34 +148,34 @@ namespace LayerManager.Parser
             {
                 // ReadViewNode treats every child of a LamaView as a column view, so no other
                 // child element may be added here.
-                XmlNode columnViewsNode = xmlDoc.CreateElement("LamaColumnView");
-                viewNode.AppendChild(columnViewsNode);
+                XmlNode columnViewNode = xmlDoc.CreateElement("LamaColumnView");
+                viewNode.AppendChild(columnViewNode);
 
                 XmlAttribute idAtt = xmlDoc.CreateAttribute("Id");
                 idAtt.Value = columnView.Id.ToString();
-                columnViewsNode.Attributes.Append(idAtt);
+                columnViewNode.Attributes.Append(idAtt);
 
                 XmlAttribute columnNameAtt = xmlDoc.CreateAttribute("ColumnName");
                 columnNameAtt.Value = columnView.RelatedLamaColumnName.ToString();
-                columnViewsNode.Attributes.Append(columnNameAtt);
+                columnViewNode.Attributes.Append(columnNameAtt);
 
                 XmlAttribute reducedbyAtt = xmlDoc.CreateAttribute("ReducedBy");
                 reducedbyAtt.Value = columnView.ReducedBy.ToString();
-                columnViewsNode.Attributes.Append(reducedbyAtt);
+                columnViewNode.Attributes.Append(reducedbyAtt);
 
                 XmlAttribute numberFunctionsAtt = xmlDoc.CreateAttribute("NumberFunctions");
                 numberFunctionsAtt.Value = columnView.NumberFunction.ToString();
-                columnViewsNode.Attributes.Append(numberFunctionsAtt);
+                columnViewNode.Attributes.Append(numberFunctionsAtt);
 
                 XmlAttribute isVisibleAtt = xmlDoc.CreateAttribute("IsVisible");
                 isVisibleAtt.Value = columnView.IsVisible.ToString();
-                columnViewsNode.Attributes.Append(isVisibleAtt);
+                columnViewNode.Attributes.Append(isVisibleAtt);
 
 
                 //creating filters for first filter row
 
                 XmlNode filterRow1Node = xmlDoc.CreateElement("Filter1");
-                columnViewsNode.AppendChild(filterRow1Node);
+                columnViewNode.AppendChild(filterRow1Node);
                 // Filter1 and Filter2 are always written, even when empty, and read back into
                 // Filters1 and Filters2 of the same column view.
                 foreach (var filter in columnView.Filters1)
@@ -185,7 +185,7 @@ namespace LayerManager.Parser
                 //creating filters for second filter row
 
                 XmlNode filterRow2Node = xmlDoc.CreateElement("Filter2");
-                columnViewsNode.AppendChild(filterRow2Node);
+                columnViewNode.AppendChild(filterRow2Node);
                 foreach (var filter in columnView.Filters2)
                     WriteFilterNode(xmlDoc, filterRow2Node, filter);
             }
@@ -216,9 +216,9 @@ namespace LayerManager.Parser
             filterNode.AppendChild(operandNode);
 
 
-            XmlNode fktNode = xmlDoc.CreateElement("Function");
-            fktNode.InnerText = filter.FunctionValue.ToString(); ;
-            filterNode.AppendChild(fktNode);
+            XmlNode functionNode = xmlDoc.CreateElement("Function");
+            functionNode.InnerText = filter.FunctionValue.ToString(); ;
+            filterNode.AppendChild(functionNode);
 
 
             XmlNode valueNode = xmlDoc.CreateElement("Value");
@@ -267,11 +267,11 @@ namespace LayerManager.Parser
             //tableNode should have isActive
 
 
-            XmlAttribute active = xmlDoc.CreateAttribute("IsActive");
+            XmlAttribute isActiveAtt = xmlDoc.CreateAttribute("IsActive");
             // IsActive goes through DataHelpers.ConvertToString and is read back with
             // DataHelpers.ConvertTo as a bool.
-            active.Value = DataHelpers.ConvertToString(lmTable.IsActive);
-            tableNode.Attributes.Append(active);
+            isActiveAtt.Value = DataHelpers.ConvertToString(lmTable.IsActive);
+            tableNode.Attributes.Append(isActiveAtt);
 
             // A number table keeps whether its bounds are inclusive.
             if (lmTable is NumberTable numberTable)
@@ -309,9 +309,9 @@ namespace LayerManager.Parser
         /// adds an XmlNode representation of each extension column of the table to an XmlNode, each named "ClassColumn" or "LeafColumn" and holding the column's attributes
         /// </summary>
         /// <param name="xmlDoc">The Lama Data-file-representation</param>
-        /// <param name="tabelleNode">the XML node to which the column nodes will be appended</param>
+        /// <param name="tableNode">the XML node to which the column nodes will be appended</param>
         /// <param name="lmTable">The datatable to be serialized</param>
-        private void WriteColumnsToXML(XmlDocument xmlDoc, XmlNode tabelleNode, LamaTable lmTable)
+        private void WriteColumnsToXML(XmlDocument xmlDoc, XmlNode tableNode, LamaTable lmTable)
         {
             // Only ExtensionColumn instances are written; any other DataColumn in the table is
             // left out.
@@ -367,7 +367,7 @@ namespace LayerManager.Parser
 
 
 
-                    tabelleNode.AppendChild(columnNode);
+                    tableNode.AppendChild(columnNode);
                 }
             }
         }
@@ -527,13 +527,12 @@ namespace LayerManager.Parser
             string attr_Name = viewNode.Attributes["Name"].Value;
             string attr_Typ = viewNode.Attributes["ViewType"].Value;
             
-            string attr_Filter = viewNode.Attributes["IsActive"].Value;
+            string attr_IsActive = viewNode.Attributes["IsActive"].Value;
             
-            Guid id_guid = (Guid)DataHelpers.ConvertTo(attr_Id, typeof(Guid), false);
-            view.Id = id_guid;
+            view.Id = (Guid)DataHelpers.ConvertTo(attr_Id, typeof(Guid), false);
             view.Name = attr_Name;
             view.SetViewTableType(attr_Typ);
-            view.IsActive = (bool)DataHelpers.ConvertTo(attr_Filter, typeof(bool), false);
+            view.IsActive = (bool)DataHelpers.ConvertTo(attr_IsActive, typeof(bool), false);
 
             #endregion
 
@@ -549,17 +548,17 @@ namespace LayerManager.Parser
                 // A missing IsVisible, as in older files, reads as visible.
                 string attr2_IsVisible = columnViewNode.Attributes["IsVisible"]?.Value ?? bool.TrueString;
 
-                Guid id2_guid = (Guid)DataHelpers.ConvertTo(attr2_Id, typeof(Guid), false);
-                bool ReducedBy_bool = (bool)DataHelpers.ConvertTo(attr2_ReducedBy, typeof(bool), false);
+                Guid columnViewId = (Guid)DataHelpers.ConvertTo(attr2_Id, typeof(Guid), false);
+                bool reducedBy = (bool)DataHelpers.ConvertTo(attr2_ReducedBy, typeof(bool), false);
                 
 
-                var columnView = new LamaColumnView(id2_guid, attr2_ColumnName);
-                columnView.ReducedBy = ReducedBy_bool;
+                var columnView = new LamaColumnView(columnViewId, attr2_ColumnName);
+                columnView.ReducedBy = reducedBy;
                 columnView.SetNumberFunction(attr2_NumberFkt);
                 columnView.IsVisible = (bool)DataHelpers.ConvertTo(attr2_IsVisible, typeof(bool), false);
 
                 // add  Filters Row 1
-                var filterListRow1 = xmlDoc.SelectNodes("//LamaColumnView[@Id='" + id2_guid.ToString() + "']/Filter1/Filter");
+                var filterListRow1 = xmlDoc.SelectNodes("//LamaColumnView[@Id='" + columnViewId.ToString() + "']/Filter1/Filter");
                 if (filterListRow1 != null && filterListRow1.Count > 0)
                 {
                     foreach (XmlNode filterNode in filterListRow1)
@@ -578,7 +577,7 @@ namespace LayerManager.Parser
                 }
 
                 //add filters Row 2
-                var filterListRow2 = xmlDoc.SelectNodes("//LamaColumnView[@Id='" + id2_guid.ToString() + "']/Filter2/Filter");
+                var filterListRow2 = xmlDoc.SelectNodes("//LamaColumnView[@Id='" + columnViewId.ToString() + "']/Filter2/Filter");
                 if (filterListRow2 != null && filterListRow2.Count > 0)
                 {
                     foreach (XmlNode filterNode in filterListRow2)
@@ -608,11 +607,11 @@ namespace LayerManager.Parser
         /// </summary>
         private static void ReadFilterAttributes(XmlNode filterNode, ColumnViewFilter lamafilter)
         {
-            foreach (var attributeNode in filterNode.ChildNodes)
+            foreach (XmlNode childNode in filterNode.ChildNodes)
             {
-                if ((attributeNode as XmlNode).Name == "Operand") lamafilter.SetFilterOperand((attributeNode as XmlNode).InnerText);
-                if ((attributeNode as XmlNode).Name == "Function") lamafilter.SetFilterFunction((attributeNode as XmlNode).InnerText);
-                if ((attributeNode as XmlNode).Name == "Value") lamafilter.Value = (attributeNode as XmlNode).InnerText;
+                if (childNode.Name == "Operand") lamafilter.SetFilterOperand(childNode.InnerText);
+                if (childNode.Name == "Function") lamafilter.SetFilterFunction(childNode.InnerText);
+                if (childNode.Name == "Value") lamafilter.Value = childNode.InnerText;
             }
         }
 
@@ -668,8 +667,8 @@ namespace LayerManager.Parser
                 {
                     // Older files kept only the table Id, under Id.
                     string tableIdString = columnNode.Attributes["TableId"]?.Value ?? columnNode.Attributes["Id"].Value;
-                    Guid table_guer = (Guid)DataHelpers.ConvertTo(tableIdString, typeof(Guid), false);
-                    ClassColumn column = new ClassColumn(name, type, cat_guid, table_guer, predType, isMultiple) { Id = column_guid };
+                    Guid tableId = (Guid)DataHelpers.ConvertTo(tableIdString, typeof(Guid), false);
+                    ClassColumn column = new ClassColumn(name, type, cat_guid, tableId, predType, isMultiple) { Id = column_guid };
 
 
                     lmTable.Columns.Add(column);
