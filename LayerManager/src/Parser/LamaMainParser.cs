@@ -55,38 +55,35 @@ namespace LayerManager.Parser
         {
             if (XmlHelpers.TryLoadXmlDoc(lmDocSettings.LamaFilePath, out XmlDocument doc))
             {
-                var mLamaBase = new LamaBase();
-                baseXmlParser.ReadLamaBase(mLamaBase, doc);
+                var lamaBase = new LamaBase();
+                baseXmlParser.ReadLamaBase(lamaBase, doc);
 
-                var models = mLamaBase.Models;
-
-                foreach (var m in models)
+                foreach (var model in lamaBase.Models)
                 {
                     #region modelData
                     // Model-level data is keyed by model id alone; project data below uses the
                     // model id and project id pair.
-                    LamaData modelData = new LamaData(m.Id);
+                    LamaData modelData = new LamaData(model.Id);
 
                     modelDataParser.ReadModel(modelData, doc);
 
-                    m.ModelData = modelData;
+                    model.ModelData = modelData;
                     #endregion modelData
 
-                    var projects = m.Projects;
-                    foreach (var p in projects)
+                    foreach (var project in model.Projects)
                     {
-                        LamaData projectData = new LamaData(m.Id, p.Id);
+                        LamaData projectData = new LamaData(model.Id, project.Id);
 
                         // Project data runs through ReadModel and then ReadTables, so it carries
                         // both the model part and the table part.
                         modelDataParser.ReadModel(projectData, doc);
                         projectDataParser.ReadTables(projectData, doc);
 
-                        p.ProjectData = projectData;
+                        project.ProjectData = projectData;
                     }
                 }
 
-                return mLamaBase;
+                return lamaBase;
             }
             else { return null; }
         }
@@ -108,22 +105,20 @@ namespace LayerManager.Parser
                 return false;
             baseXmlParser.WriteLamaBase(lmBase, doc);
 
-            var models = lmBase.Models;
-
-            foreach (var lm in models)
+            foreach (var model in lmBase.Models)
             {
                 // A model without ModelData is skipped, and so are all of its projects, even those
                 // that have ProjectData.
-                if (lm.ModelData != null)
+                if (model.ModelData != null)
                 {
                     #region modelData
-                    modelDataParser.WriteModelData(lm.ModelData, doc);
+                    modelDataParser.WriteModelData(model.ModelData, doc);
 
-                    foreach (var lp in lm.Projects)
+                    foreach (var project in model.Projects)
                     {
-                        if (lp.ProjectData != null)
+                        if (project.ProjectData != null)
                         {
-                            projectDataParser.WriteProjectData(lp.ProjectData, doc);
+                            projectDataParser.WriteProjectData(project.ProjectData, doc);
                         }
                     }
                     #endregion modelData
@@ -163,9 +158,9 @@ namespace LayerManager.Parser
         {
             if (XmlHelpers.TryLoadXmlDoc(lmDocSettings.LamaFilePath, out XmlDocument doc))
             {
-                var mLamaBase = new LamaBase();
-                baseXmlParser.ReadLamaBase(mLamaBase, doc);
-                return mLamaBase;
+                var lamaBase = new LamaBase();
+                baseXmlParser.ReadLamaBase(lamaBase, doc);
+                return lamaBase;
             }
             else { return null; }
         }
