@@ -45,40 +45,40 @@ namespace LayerManager.Parser.Export
 
                 Excel.Range excelRange = worksheet.UsedRange;
 
-                int rows = excelRange.Rows.Count;
-                int cols = excelRange.Columns.Count;
+                int rowCount = excelRange.Rows.Count;
+                int columnCount = excelRange.Columns.Count;
 
-                var cols2 = new Dictionary<int, DataColumn>();
+                var sheetColumnToTableColumn = new Dictionary<int, DataColumn>();
 
                 // Row 1 is read as the header row. This maps each 1-based sheet column to the
                 // table column with the same name, and headers that match nothing are left out of
                 // the map.
-                for (int j = 1; j <= cols; j++)
+                for (int j = 1; j <= columnCount; j++)
                 {
                     // An empty header cell gives an empty name, which matches no column.
                     string header = Convert.ToString((object)excelRange.Cells[1, j].Value2);
 
                     DataColumn col = table.Columns.Cast<DataColumn>().Where(c => c.ColumnName == header).FirstOrDefault();
 
-                    if (col != null) cols2.Add(j, col);
+                    if (col != null) sheetColumnToTableColumn.Add(j, col);
                 }
 
                 // Rows are matched by layer name for layer tables and by object ID for every other
                 // table.
-                DataColumn nameColumn = (table is LayerTable lt) ? lt.GetLayerNameColumn() : table.GetObjectIDColumn();
+                DataColumn keyColumn = (table is LayerTable lt) ? lt.GetLayerNameColumn() : table.GetObjectIDColumn();
 
                 // If the sheet has no header for the key column, no row of that sheet is imported.
-                if (cols2.Values.Where(c => c.ColumnName == nameColumn.ColumnName).Count() > 0)
+                if (sheetColumnToTableColumn.Values.Where(c => c.ColumnName == keyColumn.ColumnName).Count() > 0)
                 {
-                    int headLine = cols2.Where(x => x.Value.ColumnName == nameColumn.ColumnName).FirstOrDefault().Key;
+                    int keyColumnIndex = sheetColumnToTableColumn.Where(x => x.Value.ColumnName == keyColumn.ColumnName).FirstOrDefault().Key;
 
                     // Data starts at row 2 because row 1 holds the headers.
-                    for (int i = 2; i <= rows; i++)
+                    for (int i = 2; i <= rowCount; i++)
                     {
                         // A row with an empty key cell names no row and is skipped.
-                        string objectId = Convert.ToString((object)excelRange.Cells[i, headLine].Value2);
-                        if (string.IsNullOrEmpty(objectId)) continue;
-                        DataRow row = table.GetRow(nameColumn, objectId);
+                        string key = Convert.ToString((object)excelRange.Cells[i, keyColumnIndex].Value2);
+                        if (string.IsNullOrEmpty(key)) continue;
+                        DataRow row = table.GetRow(keyColumn, key);
 
                         // A key with no matching row appends a new empty row, which is then taken
                         // as the last row. Its key cell is filled by the column loop below, since
@@ -91,19 +91,19 @@ namespace LayerManager.Parser.Export
                             row = table.Rows[table.Rows.Count - 1];
                         }
 
-                        for (int j = 1; j <= cols; j++)
+                        for (int j = 1; j <= columnCount; j++)
                         {
-                            if (!cols2.ContainsKey(j)) continue;
+                            if (!sheetColumnToTableColumn.ContainsKey(j)) continue;
 
-                            DataColumn column = cols2[j];
+                            DataColumn column = sheetColumnToTableColumn[j];
 
                             // Only string-typed columns are written, and every value is stored in
                             // its string form.
                             if (column is LamaColumn lmColumn && column.DataType == typeof(String))
                             {
-                                var cellValue = excelRange.Cells[i, j];
+                                var cell = excelRange.Cells[i, j];
 
-                                if (cellValue != null && cellValue.Value != null)
+                                if (cell != null && cell.Value != null)
                                 {
                                     String value = Convert.ToString(excelRange.Cells[i, j].Value2 );
                                     
@@ -116,23 +116,23 @@ namespace LayerManager.Parser.Export
                                         var stringList = DataHelpers.ToList<string>(value, settings.MultipleSeperator);
                                         if (lmColumn.LamaDataType == typeof(double))
                                         {
-                                            foreach (var x in stringList)
+                                            foreach (var part in stringList)
                                             {
                                                 // The configured decimal separator is turned into
                                                 // '.' before conversion. For example, "1,256" with
                                                 // ',' and 2 decimal places is stored as 1.26.
-                                                var y = x.Replace(settings.DecimalSeperator, '.');
-                                                var z = (double)DataHelpers.ConvertTo(y, typeof(double));
-                                                var rounded = Math.Round(z, settings.DecimalPlaces);
+                                                var normalizedText = part.Replace(settings.DecimalSeperator, '.');
+                                                var number = (double)DataHelpers.ConvertTo(normalizedText, typeof(double));
+                                                var rounded = Math.Round(number, settings.DecimalPlaces);
                                                 list.Add(rounded);
                                             }
                                         }
                                         else
                                         {
-                                            foreach (var x in stringList)
+                                            foreach (var part in stringList)
                                             {
-                                                var y = DataHelpers.ConvertTo(x, lmColumn.LamaDataType);
-                                                list.Add(y);
+                                                var converted = DataHelpers.ConvertTo(part, lmColumn.LamaDataType);
+                                                list.Add(converted);
                                             }
                                         }
                                         row[column] = DataHelpers.ConvertToDataTableString(DataHelpers.ConcatToString(list));
@@ -141,16 +141,16 @@ namespace LayerManager.Parser.Export
                                     {
                                         if (lmColumn.LamaDataType == typeof(double))
                                         {
-                                            var y = value.Replace(settings.DecimalSeperator, '.');
-                                            var z = (double)DataHelpers.ConvertTo(y, typeof(double));
-                                            var rounded = Math.Round(z, settings.DecimalPlaces);
+                                            var normalizedText = value.Replace(settings.DecimalSeperator, '.');
+                                            var number = (double)DataHelpers.ConvertTo(normalizedText, typeof(double));
+                                            var rounded = Math.Round(number, settings.DecimalPlaces);
                                             row[column] = DataHelpers.ConvertToDataTableString(rounded);
                                         }
                                         else
                                         {
-                                            var y = DataHelpers.ConvertTo(value, lmColumn.LamaDataType);
+                                            var converted = DataHelpers.ConvertTo(value, lmColumn.LamaDataType);
                                 
-                                            row[column] = DataHelpers.ConvertToDataTableString(y);
+                                            row[column] = DataHelpers.ConvertToDataTableString(converted);
                                         }
                                     }
                                 }
@@ -174,9 +174,9 @@ namespace LayerManager.Parser.Export
 
             if (app != null)
             {
-                object misValue = Missing.Value;
+                object missing = Missing.Value;
 
-                Excel.Workbook excelWorkbook = app.Workbooks.Add(misValue);
+                Excel.Workbook excelWorkbook = app.Workbooks.Add(missing);
 
                 foreach (var table in lmTables)
                 {
