@@ -23,7 +23,7 @@ namespace LayerManager.Base
         }
         public LamaModel GetModel(Guid modelId)
         {
-            return Models?.Cast<LamaModel>().Where(p => p.Id == modelId).FirstOrDefault();
+            return Models?.Where(p => p.Id == modelId).FirstOrDefault();
         }
         /// <summary>
         /// Searches every model and returns the first project with that id.
@@ -33,7 +33,7 @@ namespace LayerManager.Base
             if (Models == null || Models.Count == 0) return null;
             foreach (var lmModel in Models)
             {
-                var project = lmModel.Projects?.Cast<LamaProject>().Where(p => p.Id == projectId).FirstOrDefault();
+                var project = lmModel.Projects?.Where(p => p.Id == projectId).FirstOrDefault();
                 if (project != null) return project;
             }
             return null;
@@ -42,7 +42,7 @@ namespace LayerManager.Base
         {
             var lmModel = GetModel(modelId);
             if (lmModel == null || lmModel.Projects == null) return null;
-            return lmModel.Projects.Cast<LamaProject>().Where(p => p.Id == projectId).FirstOrDefault();
+            return lmModel.Projects.Where(p => p.Id == projectId).FirstOrDefault();
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace LayerManager.Base
         public void AddMetaDataItem(MetaDataItem metaDataItem)
         {
             if (metaDataItem == null) return;
-            var existingItem = MetaDataItems.Cast<MetaDataItem>().Where
+            var existingItem = MetaDataItems.Where
                 (item => item.Id == metaDataItem.Id).FirstOrDefault();
             if (existingItem != null) return;
 
@@ -65,7 +65,7 @@ namespace LayerManager.Base
         [MustRefactor]
         public void DeleteMetaDataItem(Guid itemId)
         {
-            var existingItem = MetaDataItems.Cast<MetaDataItem>().Where
+            var existingItem = MetaDataItems.Where
                 (item => item.Id == itemId).FirstOrDefault();
             if (existingItem == null) return;
 

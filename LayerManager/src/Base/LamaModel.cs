@@ -37,9 +37,9 @@ namespace LayerManager.Base
         /// <summary>
         /// Used by Copy so a full copy can keep the same id.
         /// </summary>
-        internal LamaModel(string name, Guid guid) {
+        internal LamaModel(string name, Guid id) {
             Name = name;
-            Id = guid;
+            Id = id;
             Projects = new LamaProjectList(this);
             DateOfCreation = DateTime.Now.ToString();
         }

@@ -53,7 +53,7 @@ namespace LayerManager.Base {
             item.Name = newName;
             foreach (MetaDataItem mdi in MetaDataItems) {
                 // Existing values are kept; only missing keys get an empty string.
-                if (!(item.MetaDataValues.Keys as IEnumerable<Guid>).Contains(mdi.Id))
+                if (!item.MetaDataValues.Keys.Contains(mdi.Id))
                     item.MetaDataValues.Add(mdi.Id, string.Empty);
             }
             item.LmBase = this.LmBase;
@@ -85,7 +85,7 @@ namespace LayerManager.Base {
             CheckSingleNaming(item.Name, out var newName);
             item.Name = newName;
             foreach (MetaDataItem mdi in MetaDataItems) {
-                if (!(item.MetaDataValues.Keys as IEnumerable<Guid>).Contains(mdi.Id))
+                if (!item.MetaDataValues.Keys.Contains(mdi.Id))
                     item.MetaDataValues.Add(mdi.Id, string.Empty);
             }
             item.LmBase = this.LmBase;
@@ -112,23 +112,23 @@ namespace LayerManager.Base {
             return GetEnumerator();
         }
 
-        public LamaModel GetModel(Guid guid) {
-            return ((IEnumerable<LamaModel>)this._list).Cast<LamaModel>().Where<LamaModel>(i => i.Id == guid).FirstOrDefault<LamaModel>();
+        public LamaModel GetModel(Guid modelId) {
+            return this._list.Where(i => i.Id == modelId).FirstOrDefault();
         }
 
         /// <summary>
         /// Names are kept unique by Add and Insert, so at most one match is expected.
         /// </summary>
         public LamaModel GetModel(string modelName) {
-            return ((IEnumerable<LamaModel>)this._list).Cast<LamaModel>().Where(i => i.Name == modelName).FirstOrDefault();
+            return this._list.Where(i => i.Name == modelName).FirstOrDefault();
         }
 
         // custom
         internal void Rename(LamaModel item, string newName) {
             int idx = IndexOf(item);
             if (idx >= 0 && idx < Count && _list[idx].Name != newName) {
-                CheckSingleNaming(newName, out string actuallName);
-                _list[idx].Name = actuallName;
+                CheckSingleNaming(newName, out string actualName);
+                _list[idx].Name = actualName;
             }
         }
 
@@ -139,8 +139,8 @@ namespace LayerManager.Base {
 
             bool foundIt = false;
             if (this._list is not null && _list.Count > 0) {
-                List<string> othernames = ((IEnumerable<LamaModel>)this._list).Cast<LamaModel>().Select<LamaModel, string>(i => i.Name).ToList<string>();
-                foundIt = DataHelpers.CheckSingleNaming(name, othernames, out newName);
+                List<string> existingNames = this._list.Select(i => i.Name).ToList();
+                foundIt = DataHelpers.CheckSingleNaming(name, existingNames, out newName);
             }
 
             return foundIt;
@@ -161,8 +161,8 @@ namespace LayerManager.Base {
                 return;
             // A duplicate id is ignored, but the item name is still made unique by
             // MetaDataItems.Add.
-            MetaDataItem match = ((IEnumerable<MetaDataItem>)this.MetaDataItems).Cast<MetaDataItem>()
-                                                            .Where<MetaDataItem>((Func<MetaDataItem, bool>)(item => item.Id == metaDataItem.Id)).FirstOrDefault<MetaDataItem>();
+            MetaDataItem match = this.MetaDataItems
+                                                            .Where(item => item.Id == metaDataItem.Id).FirstOrDefault();
             if (match != null)
                 return;
             this.MetaDataItems.Add(metaDataItem);
@@ -176,8 +176,8 @@ namespace LayerManager.Base {
 
         [Helpers.Attributes.MustRefactor]
         public void DeleteMetaDataItem(Guid itemId) {
-            MetaDataItem match = ((IEnumerable<MetaDataItem>)this.MetaDataItems).Cast<MetaDataItem>()
-                                                            .Where<MetaDataItem>((Func<MetaDataItem, bool>)(item => item.Id == itemId)).FirstOrDefault<MetaDataItem>();
+            MetaDataItem match = this.MetaDataItems
+                                                            .Where(item => item.Id == itemId).FirstOrDefault();
             if (match == null)
                 return;
             // Values are removed from every model so no value outlives its scheme entry.

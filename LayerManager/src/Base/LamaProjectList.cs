@@ -52,7 +52,7 @@ namespace LayerManager.Base
             CheckSingleNaming(item.Name, out var newName);
             item.Name = newName;
             foreach (MetaDataItem metaDataItem in this.MetaDataItems) {
-                if (!(item.MetaDataValues.Keys as IEnumerable<System.Guid>).Contains(metaDataItem.Id))
+                if (!item.MetaDataValues.Keys.Contains(metaDataItem.Id))
                     item.MetaDataValues.Add(metaDataItem.Id, string.Empty);
             }
             item.LmModel = this.LmModel;
@@ -79,7 +79,7 @@ namespace LayerManager.Base
             CheckSingleNaming(item.Name, out var newName);
             item.Name = newName;
             foreach (MetaDataItem metaDataItem in this.MetaDataItems) {
-                if (!(item.MetaDataValues.Keys as IEnumerable<System.Guid>).Contains(metaDataItem.Id))
+                if (!item.MetaDataValues.Keys.Contains(metaDataItem.Id))
                     item.MetaDataValues.Add(metaDataItem.Id, string.Empty);
             }
             item.LmModel = this.LmModel;
@@ -108,22 +108,22 @@ namespace LayerManager.Base
         }
 
         public LamaProject GetProject(Guid projectId) {
-            return ((IEnumerable<LamaProject>)this._list).Cast<LamaProject>().Where<LamaProject>(i => i.Id == projectId).FirstOrDefault<LamaProject>();
+            return this._list.Where(i => i.Id == projectId).FirstOrDefault();
         }
 
         /// <summary>
         /// Names are kept unique by Add and Insert, so at most one match is expected.
         /// </summary>
         public LamaProject GetProject(string projectName) {
-            return ((IEnumerable<LamaProject>)this._list).Cast<LamaProject>().Where(i => i.Name == projectName).FirstOrDefault();
+            return this._list.Where(i => i.Name == projectName).FirstOrDefault();
         }
 
         // custom
         internal void RenameProject(LamaProject project, string newName) {
             int idx = this.IndexOf(project);
             if (idx >= 0 && idx < Count && _list[idx].Name != newName) {
-                CheckSingleNaming(newName, out string actuallName);
-                _list[idx].Name = actuallName;
+                CheckSingleNaming(newName, out string actualName);
+                _list[idx].Name = actualName;
             }
         }
 
@@ -138,8 +138,8 @@ namespace LayerManager.Base
 
             bool foundIt = false;
             if (this._list is not null && _list.Count > 0) {
-                var othernames = ((IEnumerable<LamaProject>)this._list).Cast<LamaProject>().Select<LamaProject, string>(i => i.Name).ToList<string>();
-                foundIt = DataHelpers.CheckSingleNaming(name, othernames, out newName);
+                var existingNames = this._list.Select(i => i.Name).ToList();
+                foundIt = DataHelpers.CheckSingleNaming(name, existingNames, out newName);
             }
 
             return foundIt;
@@ -159,8 +159,8 @@ namespace LayerManager.Base
         public void AddMetaDataItem(MetaDataItem metaDataItem) {
             if (metaDataItem == null)
                 return;
-            MetaDataItem match = ((IEnumerable<MetaDataItem>)this.MetaDataItems).Cast<MetaDataItem>()
-                                                            .Where<MetaDataItem>((Func<MetaDataItem, bool>)(item => item.Id == metaDataItem.Id)).FirstOrDefault<MetaDataItem>();
+            MetaDataItem match = this.MetaDataItems
+                                                            .Where(item => item.Id == metaDataItem.Id).FirstOrDefault();
             if (match != null)
                 return;
             // MetaDataItems.Add may rename the item to keep names unique within this scheme.
@@ -174,8 +174,8 @@ namespace LayerManager.Base
 
         [MustRefactor]
         public void DeleteMetaDataItem(Guid itemId) {
-            MetaDataItem match = ((IEnumerable<MetaDataItem>)this.MetaDataItems).Cast<MetaDataItem>()
-                                                            .Where<MetaDataItem>((Func<MetaDataItem, bool>)(item => item.Id == itemId)).FirstOrDefault<MetaDataItem>();
+            MetaDataItem match = this.MetaDataItems
+                                                            .Where(item => item.Id == itemId).FirstOrDefault();
             if (match == null)
                 return;
             // Values are removed from every project so none stays keyed to a deleted scheme entry.

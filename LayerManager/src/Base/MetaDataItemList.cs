@@ -86,8 +86,8 @@ namespace LayerManager.Base
         /// false.
         /// </summary>
         public bool Remove(Guid id) {
-            MetaDataItem itm = this.GetItem(id);
-            return _list.Remove(itm);
+            MetaDataItem item = this.GetItem(id);
+            return _list.Remove(item);
         }
 
         public void RemoveAt(int index) {
@@ -98,18 +98,18 @@ namespace LayerManager.Base
             return GetEnumerator();
         }
 
-        public MetaDataItem GetItem(Guid guid) {
-            return ((IEnumerable<MetaDataItem>)this._list).Cast<MetaDataItem>().Where<MetaDataItem>(i => i.Id == guid).FirstOrDefault<MetaDataItem>();
+        public MetaDataItem GetItem(Guid id) {
+            return this._list.Where(i => i.Id == id).FirstOrDefault();
         }
 
         /// <summary>
-        /// With fullCopys the copies keep the original ids, so existing MetaDataValues keys still
+        /// With fullCopy the copies keep the original ids, so existing MetaDataValues keys still
         /// match; otherwise every item gets a new id and old values no longer map to it.
         /// </summary>
-        public MetaDataItemList Copy(bool fullCopys) {
+        public MetaDataItemList Copy(bool fullCopy) {
             var copy = new MetaDataItemList();
             foreach (var metaDataItem in this) {
-                var mdi = fullCopys ? new MetaDataItem(metaDataItem.Id, metaDataItem.Name, metaDataItem.MetaData, metaDataItem.MetaDataType) : new MetaDataItem(metaDataItem.Name, metaDataItem.MetaData, metaDataItem.MetaDataType);
+                var mdi = fullCopy ? new MetaDataItem(metaDataItem.Id, metaDataItem.Name, metaDataItem.MetaData, metaDataItem.MetaDataType) : new MetaDataItem(metaDataItem.Name, metaDataItem.MetaData, metaDataItem.MetaDataType);
                 // Add runs the unique-name check, but the source names are already distinct within
                 // this list, so names normally come through unchanged.
                 copy.Add(mdi);
@@ -124,8 +124,8 @@ namespace LayerManager.Base
         internal void Rename(MetaDataItem item, string newName) {
             int idx = IndexOf(item);
             if (idx >= 0 && idx < Count) {
-                CheckSingleNaming(newName, out string actuallName);
-                _list[idx].Name = actuallName;
+                CheckSingleNaming(newName, out string actualName);
+                _list[idx].Name = actualName;
             }
         }
 
@@ -139,8 +139,8 @@ namespace LayerManager.Base
 
             bool foundIt = false;
             if (this._list is not null && _list.Count > 0) {
-                List<string> othernames = [.. ((IEnumerable<MetaDataItem>)this._list).Cast<MetaDataItem>().Select<MetaDataItem, string>(i => i.Name)];
-                foundIt = DataHelpers.CheckSingleNaming(name, othernames, out newName);
+                List<string> existingNames = [.. this._list.Select(i => i.Name)];
+                foundIt = DataHelpers.CheckSingleNaming(name, existingNames, out newName);
             }
 
             return foundIt;
