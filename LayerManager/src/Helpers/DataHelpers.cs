@@ -10,7 +10,7 @@ namespace LayerManager.Helpers
 {
     public static class DataHelpers // extension methods
     {   
-        private const char sep = ';';
+        private const char ListSeparator = ';';
         #region NaN/Format Checks
         /// <summary>
         /// Returns true for both the yes and no words, so it reports whether the text is a
@@ -79,8 +79,6 @@ namespace LayerManager.Helpers
         }
         internal static object ConvertTo(this string value, Type type)
         {
-            object obj = null;
-
             // Blank text yields the type default, so nullable targets get null here, not a parse
             // attempt.
             if (string.IsNullOrWhiteSpace(value))
@@ -118,18 +116,18 @@ namespace LayerManager.Helpers
                 return value.ToNullableDouble();
 
             // Unsupported types always end here and return null.
-            return obj ?? null;
+            return null;
         }
         /// <summary>
         /// Lets callers choose DBNull.Value instead of null when storing a failed conversion into a
         /// DataRow.
         /// </summary>
-        internal static object ConvertTo(this string value, Type t, bool DBnull)
+        internal static object ConvertTo(this string value, Type type, bool useDBNull)
         {
-            object obj = ConvertTo(value, t);
+            object obj = ConvertTo(value, type);
 
             if (obj == null)
-                return DBnull ? DBNull.Value : null;
+                return useDBNull ? DBNull.Value : null;
             else return obj;
 
         }
@@ -277,8 +275,7 @@ namespace LayerManager.Helpers
 
             if (value is bool)
             {
-                bool aBool = (bool)value;
-                return aBool ? "True" : "False";
+                return (bool)value ? "True" : "False";
             }
 
             return value.ToString();
@@ -298,7 +295,7 @@ namespace LayerManager.Helpers
         }
         internal static void AddToStringList(ref string strings, string newString)
         {
-            AddToStringList(ref strings, newString, sep);
+            AddToStringList(ref strings, newString, ListSeparator);
         }
         internal static void RemoveFromStringList(ref string strings, string oldString)
         {
@@ -336,16 +333,16 @@ namespace LayerManager.Helpers
             {
                 // Null and blank entries are skipped, so empty items vanish when a list is
                 // rebuilt, e.g. "a;;b" becomes "a;b".
-                string sObj = Convert.ToString(obj, CultureInfo.InvariantCulture);
-                if (!string.IsNullOrWhiteSpace(sObj))
-                    AddToStringList(ref result, sObj, seperator);
+                string text = Convert.ToString(obj, CultureInfo.InvariantCulture);
+                if (!string.IsNullOrWhiteSpace(text))
+                    AddToStringList(ref result, text, seperator);
             }
 
             return result;
         }
         internal static string ConcatToString(this System.Collections.IEnumerable objectList)
         {
-            return ConcatToString(objectList, sep);
+            return ConcatToString(objectList, ListSeparator);
         }
         /// <summary>
         /// Returns null for blank input but an empty list when nothing converts. Blank items in a
@@ -366,29 +363,29 @@ namespace LayerManager.Helpers
                 {
                     foreach (string s in strings)
                     {
-                        T convert = (T)s.ConvertTo(typeof(T));
-                        if (convert != null)
-                            list.Add(convert);
+                        T item = (T)s.ConvertTo(typeof(T));
+                        if (item != null)
+                            list.Add(item);
                     }
                 }
             }
             // when not, try to parse the string into T directly
             else
             {
-                T convert = (T)str.ConvertTo(typeof(T));
-                if (convert != null)
-                    list.Add(convert);
+                T item = (T)str.ConvertTo(typeof(T));
+                if (item != null)
+                    list.Add(item);
             }
 
             return list;
         }
         internal static List<T> ToList<T>(this string str)
         {
-            return ToList<T>(str, sep);
+            return ToList<T>(str, ListSeparator);
         }
         internal static bool IsStringList(this string str)
         {
-            return !string.IsNullOrWhiteSpace(str) && str.Contains(sep);
+            return !string.IsNullOrWhiteSpace(str) && str.Contains(ListSeparator);
         }
         /// <summary>
         /// Color lives in System.Drawing, which Type.GetType cannot resolve from a plain name, so
@@ -408,12 +405,12 @@ namespace LayerManager.Helpers
         /// e.g. "Layer" with "Layer" and "Layer1" taken gives "Layer2"; the recursion then also
         /// checks "Layer21" and so on for each candidate.
         /// </summary>
-        internal static bool CheckSingleNaming(this string name, List<string> strings, out string newName)
+        internal static bool CheckSingleNaming(this string name, List<string> existingNames, out string newName)
         {
             newName = name;
 
             bool namingConflict = false;
-            foreach (string s in strings)
+            foreach (string s in existingNames)
                 if (s != null && s == name)
                 {
                     namingConflict = true;
@@ -424,14 +421,14 @@ namespace LayerManager.Helpers
             if (namingConflict)
             {
                 int i = 0;
-                bool result;
+                bool candidateTaken;
                 do
                 {
                     i++;
-                    string n = name + i.ToString();
-                    result = CheckSingleNaming(n, strings, out newName);
+                    string candidateName = name + i.ToString();
+                    candidateTaken = CheckSingleNaming(candidateName, existingNames, out newName);
                 }
-                while (result);
+                while (candidateTaken);
             }
             return namingConflict;
         }
@@ -458,22 +455,21 @@ namespace LayerManager.Helpers
                     ExtensionColumn extColumn = column as ExtensionColumn;
                     if (extColumn != null && extColumn.IsMultiple)
                     {
-                        List<string> listsTrans = fields[i].ToList<string>() ?? new List<string>();
+                        List<string> items = fields[i].ToList<string>() ?? new List<string>();
                         if (column.LamaDataType == typeof(double))
                         {
-                            for (int j = 0; j < listsTrans.Count; j++)
+                            for (int j = 0; j < items.Count; j++)
                             {
                                 // Items are parsed and written back with invariant culture, so
                                 // the '.' is replaced by the chosen separator on any machine.
                                 // Items that are no number, such as "multiple", stay as they are.
-                                if (!listsTrans[j].IsDoubleNumber()) continue;
-                                double val = (double)listsTrans[j].ConvertTo(typeof(double));
+                                if (!items[j].IsDoubleNumber()) continue;
+                                double val = (double)items[j].ConvertTo(typeof(double));
                                 string roundedString = Math.Round(val, decimalPlaces).ToString(CultureInfo.InvariantCulture);
-                                string replacedSep = roundedString.Replace('.', decimalSeperator);
-                                listsTrans[j] = replacedSep;
+                                items[j] = roundedString.Replace('.', decimalSeperator);
                             }
                         }
-                        fields[i] = listsTrans.ConcatToString(multipleSeperator);
+                        fields[i] = items.ConcatToString(multipleSeperator);
                     }
                     else
                     {
@@ -482,8 +478,7 @@ namespace LayerManager.Helpers
                             // A blank cell or text such as "varies" is written as it is, not as 0.
                             double val = (double)fields[i].ConvertTo(typeof(double));
                             string roundedString = Math.Round(val, decimalPlaces).ToString(CultureInfo.InvariantCulture);
-                            string replacedSep = roundedString.Replace('.', decimalSeperator);
-                            fields[i] = replacedSep;
+                            fields[i] = roundedString.Replace('.', decimalSeperator);
                         }
                     }
                 }
