@@ -54,10 +54,10 @@ namespace LayerManager.Helpers {
             var layer = RhinoHelpers.FindLayerByLamaId(this.LayerLamaId);
             if (layer == null) return;
 
-            foreach (Guid rhObject in this.RhinoObjectIds) {
-                var provRhObj = Rhino.RhinoDoc.ActiveDoc.Objects.Find(rhObject);
-                if (provRhObj == null) continue;
-                provRhObj.SetLayer(layer);
+            foreach (Guid rhObjectId in this.RhinoObjectIds) {
+                var rhObj = Rhino.RhinoDoc.ActiveDoc.Objects.Find(rhObjectId);
+                if (rhObj == null) continue;
+                rhObj.SetLayer(layer);
             }
         }
     }

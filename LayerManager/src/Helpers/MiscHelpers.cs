@@ -30,9 +30,9 @@ namespace LayerManager.Helpers
         /// </summary>
         internal static Color ChangeColorBrightness(Color color, float correctionFactor)
         {
-            float red = (float)color.R;
-            float green = (float)color.G;
-            float blue = (float)color.B;
+            float red = color.R;
+            float green = color.G;
+            float blue = color.B;
 
             if (correctionFactor < 0)
             {
@@ -75,15 +75,15 @@ namespace LayerManager.Helpers
             if (string.IsNullOrWhiteSpace(filePath))
                 return false;
 
-            int lastPathIndex = filePath.LastIndexOf("\\");
-            int lastIndex = filePath.LastIndexOf(".");
+            int lastBackslashIndex = filePath.LastIndexOf("\\");
+            int lastDotIndex = filePath.LastIndexOf(".");
 
             // Needs a backslash and a dot after it, e.g. "C:\\a\\plan.lama" gives "plan"; a dot
             // only in a folder name fails.
-            if (lastPathIndex >= 0 && lastIndex > lastPathIndex)
+            if (lastBackslashIndex >= 0 && lastDotIndex > lastBackslashIndex)
             {
-                int length = lastIndex - lastPathIndex - 1;
-                fileName = filePath.Substring(lastPathIndex + 1, length);
+                int length = lastDotIndex - lastBackslashIndex - 1;
+                fileName = filePath.Substring(lastBackslashIndex + 1, length);
                 return true;
             }
 

@@ -29,7 +29,7 @@ namespace LayerManager.Helpers {
         /// Returns all selected Rhino ObjRefs.
         /// </summary>
         internal static ObjRef[] GetSelectedObjRefs() {
-            return Rhino.RhinoDoc.ActiveDoc.Objects.GetSelectedObjects(false, false).Cast<RhinoObject>()
+            return Rhino.RhinoDoc.ActiveDoc.Objects.GetSelectedObjects(false, false)
                 .Select(i => new ObjRef(i)).ToArray();
         }
 
@@ -196,8 +196,7 @@ namespace LayerManager.Helpers {
         /// </summary>
         private static void SetUserString(this RhinoObject rhobj, string attributeName, object value) {
             if (value != null) {
-                var str = DataHelpers.ConvertToString(value);
-                rhobj.Attributes.SetUserString(attributeName, str);
+                rhobj.Attributes.SetUserString(attributeName, DataHelpers.ConvertToString(value));
             }
         }
 
@@ -238,19 +237,19 @@ namespace LayerManager.Helpers {
         /// checked yet.
         /// </summary>
         internal static void RemoveUserStringValue(this RhinoObject rhobj, string key, object value) {
-            var visIds = rhobj.TryGetUserStringList<string>(key);
-            if (visIds == null) return;
+            var values = rhobj.TryGetUserStringList<string>(key);
+            if (values == null) return;
 
-            for (int i = visIds.Count - 1; i >= 0; i--) {
-                if (visIds[i].ToString() == value.ToString())
-                    visIds.RemoveAt(i);
+            for (int i = values.Count - 1; i >= 0; i--) {
+                if (values[i].ToString() == value.ToString())
+                    values.RemoveAt(i);
             }
             // The remaining values are stored again joined; an empty list writes an empty string,
             // which later reads back as null.
-            rhobj.SetUserString(key, visIds?.ConcatToString() ?? "");
+            rhobj.SetUserString(key, values?.ConcatToString() ?? "");
         }
 
-        internal static void SetLamaId(this Layer layer, Guid guid) => layer.SetUserString("Id", guid.ToString());
+        internal static void SetLamaId(this Layer layer, Guid lamaId) => layer.SetUserString("Id", lamaId.ToString());
         internal static void ClearLamaId(this Layer layer) => layer.SetUserString("Id", Guid.Empty.ToString());
 
         internal static Guid GetLamaId(this Layer layer) {
@@ -335,13 +334,13 @@ namespace LayerManager.Helpers {
             var objRefsFiltered = new List<ObjRef>();
 
             foreach (var objRef in objRefs) {
-                var visibleObjIds = objRef.Object().TryGetUserStringList<string>(key);
+                var values = objRef.Object().TryGetUserStringList<string>(key);
                 // Objects without the key, or with an empty list, are skipped.
-                if (visibleObjIds == null || visibleObjIds.Count < 1) continue;
+                if (values == null || values.Count < 1) continue;
 
                 // An object is added once for each matching entry, so repeated values in its list
                 // produce duplicates in the result.
-                foreach (var id in visibleObjIds)
+                foreach (var id in values)
                     if (value == id) objRefsFiltered.Add(objRef);
             }
 
@@ -354,14 +353,14 @@ namespace LayerManager.Helpers {
         internal static List<ObjRef> FilterObjectsByElement(this ObjRef[] objRefs, Guid elementId) {
             if (objRefs == null) return null;
 
-            var provObjectIds = new List<ObjRef>();
+            var objRefsFiltered = new List<ObjRef>();
             foreach (var objRef in objRefs) {
-                var guid = objRef.Object().GetElementId();
+                var objectElementId = objRef.Object().GetElementId();
                 // With Guid.Empty this matches every object that has no element set.
-                if (guid == elementId)
-                    provObjectIds.Add(objRef);
+                if (objectElementId == elementId)
+                    objRefsFiltered.Add(objRef);
             }
-            return provObjectIds;
+            return objRefsFiltered;
         }
     }
 }

@@ -6,10 +6,10 @@ using System.Drawing;
 
 namespace LayerManager.Helpers {
     internal static class TestHelpers {
-        internal static LamaData CreateDefaultLamaData(LamaDocSettings lmDoc) {
+        internal static LamaData CreateDefaultLamaData(LamaDocSettings docSettings) {
             // The model id comes from the singleton's settings, while the project id comes from
             // the settings passed in.
-            var lmData = new LamaData(LamaDoc.Instance.Settings.ActiveModelId, lmDoc.ActiveProjectId);
+            var lmData = new LamaData(LamaDoc.Instance.Settings.ActiveModelId, docSettings.ActiveProjectId);
 
             //create test objects
             var category = new LamaCategory("Allgemein");
@@ -122,20 +122,20 @@ namespace LayerManager.Helpers {
             lmBase.Models.AddMetaDataItem(modelMd);
             // AddDefault returns a key that is then used to fetch the model object to change its
             // name and metadata.
-            var model = lmBase.Models.AddDefault();
-            var lamaModel = lmBase.Models.GetModel(model);
+            var modelId = lmBase.Models.AddDefault();
+            var lamaModel = lmBase.Models.GetModel(modelId);
             lamaModel.Name = "Stadtplanung";
             lamaModel.MetaDataValues[modelMd.Id] = "MetaDataStadt";
 
             var projectsMD = new MetaDataItem("ProjectsMetaData", string.Empty, MetaDataTypeEnum.SingleLine);
             lamaModel.Projects.AddMetaDataItem(projectsMD);
-            var project_BLN = lamaModel.Projects.AddDefault();
-            var lamaProject_BLN = lamaModel.Projects.GetProject(project_BLN);
+            var berlinProjectId = lamaModel.Projects.AddDefault();
+            var lamaProject_BLN = lamaModel.Projects.GetProject(berlinProjectId);
             lamaProject_BLN.Name = "Berlin";
             lamaProject_BLN.MetaDataValues[projectsMD.Id] = "MetaDataBerlin";
 
-            var project_HAB = lamaModel.Projects.AddDefault();
-            var lamaProject_HAB = lamaModel.Projects.GetProject(project_HAB);
+            var hamburgProjectId = lamaModel.Projects.AddDefault();
+            var lamaProject_HAB = lamaModel.Projects.GetProject(hamburgProjectId);
             lamaProject_HAB.Name = "Hamburg";
             lamaProject_HAB.MetaDataValues[projectsMD.Id] = "MetaDataHamburg";
 
@@ -145,9 +145,9 @@ namespace LayerManager.Helpers {
         internal static LamaDocSettings CreateDefaultLamaDocSettings() {
             // This changes the singleton's settings object directly, so the new path applies to
             // the whole document.
-            var lmdoc = LamaDoc.Instance.Settings;
-            lmdoc.LamaFilePath = @"C:\Users\jdoe\OneDrive\Desktop\Lama.xml";
-            return lmdoc;
+            var docSettings = LamaDoc.Instance.Settings;
+            docSettings.LamaFilePath = @"C:\Users\jdoe\OneDrive\Desktop\Lama.xml";
+            return docSettings;
         }
     }
 }
