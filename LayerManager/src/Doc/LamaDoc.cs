@@ -7,7 +7,7 @@ namespace LayerManager.Doc {
     public class LamaDoc {
         private LamaDocSettings _lmDocSettings = new LamaDocSettings();
         private LamaData _activeLamaData;
-        private static LamaDoc _lamaDoc = new LamaDoc();
+        private static LamaDoc _instance = new LamaDoc();
 
         public LamaData ActiveLamaData {
             get => _activeLamaData;
@@ -82,8 +82,8 @@ namespace LayerManager.Doc {
         /// Get an instance of the LamaDoc.
         /// </summary>
         public static LamaDoc Instance {
-            get => _lamaDoc;
-            internal set => _lamaDoc = value;
+            get => _instance;
+            internal set => _instance = value;
         }
 
         /// <summary>

@@ -41,8 +41,8 @@ namespace LayerManager.Doc
         if (!dict.ContainsKey("ActiveModelId")) return Guid.Empty;
         // Guids are stored as strings; the getter parses them back, and a missing key reads as
         // Guid.Empty.
-        string _string = (string)dict["ActiveModelId"];
-        return (Guid)DataHelpers.ConvertTo(_string, typeof(Guid));
+        string idText = (string)dict["ActiveModelId"];
+        return (Guid)DataHelpers.ConvertTo(idText, typeof(Guid));
       }
       set
       {
@@ -55,8 +55,8 @@ namespace LayerManager.Doc
       get
       {
         if (!dict.ContainsKey("ActiveProjectId")) return Guid.Empty;
-        string _string = (string)dict["ActiveProjectId"];
-        return (Guid)DataHelpers.ConvertTo(_string, typeof(Guid));
+        string idText = (string)dict["ActiveProjectId"];
+        return (Guid)DataHelpers.ConvertTo(idText, typeof(Guid));
       }
       set
       {
@@ -97,13 +97,13 @@ namespace LayerManager.Doc
 
     internal LamaDocSettings Copy()
     {
-      LamaDocSettings _copy = new LamaDocSettings();
+      LamaDocSettings copy = new LamaDocSettings();
 
-      _copy.LamaFilePath = LamaFilePath;
-      _copy.ActiveModelId = ActiveModelId;
-      _copy.ActiveProjectId = ActiveProjectId;
+      copy.LamaFilePath = LamaFilePath;
+      copy.ActiveModelId = ActiveModelId;
+      copy.ActiveProjectId = ActiveProjectId;
 
-      return _copy;
+      return copy;
     }
 
     // READ & WRITE

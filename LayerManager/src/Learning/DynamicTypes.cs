@@ -19,8 +19,8 @@ namespace LayerManager.Learning
         internal static IEnumerable<object> CreateDynamicList(Type type)
         {
             // Create list dynamically
-            var oType = typeof(List<>);
-            var constructedType = oType.MakeGenericType(type);
+            var openListType = typeof(List<>);
+            var constructedType = openListType.MakeGenericType(type);
             // The cast works because List<T> of a reference type is covariant to
             // IEnumerable<object>; a value type argument makes it fail.
             return (IEnumerable<object>)Activator.CreateInstance(constructedType);

@@ -20,7 +20,7 @@ namespace LayerManager.Learning
         internal void GetLearningObjects()
         {
         }
-        internal void Train(LamaBase lamaFile, string labelName, PredictionType predictionType)
+        internal void Train(LamaBase lamaBase, string labelName, PredictionType predictionType)
         {
         }
         private DataTable GetTrainingTable(LamaBase lmBase)
@@ -58,7 +58,7 @@ namespace LayerManager.Learning
             }
         }
         
-        internal string Predict(Guid rootRowId, LamaBase lamaFile)
+        internal string Predict(Guid rootRowId, LamaBase lamaBase)
         {
             return null;
         }
