@@ -49,7 +49,7 @@ namespace LayerManagerUI
         {
             CreateLamaPanel();
             RhinoDoc.BeginSaveDocument += RhinoDoc_BeginSaveDocument;
-            RhinoDoc.AddRhinoObject += RhinoDoc_CreateRhinoObject;
+            RhinoDoc.AddRhinoObject += RhinoDoc_AddRhinoObject;
             RhinoDoc.DeleteRhinoObject += RhinoDoc_DeleteRhinoObject;
             RhinoDoc.UndeleteRhinoObject += RhinoDoc_UnDeleteRhinoObject;
             LamaDoc.Instance.OnStartedEvent += LamaPanel_Start;
@@ -126,7 +126,7 @@ namespace LayerManagerUI
             }
         }
 
-        private void RhinoDoc_CreateRhinoObject(object sender, RhinoObjectEventArgs e)
+        private void RhinoDoc_AddRhinoObject(object sender, RhinoObjectEventArgs e)
         {
             if (LamaDoc.Instance.ActiveLamaData == null || LamaDoc.Instance.ActiveLamaData.LamaTables == null ||
                 LamaDoc.Instance.ActiveLamaData.LamaTables.Count == 0)
@@ -158,7 +158,7 @@ namespace LayerManagerUI
             if (objToDelete == null) return;
             //wait until the object is routinely removed form the ActiveDoc 
             //before removing the id from the Lama value from the dictionary
-            Wait(10, objToDelete);
+            RemoveRelationValueAfterDelay(10, objToDelete);
         }
 
         private void RhinoDoc_UnDeleteRhinoObject(object sender, RhinoObjectEventArgs e)
@@ -169,7 +169,7 @@ namespace LayerManagerUI
         /// Deferred so the deletion can settle first; async void means exceptions here are not
         /// observed by the caller, and the objects are captured before the delay.
         /// </summary>
-        private async void Wait(int milliSeconds, RhinoObject objToDelete)
+        private async void RemoveRelationValueAfterDelay(int milliSeconds, RhinoObject objToDelete)
         {
             var objId = objToDelete.Id;
             await Task.Delay(TimeSpan.FromMilliseconds(milliSeconds));
@@ -204,7 +204,7 @@ namespace LayerManagerUI
             archive.Read3dmChunkVersion(out major, out minor);
             // Only chunks whose major and minor match exactly are read; any other version leaves
             // the settings unchanged.
-            if (1 == major && MINOR == minor)
+            if (MAJOR == major && MINOR == minor)
             {
                 //if file import do not initialise and set LamaDocSettings
                 if (options.ImportMode || options.ImportReferenceMode) return;
@@ -222,7 +222,7 @@ namespace LayerManagerUI
 
         internal void CreateLamaPanel()
         {
-            var bopts = new DockBarCreateOptions
+            var dockBarOptions = new DockBarCreateOptions
             {
                 DockLocation = DockBarDockLocation.Right,
                 Visible = false,
@@ -230,7 +230,7 @@ namespace LayerManagerUI
                 FloatPoint = new System.Drawing.Point(100, 100)
             };
             _lamaPanel = new LamaDockBar();
-            _lamaPanel.Create(bopts);
+            _lamaPanel.Create(dockBarOptions);
         }
 
         private void ShowLamaPanel()

@@ -15,7 +15,7 @@ namespace LayerManager.Tests
     {
         /// <summary>
         /// Makes the element's layer current and draws a point there; the new object is tagged as
-        /// LayerManagerUIPlugin.RhinoDoc_CreateRhinoObject tags it.
+        /// LayerManagerUIPlugin.RhinoDoc_AddRhinoObject tags it.
         /// </summary>
         internal static RhinoObject Object(RhinoDoc doc, LamaTable element)
         {
@@ -75,7 +75,7 @@ namespace LayerManager.Tests
             var walls = (RhinoElementTable)data.LamaTables.GetTable("Wall");
             walls.RemoveRow(doorObj); // not a wall: the walls stay
             Assert.Equal(2, walls.Rows.Count);
-            // LayerManagerUIPlugin.Wait, once the deletion has settled
+            // LayerManagerUIPlugin.RemoveRelationValueAfterDelay, once the deletion has settled
             data.LamaTables.RemoveRelationValue(doorObj.GetElementId(), doorObj.Id);
             // removing or replacing the link again leaves the emptied cell as it is
             var wallTable = (RhinoElementTable)data.LamaTables.GetTable("Wall");
