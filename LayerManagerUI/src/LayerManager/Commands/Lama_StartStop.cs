@@ -15,9 +15,6 @@ namespace LayerManager.Commands
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {
 
-            // The local is never read; the typeof only references LamaPanel.
-            Type lp = typeof(LamaPanel);
-
             if (LamaDoc.Instance.IsRunning)
             {
                 LamaDoc.Instance.Stop();
