@@ -25,7 +25,7 @@ namespace LayerManagerUI.Views.SecondWindows
 {
   public partial class SetFilter
   {
-    private readonly string AttributeName;
+    private readonly string ColumnName;
     public ColumnViewFilterList FilterItems;
     /// <summary>
     /// Entries match the strings OperandConverter produces and accepts, so the combo selection
@@ -40,11 +40,11 @@ namespace LayerManagerUI.Views.SecondWindows
     private readonly string[] stringFunctions = { nameof(FilterFunction.Equal), nameof(FilterFunction.NotEqual), nameof(FilterFunction.Contains), nameof(FilterFunction.ContainsNot) };
     private Type dataType;
 
-    public SetFilter(ColumnViewFilterList filters, string attributeName, Type attributeDataType)
+    public SetFilter(ColumnViewFilterList filters, string columnName, Type columnDataType)
     {
-      dataType = attributeDataType;
+      dataType = columnDataType;
       FilterItems = filters;
-      AttributeName = attributeName;
+      ColumnName = columnName;
       InitializeComponent();
       Init();
     }
@@ -126,23 +126,23 @@ namespace LayerManagerUI.Views.SecondWindows
         Binding bindingOperand = new Binding("OperandValue");
         bindingOperand.Source = item;
         bindingOperand.Converter = new OperandConverter();
-        operandComboBox.SetBinding(Selector.SelectedValueProperty, (BindingBase)bindingOperand);
+        operandComboBox.SetBinding(Selector.SelectedValueProperty, bindingOperand);
         mainPanel.Children.Add(operandComboBox);
       }
 
       // Combo (Function)      
-      ComboBox dataTypeComboBox = new ComboBox();
+      ComboBox functionComboBox = new ComboBox();
       // Only int and double columns get comparison operators; every other type is compared as
       // text.
-      dataTypeComboBox.ItemsSource = this.dataType == typeof(int) || this.dataType == typeof(double) ? numberFunctions : stringFunctions;
-      dataTypeComboBox.Style = Resources["StandardComboBox"] as Style;
-      dataTypeComboBox.Width = 100;
-      dataTypeComboBox.Margin = new Thickness(5, 0, 0, 0);
+      functionComboBox.ItemsSource = this.dataType == typeof(int) || this.dataType == typeof(double) ? numberFunctions : stringFunctions;
+      functionComboBox.Style = Resources["StandardComboBox"] as Style;
+      functionComboBox.Width = 100;
+      functionComboBox.Margin = new Thickness(5, 0, 0, 0);
       var bindingFunction = new Binding("FunctionValue");
       bindingFunction.Source = item;
       bindingFunction.Converter = this.dataType == typeof(int) || this.dataType == typeof(double) ? new FunctionNumberConverter() as IValueConverter : new FunctionStringConverter() as IValueConverter;
-      dataTypeComboBox.SetBinding(Selector.SelectedValueProperty, (BindingBase)bindingFunction);
-      mainPanel.Children.Add(dataTypeComboBox);
+      functionComboBox.SetBinding(Selector.SelectedValueProperty, bindingFunction);
+      mainPanel.Children.Add(functionComboBox);
 
       // Button DELETE
       Button deleteButton = new Button();
@@ -201,21 +201,21 @@ namespace LayerManagerUI.Views.SecondWindows
     /// </summary>
     private DockPanel CreateItemPlaceholder(int index)
     {
-      DockPanel placeHolderRectangle = new DockPanel();
-      placeHolderRectangle.Name = NameParser.WriteName("PlaceHolderItem", index);
-      placeHolderRectangle.Style = Resources["PlaceHolderItem"] as Style;
-      placeHolderRectangle.Height = 4;
-      placeHolderRectangle.Background = Brushes.Transparent;
+      DockPanel placeholder = new DockPanel();
+      placeholder.Name = NameParser.WriteName("PlaceHolderItem", index);
+      placeholder.Style = Resources["PlaceHolderItem"] as Style;
+      placeholder.Height = 4;
+      placeholder.Background = Brushes.Transparent;
 
-      return placeHolderRectangle;
+      return placeholder;
     }
 
     private void ButtonAddItem_Click(object sender, RoutedEventArgs e)
     {
-      Button b = sender as Button;
-      if (b != null)
+      Button button = sender as Button;
+      if (button != null)
       {
-        ColumnViewFilter columnViewFilter = new ColumnViewFilter(AttributeName);
+        ColumnViewFilter columnViewFilter = new ColumnViewFilter(ColumnName);
         FilterItems.Add(columnViewFilter);
         // Rebuild so the new row gets controls and indices.
         Init();
@@ -224,12 +224,12 @@ namespace LayerManagerUI.Views.SecondWindows
 
     private void BtnDeleteItem_Click(object sender, RoutedEventArgs e)
     {
-      Button b = sender as Button;
-      if (b != null)
+      Button button = sender as Button;
+      if (button != null)
       {
         // Removing shifts later items down, so Init must rebuild before any other index-based
         // handler runs.
-        int index = b.Name.GetIndex();
+        int index = button.Name.GetIndex();
         FilterItems.RemoveAt(index);
         Init();
       }
@@ -240,15 +240,15 @@ namespace LayerManagerUI.Views.SecondWindows
     // TabItem
     private void TabItem_PreviewMouseMove(object sender, MouseEventArgs e)
     {
-      Rectangle r = e.Source as Rectangle;
+      Rectangle dragHandle = e.Source as Rectangle;
 
-      if (r != null)
+      if (dragHandle != null)
       {
         if (Mouse.PrimaryDevice.LeftButton == MouseButtonState.Pressed)
         {
-          DataObject d = new DataObject();
-          d.SetData("NameSource", r.Name);
-          DragDrop.DoDragDrop(r, d, DragDropEffects.All);
+          DataObject dragData = new DataObject();
+          dragData.SetData("NameSource", dragHandle.Name);
+          DragDrop.DoDragDrop(dragHandle, dragData, DragDropEffects.All);
         }
       }
     }
@@ -260,17 +260,13 @@ namespace LayerManagerUI.Views.SecondWindows
     private void PlaceHolderRectangle_DragEnter(object sender, DragEventArgs e)
     {
       DockPanel dockPanel = e.Source as DockPanel;
-      string sourceTabItemName = e.Data.GetData("NameSource") as string;
-      if (dockPanel != null && sourceTabItemName != null)
+      string sourceName = e.Data.GetData("NameSource") as string;
+      if (dockPanel != null && sourceName != null)
       {
         // destination
-        string destinationTabItemName = dockPanel.Name;
-        int sourceIndex = sourceTabItemName.GetIndex();
-        int destinationIndex = destinationTabItemName.GetIndex();
-
-        // Attributes
-        NameParserExt.TypeEnum typeSource = NameParserExt.GetType(sourceTabItemName);
-        NameParserExt.TypeEnum typeDestination = NameParserExt.GetType(destinationTabItemName);
+        string destinationName = dockPanel.Name;
+        int sourceIndex = sourceName.GetIndex();
+        int destinationIndex = destinationName.GetIndex();
 
         // Rectangle visibility adjustment
         int height = 24;
@@ -291,15 +287,15 @@ namespace LayerManagerUI.Views.SecondWindows
     private void PlaceHolderRectangle_DropItem(object sender, DragEventArgs e)
     {
       DockPanel dockPanel = e.Source as DockPanel;
-      string sourceTabItemName = e.Data.GetData("NameSource") as string;
-      if (dockPanel != null && sourceTabItemName != null)
+      string sourceName = e.Data.GetData("NameSource") as string;
+      if (dockPanel != null && sourceName != null)
       {
         // destination
-        string destinationTabItemName = dockPanel.Name;
+        string destinationName = dockPanel.Name;
 
         // Retrieve indices
-        int sourceIndex = sourceTabItemName.GetIndex();
-        int destinationIndex = destinationTabItemName.GetIndex();
+        int sourceIndex = sourceName.GetIndex();
+        int destinationIndex = destinationName.GetIndex();
 
         // The item is removed before it is inserted, so a target after the source moves back by
         // one. Moving item 0 to placeholder 3 in a list of four gives shift index 2, placing it
