@@ -184,9 +184,6 @@ public partial class ManageMetaData
         Button btn = sender as Button;
         if (btn == null) { return; }
 
-        // get tab type
-        var tabType = NameParserExt.GetType(btn.Name);
-
         MetaDataItem newMetaDataItem = new MetaDataItem();
         newMetaDataItem.Name = "New";
 
@@ -207,15 +204,12 @@ public partial class ManageMetaData
         Button btn = sender as Button;
         if (btn == null) { return; }
 
-        // get tab type
-        var tabType = NameParserExt.GetType(btn.Name);
-
-        // get tab index
-        int tabIndex = NameParserExt.GetIndex(btn.Name);
+        // get item index
+        int itemIndex = NameParserExt.GetIndex(btn.Name);
 
         // The index comes from the button name, which matches the list only because every change
         // rebuilds the panel.
-        var metaDataItem = MetaDataItems[tabIndex];
+        var metaDataItem = MetaDataItems[itemIndex];
 
         MetaDataItems.Remove(metaDataItem);
         MetaDataValues.Remove(metaDataItem.Id);
@@ -234,12 +228,12 @@ public partial class ManageMetaData
             if (Mouse.PrimaryDevice.LeftButton == MouseButtonState.Pressed)
             {
                 // store name of the drag-source
-                DataObject obj = new DataObject();
-                obj.SetData("NameSource", source.Name);
+                DataObject dragData = new DataObject();
+                dragData.SetData("NameSource", source.Name);
 
                 // The source name is passed as data so the drop handler can recover the index; the
                 // drag blocks until the drop completes.
-                DragDrop.DoDragDrop(source, obj, DragDropEffects.All);
+                DragDrop.DoDragDrop(source, dragData, DragDropEffects.All);
             }
         }
     }
@@ -427,14 +421,14 @@ public partial class ManageMetaData
 
     private void MetaDataValue_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
-        var tb = sender as TextBox;
-        if (tb != null)
+        var textBox = sender as TextBox;
+        if (textBox != null)
         {
-            var itemIndex = NameParserExt.GetIndex(tb.Name);
+            var itemIndex = NameParserExt.GetIndex(textBox.Name);
             var lmItem = MetaDataItems[itemIndex];
             // Values are written on every focus loss, with no change check, keyed by Id so they
             // survive reordering.
-            MetaDataValues[lmItem.Id] = tb.Text;
+            MetaDataValues[lmItem.Id] = textBox.Text;
         }
     }
 
