@@ -35,11 +35,11 @@ namespace LayerManagerUI.Views.SecondWindows
     /// </summary>
     private void TextBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-      var t = sender as TextBox;
+      var textBox = sender as TextBox;
 
-      if (t != null)
+      if (textBox != null)
       {
-        t.Text = e.Text;
+        textBox.Text = e.Text;
         e.Handled = true;
       }
     }
@@ -50,22 +50,22 @@ namespace LayerManagerUI.Views.SecondWindows
     /// </summary>
     private void TextBoxInteger_PreviewTextInput(object sender, TextCompositionEventArgs e)
     {
-      var t = sender as TextBox;
+      var textBox = sender as TextBox;
 
-      if (t != null)
+      if (textBox != null)
       {
-        var r = WPFHelper.GetRegexFromType(typeof(int));
-        if (r != null)
+        var regex = WPFHelper.GetRegexFromType(typeof(int));
+        if (regex != null)
         {
-          var n = r.IsMatch(e.Text);
+          var hasNonDigit = regex.IsMatch(e.Text);
 
-          if (n)
+          if (hasNonDigit)
           {
-            e.Handled = n;
+            e.Handled = hasNonDigit;
           }
           else
           {
-            t.Text = e.Text;
+            textBox.Text = e.Text;
             e.Handled = true;
           }
         }
