@@ -45,7 +45,7 @@ namespace LayerManagerUI.Views.SecondWindows
                 foreach (DataColumn dc in table.Columns)
                     if (dc is LamaColumn lmCol)
                         if (dc is LayerNameColumn || dc is ExtensionColumn)
-                            if (LmColumns.Cast<LamaColumn>().Where(c => c.ColumnName == lmCol.ColumnName).FirstOrDefault() == null)
+                            if (LmColumns.Where(c => c.ColumnName == lmCol.ColumnName).FirstOrDefault() == null)
                                 LmColumns.Add(lmCol);
 
             foreach (LamaColumnView colView in lmView.LamaColumnViews)
@@ -91,8 +91,8 @@ namespace LayerManagerUI.Views.SecondWindows
             if (ColViewItems != null && ColViewItems.Count > 0)
             {
                 //create start
-                DockPanel metaDataPanel = CreateMetaDataPlaceholder(0, NameParserExt.TypeEnum.Model);
-                ItemsStackPanel.Children.Add(metaDataPanel);
+                DockPanel firstPlaceholder = CreatePlaceholder(0, NameParserExt.TypeEnum.Model);
+                ItemsStackPanel.Children.Add(firstPlaceholder);
 
                 foreach (var viewColumn in ColViewItems)
                 {
@@ -104,8 +104,8 @@ namespace LayerManagerUI.Views.SecondWindows
                     ItemsStackPanel.Children.Add(itemDockPanel);
 
                     //create intermediate
-                    DockPanel metaData = CreateMetaDataPlaceholder(itemIndex + 1, NameParserExt.TypeEnum.Model);
-                    ItemsStackPanel.Children.Add(metaData);
+                    DockPanel placeholder = CreatePlaceholder(itemIndex + 1, NameParserExt.TypeEnum.Model);
+                    ItemsStackPanel.Children.Add(placeholder);
                 }
             }
 
@@ -169,10 +169,10 @@ namespace LayerManagerUI.Views.SecondWindows
                 Style = Resources["FilterBtn1"] as Style
             };
             // This dereferences Filters1 with no null check, unlike the Content test above it.
-            string fExp = item.Filters1.GetFilterExpression();
+            string filterExpression1 = item.Filters1.GetFilterExpression();
             filterBtn1.ToolTip = new ToolTip()
             {
-                Content = string.IsNullOrWhiteSpace(fExp) ? "No filter" : fExp
+                Content = string.IsNullOrWhiteSpace(filterExpression1) ? "No filter" : filterExpression1
 
             };
             Grid.SetColumn(filterBtn1, 0);
@@ -187,10 +187,10 @@ namespace LayerManagerUI.Views.SecondWindows
             colFlags.Children.Add(reduceByCheckBox);
 
             //NumberFunction (need to know if reduceBy exist for one//for multiplee?
-            bool reducedBy = ColViewItems.Cast<ColumnViewItem>().Where(c => c.ReducedBy).FirstOrDefault() != null;
+            bool anyColumnReducedBy = ColViewItems.Where(c => c.ReducedBy).FirstOrDefault() != null;
             // Columns not in LmColumns get no summary combo box at all, and grid column 2 stays
             // empty.
-            var col = LmColumns.Cast<LamaColumn>().Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
+            var col = LmColumns.Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
             if (col != null)
             {
                 ComboBox numberFunctionCmBox = new ComboBox();
@@ -202,7 +202,7 @@ namespace LayerManagerUI.Views.SecondWindows
                 if (col.LamaDataType != typeof(int) && col.LamaDataType != typeof(double))
                     numberFunctionCmBox.IsEnabled = false;
                 else
-                    numberFunctionCmBox.IsEnabled = reducedBy ? !item.ReducedBy : reducedBy;
+                    numberFunctionCmBox.IsEnabled = anyColumnReducedBy ? !item.ReducedBy : anyColumnReducedBy;
 
                 numberFunctionCmBox.ItemsSource = functionValues;
                 numberFunctionCmBox.SetBinding(Selector.SelectedItemProperty, new Binding("NumberFunction")
@@ -226,23 +226,23 @@ namespace LayerManagerUI.Views.SecondWindows
                 } : (object)"",
                 Style = Resources["FilterBtn2"] as Style,
             };
-            string fExp2 = item.Filters2.GetFilterExpression();
+            string filterExpression2 = item.Filters2.GetFilterExpression();
             filterBtn2.ToolTip = new ToolTip()
             {
-                Content = string.IsNullOrWhiteSpace(fExp2) ? "No filter" : fExp2
+                Content = string.IsNullOrWhiteSpace(filterExpression2) ? "No filter" : filterExpression2
 
             };
             // The second filter set is editable only when some column is grouped.
-            filterBtn2.IsEnabled = reducedBy;
+            filterBtn2.IsEnabled = anyColumnReducedBy;
             Grid.SetColumn(filterBtn2, 3);
             colFlags.Children.Add(filterBtn2);
 
-            CheckBox showMember = new CheckBox();
-            showMember.Name = NameParserExt.WriteName("ShowCheckBox", itemIndex, type);
-            showMember.Style = Resources["IsVisibleCheckBox"] as Style;
-            showMember.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsVisible") { Source = item });
-            Grid.SetColumn(showMember, 4);
-            colFlags.Children.Add(showMember);
+            CheckBox isVisibleCheckBox = new CheckBox();
+            isVisibleCheckBox.Name = NameParserExt.WriteName("ShowCheckBox", itemIndex, type);
+            isVisibleCheckBox.Style = Resources["IsVisibleCheckBox"] as Style;
+            isVisibleCheckBox.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsVisible") { Source = item });
+            Grid.SetColumn(isVisibleCheckBox, 4);
+            colFlags.Children.Add(isVisibleCheckBox);
 
             DockPanel.SetDock(colFlags, Dock.Right);
             itemPanel.Children.Add(colFlags);
@@ -277,7 +277,7 @@ namespace LayerManagerUI.Views.SecondWindows
 
         //<<<PLACEHOLDER>>>
 
-        private DockPanel CreateMetaDataPlaceholder(int index, NameParserExt.TypeEnum type)
+        private DockPanel CreatePlaceholder(int index, NameParserExt.TypeEnum type)
         {
             DockPanel placeholder = new DockPanel()
             {
@@ -322,17 +322,13 @@ namespace LayerManagerUI.Views.SecondWindows
 
                 // The drag source name is the rectangle of item i; the destination name is
                 // placeholder k.
-                int sourceTablePosition = NameParserExt.GetIndex(nameSource);
-                int destinationPosition = NameParserExt.GetIndex(curPanelName);
-
-
-                NameParserExt.TypeEnum sourceNameType = NameParserExt.GetType(nameSource);
-                NameParserExt.TypeEnum destinationNameType = NameParserExt.GetType(curPanelName);
+                int sourceIndex = NameParserExt.GetIndex(nameSource);
+                int destinationIndex = NameParserExt.GetIndex(curPanelName);
 
                 int height = 24;
                 // Placeholders directly before or after the dragged item (k == i or k == i + 1) do
                 // not expand, because dropping there leaves the order unchanged.
-                if (sourceTablePosition == destinationPosition || sourceTablePosition == destinationPosition - 1)
+                if (sourceIndex == destinationIndex || sourceIndex == destinationIndex - 1)
                     height = 4;
 
                 curPanel.Height = height;
@@ -355,20 +351,17 @@ namespace LayerManagerUI.Views.SecondWindows
             {
                 var curPanelName = curPanel.Name;
 
-                int sourceTablePosition = NameParserExt.GetIndex(nameSource);
-                int destinationPosition = NameParserExt.GetIndex(curPanelName);
-
-                NameParserExt.TypeEnum sourceNameType = NameParserExt.GetType(nameSource);
-                NameParserExt.TypeEnum destinationNameType = NameParserExt.GetType(curPanelName);
+                int sourceIndex = NameParserExt.GetIndex(nameSource);
+                int destinationIndex = NameParserExt.GetIndex(curPanelName);
 
 
                 //Swap
-                var item = ColViewItems[sourceTablePosition];
-                ColViewItems.RemoveAt(sourceTablePosition);
+                var item = ColViewItems[sourceIndex];
+                ColViewItems.RemoveAt(sourceIndex);
                 // Removing the source shifts later slots down by one. For example, moving item 1
                 // to placeholder 4 with 5 items: after removal, insert at 3, so the item ends up
                 // after the old item 3.
-                int index = (destinationPosition <= sourceTablePosition) ? destinationPosition : destinationPosition - 1;
+                int index = (destinationIndex <= sourceIndex) ? destinationIndex : destinationIndex - 1;
                 // A destination of the last placeholder gives index == Count, which is an append.
                 if (index < ColViewItems.Count)
                     ColViewItems.Insert(index, item);
@@ -487,7 +480,7 @@ namespace LayerManagerUI.Views.SecondWindows
             {
                 int index = NameParserExt.GetIndex(button.Name);
                 var item = ColViewItems[index];
-                var col = LmColumns.Cast<LamaColumn>().Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
+                var col = LmColumns.Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
                 // A column missing from LmColumns, for example an inactive one, cannot get
                 // filters.
                 if (col == null)
@@ -511,7 +504,7 @@ namespace LayerManagerUI.Views.SecondWindows
             {
                 int index = NameParserExt.GetIndex(button.Name);
                 var item = ColViewItems[index];
-                var col = LmColumns.Cast<LamaColumn>().Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
+                var col = LmColumns.Where(c => c.ColumnName == item.ColumnName).FirstOrDefault();
                 if (col == null)
                     return;
                 Topmost = false;
