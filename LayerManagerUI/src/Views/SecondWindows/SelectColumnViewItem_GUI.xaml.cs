@@ -36,7 +36,7 @@ public partial class SelectColumnViewItem
             // Only columns without an existing ColumnViewItem of the same name are offered.
             if (lmCol is LamaColumn)
             {
-                ColumnViewItem colViewItem = colViewItems.Cast<ColumnViewItem>().Where(c => c.ColumnName == lmCol.ColumnName).FirstOrDefault();
+                ColumnViewItem colViewItem = colViewItems.Where(c => c.ColumnName == lmCol.ColumnName).FirstOrDefault();
                 if (colViewItem == null)
                 {
                     CheckItem checkItem = new CheckItem(lmCol);
@@ -107,9 +107,9 @@ public partial class SelectColumnViewItem
 
         CheckBox checkBox = new CheckBox();
         checkBox.Name = NameParserExt.WriteName("CheckBox", index, NameParserExt.TypeEnum.Element);
-        System.Windows.Data.Binding shapeNameBinding = new System.Windows.Data.Binding("IsChecked");
-        shapeNameBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
-        checkBox.SetBinding(ToggleButton.IsCheckedProperty, shapeNameBinding);
+        System.Windows.Data.Binding isCheckedBinding = new System.Windows.Data.Binding("IsChecked");
+        isCheckedBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
+        checkBox.SetBinding(ToggleButton.IsCheckedProperty, isCheckedBinding);
 
         // The two-way binding writes the checkbox state into CheckItem, so checks persist while an
         // item is filtered out and its list item is rebuilt.

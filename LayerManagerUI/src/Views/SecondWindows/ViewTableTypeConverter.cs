@@ -19,8 +19,8 @@ namespace LayerManagerUI.Views.SecondWindows
     {
       switch (value)
       {
-        case bool selectable:
-          return selectable ? ViewTableEnum.ValidationViewTable : ViewTableEnum.StandardViewTable;
+        case bool isChecked:
+          return isChecked ? ViewTableEnum.ValidationViewTable : ViewTableEnum.StandardViewTable;
         default:
           return ViewTableEnum.StandardViewTable;
       }
