@@ -58,30 +58,30 @@ namespace LayerManagerUI.Views
 
             dockPanelHeader.AllowDrop = true;
 
-            CheckBox markTag = new CheckBox();
-            markTag.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
+            CheckBox colorMarker = new CheckBox();
+            colorMarker.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
                 index, typeEnum: NameParserExt.TypeEnum.Element);
             // Resource lookups return null if the key is missing from this window's resources,
             // leaving the default style or brush.
-            markTag.Style = Resources["ToggleButton_ListBoxItem"] as Style;
+            colorMarker.Style = Resources["ToggleButton_ListBoxItem"] as Style;
 
-            var col = GetColorBrushByTableType(optionItems[index]);
+            var tableBrush = GetColorBrushByTableType(optionItems[index]);
 
-            markTag.BorderBrush = col;
-            markTag.Background = col;
-            markTag.IsChecked = false;
-            markTag.Width = 4;
+            colorMarker.BorderBrush = tableBrush;
+            colorMarker.Background = tableBrush;
+            colorMarker.IsChecked = false;
+            colorMarker.Width = 4;
 
-            DockPanel.SetDock(markTag, Dock.Left);
+            DockPanel.SetDock(colorMarker, Dock.Left);
 
-            TextBlock textBinding = new TextBlock();
-            textBinding.Name = $"Element_textBlockHeader_{index}";
-            textBinding.Text = optionItems[index];
-            textBinding.Margin = new Thickness(5, 0, 0, 0);
-            DockPanel.SetDock(textBinding, Dock.Left);
+            TextBlock nameTextBlock = new TextBlock();
+            nameTextBlock.Name = $"Element_textBlockHeader_{index}";
+            nameTextBlock.Text = optionItems[index];
+            nameTextBlock.Margin = new Thickness(5, 0, 0, 0);
+            DockPanel.SetDock(nameTextBlock, Dock.Left);
 
-            dockPanelHeader.Children.Add(markTag);
-            dockPanelHeader.Children.Add(textBinding);
+            dockPanelHeader.Children.Add(colorMarker);
+            dockPanelHeader.Children.Add(nameTextBlock);
 
             item.Content = dockPanelHeader;
 
@@ -92,17 +92,17 @@ namespace LayerManagerUI.Views
         /// Matches on the display strings in optionItems, so renaming an option without updating it
         /// here falls back to Transparent.
         /// </summary>
-        private System.Windows.Media.Brush GetColorBrushByTableType(string str)
+        private System.Windows.Media.Brush GetColorBrushByTableType(string optionName)
         {
-            if (str == "Number")
+            if (optionName == "Number")
                 return Resources["NumberTableBrush"] as SolidColorBrush;
-            else if (str == "Bool")
+            else if (optionName == "Bool")
                 return Resources["BoolTableBrush"] as SolidColorBrush;
-            else if (str == "Text")
+            else if (optionName == "Text")
                 return Resources["TextTableBrush"] as SolidColorBrush;
-            else if (str == "Dropdown")
+            else if (optionName == "Dropdown")
                 return Resources["DropdownTableBrush"] as SolidColorBrush;
-            else if (str == "Element")
+            else if (optionName == "Element")
                 return Resources["RhinoElementTableBrush"] as SolidColorBrush;
             return System.Windows.Media.Brushes.Transparent;
         }

@@ -69,32 +69,32 @@ namespace LayerManagerUI.Views
         /// </summary>
         private bool IsHidedByFilter(LamaTable tableDB)
         {
-            bool isHided = false;
+            bool isHidden = false;
 
             if (tableDB is RhinoElementTable)
-                isHided = ElementTableFilter.IsChecked != true;
+                isHidden = ElementTableFilter.IsChecked != true;
 
             if (tableDB is DropdownTable)
-                isHided = DropDownTableFilter.IsChecked != true;
+                isHidden = DropDownTableFilter.IsChecked != true;
 
             if (tableDB is NumberTable)
-                isHided = NumberTableFilter.IsChecked != true;
+                isHidden = NumberTableFilter.IsChecked != true;
 
             if (tableDB is TextTable)
-                isHided = TextTableFilter.IsChecked != true;
+                isHidden = TextTableFilter.IsChecked != true;
 
             if (tableDB is BoolTable)
-                isHided = BoolTableFilter.IsChecked != true;
+                isHidden = BoolTableFilter.IsChecked != true;
 
 
 
             // The name filter is case-insensitive and only applies to tables not already hidden by
             // type; blank or whitespace text means no name filter.
-            if (!isHided)
+            if (!isHidden)
                 if (!string.IsNullOrWhiteSpace(textBoxFilter.Text))
-                    isHided = !tableDB.Name.ToLower().Contains(textBoxFilter.Text.ToLower());
+                    isHidden = !tableDB.Name.ToLower().Contains(textBoxFilter.Text.ToLower());
 
-            return isHided;
+            return isHidden;
         }
 
         private void AddListItem(LamaTable table)
@@ -116,31 +116,31 @@ namespace LayerManagerUI.Views
 
             LamaTable tableElement = tables[index];
 
-            CheckBox markTag = new CheckBox();
-            markTag.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
+            CheckBox colorMarker = new CheckBox();
+            colorMarker.Name = NameParserExt.WriteName("CheckBoxTableItemColor",
                 index, typeEnum: NameParserExt.TypeEnum.Element);
-            markTag.Style = Resources["ToggleButton_ListBoxItem"] as Style;
+            colorMarker.Style = Resources["ToggleButton_ListBoxItem"] as Style;
 
-            markTag.BorderBrush = GetColorBrushByTable(tableElement);
+            colorMarker.BorderBrush = GetColorBrushByTable(tableElement);
             // The marker is disabled and only shows whether the table is active: filled with its
             // type colour when active, transparent otherwise.
-            markTag.IsChecked = tableElement.IsActive;
+            colorMarker.IsChecked = tableElement.IsActive;
 
-            markTag.Background = tableElement.IsActive ? GetColorBrushByTable(tableElement) : Brushes.Transparent;
+            colorMarker.Background = tableElement.IsActive ? GetColorBrushByTable(tableElement) : Brushes.Transparent;
 
-            markTag.IsEnabled = false;
-            markTag.Width = 4;
+            colorMarker.IsEnabled = false;
+            colorMarker.Width = 4;
 
-            DockPanel.SetDock(markTag, Dock.Left);
+            DockPanel.SetDock(colorMarker, Dock.Left);
 
-            TextBlock textBinding = new TextBlock();
-            textBinding.Name = $"Element_textBlockHeader_{index}";
-            textBinding.Text = tables[index].Name;
-            textBinding.Margin = new Thickness(2, 0, 0, 0);
-            DockPanel.SetDock(textBinding, Dock.Left);
+            TextBlock nameTextBlock = new TextBlock();
+            nameTextBlock.Name = $"Element_textBlockHeader_{index}";
+            nameTextBlock.Text = tables[index].Name;
+            nameTextBlock.Margin = new Thickness(2, 0, 0, 0);
+            DockPanel.SetDock(nameTextBlock, Dock.Left);
 
-            dockPanelHeader.Children.Add(markTag);
-            dockPanelHeader.Children.Add(textBinding);
+            dockPanelHeader.Children.Add(colorMarker);
+            dockPanelHeader.Children.Add(nameTextBlock);
 
             item.Content = dockPanelHeader;
 
@@ -205,8 +205,8 @@ namespace LayerManagerUI.Views
             int index = -1;
             if (item != null)
             {
-                var finded = listBoxOptions.Items.Cast<ListBoxItem>().Where(i => i.Name == item.Name).FirstOrDefault();
-                index = listBoxOptions.Items.IndexOf(finded);
+                var matchingItem = listBoxOptions.Items.Cast<ListBoxItem>().Where(i => i.Name == item.Name).FirstOrDefault();
+                index = listBoxOptions.Items.IndexOf(matchingItem);
             }
             Raise_SelectionChangedEvent(index);
         }
@@ -283,8 +283,8 @@ namespace LayerManagerUI.Views
                 int index = -1;
                 if (item != null)
                 {
-                    var finded = listBoxOptions.Items.Cast<ListBoxItem>().Where(i => i.Name == item.Name).FirstOrDefault();
-                    index = listBoxOptions.Items.IndexOf(finded);
+                    var matchingItem = listBoxOptions.Items.Cast<ListBoxItem>().Where(i => i.Name == item.Name).FirstOrDefault();
+                    index = listBoxOptions.Items.IndexOf(matchingItem);
                 }
                 Raise_SelectionChangedEvent(index);
             }

@@ -117,31 +117,31 @@ namespace LayerManagerUI.Views
             itemDockPanel.AllowDrop = true;
 
             // Get the table at the current index
-            LamaTable table_db = tables[index];
+            LamaTable tableAtIndex = tables[index];
 
             // Create and configure a color indicator checkbox named <see cref="CheckBoxTableItemColor_X"/> where X is the index
             CheckBox colorIndicatorCheckbox = new CheckBox();
             colorIndicatorCheckbox.Name = NameParserExt.WriteName("CheckBoxTableItemColor", index, NameParserExt.TypeEnum.Element);
             colorIndicatorCheckbox.Style = Resources["ToggleButton_ListBoxItem"] as Style;
-            colorIndicatorCheckbox.BorderBrush = GetColorBrushByTable(table_db);
+            colorIndicatorCheckbox.BorderBrush = GetColorBrushByTable(tableAtIndex);
             // This narrow disabled checkbox only shows the table's type colour and IsActive state;
             // it is not the tick the user changes.
             colorIndicatorCheckbox.IsChecked = table.IsActive;
-            colorIndicatorCheckbox.Background = !table.IsActive ? Brushes.Transparent : GetColorBrushByTable(table_db);
+            colorIndicatorCheckbox.Background = !table.IsActive ? Brushes.Transparent : GetColorBrushByTable(tableAtIndex);
             colorIndicatorCheckbox.IsEnabled = false;
             colorIndicatorCheckbox.Width = 4;
             DockPanel.SetDock(colorIndicatorCheckbox, Dock.Left);
 
             // Create and configure a text block for displaying the table name named <see cref="Element_textBlockHeader_X"/> where X is the index
-            TextBlock partNameTextBlock = new TextBlock();
-            partNameTextBlock.Name = "Element_textBlockHeader_" + index.ToString();
-            partNameTextBlock.Text = tables[index].Name;
-            partNameTextBlock.Margin = new Thickness(2, 0, 0, 0);
-            DockPanel.SetDock(partNameTextBlock, Dock.Left);
+            TextBlock tableNameTextBlock = new TextBlock();
+            tableNameTextBlock.Name = "Element_textBlockHeader_" + index.ToString();
+            tableNameTextBlock.Text = tables[index].Name;
+            tableNameTextBlock.Margin = new Thickness(2, 0, 0, 0);
+            DockPanel.SetDock(tableNameTextBlock, Dock.Left);
 
             // Add elements to corresponding panels
             itemDockPanel.Children.Add(colorIndicatorCheckbox);
-            itemDockPanel.Children.Add(partNameTextBlock);
+            itemDockPanel.Children.Add(tableNameTextBlock);
 
             // Create and configure a checkbox that represents the checked state of a table
             CheckBox checkbox = new CheckBox();
