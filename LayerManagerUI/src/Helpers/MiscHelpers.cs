@@ -12,13 +12,13 @@ namespace LayerManagerUI.Helpers
         /// </summary>
         public static Dictionary<TKey, TValue> CloneDictionaryCloningValues<TKey, TValue>(this Dictionary<TKey, TValue> original) where TValue : ICloneable
         {
-            Dictionary<TKey, TValue> ret = new Dictionary<TKey, TValue>(original.Count, original.Comparer);
+            Dictionary<TKey, TValue> clone = new Dictionary<TKey, TValue>(original.Count, original.Comparer);
             foreach (KeyValuePair<TKey, TValue> entry in original)
             {
                 // A null value throws here.
-                ret.Add(entry.Key, (TValue)entry.Value.Clone());
+                clone.Add(entry.Key, (TValue)entry.Value.Clone());
             }
-            return ret;
+            return clone;
         }
     }
 }

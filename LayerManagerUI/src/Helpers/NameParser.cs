@@ -17,8 +17,8 @@ namespace LayerManagerUI.Helpers
         {
             // Split never gives an empty array, so the null branch cannot be reached; a null name
             // throws.
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 0)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 0)
                 return name.Split('_')[0];
             else
                 return null;
@@ -26,11 +26,11 @@ namespace LayerManagerUI.Helpers
 
         public static int GetIndex(this string name)
         {
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 1)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 1)
             {
                 // A non-numeric part gives 0, not -1; e.g. "Wall_x" gives 0, "Wall" gives -1.
-                int.TryParse(lst[1], out var index);
+                int.TryParse(parts[1], out var index);
                 return index;
             }
             else

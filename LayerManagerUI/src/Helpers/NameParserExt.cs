@@ -29,8 +29,8 @@ namespace LayerManagerUI.Helpers
 
         public static string GetName(string name)
         {
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 0)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 0)
                 return name.Split('_')[0];
             else
                 return null;
@@ -38,10 +38,10 @@ namespace LayerManagerUI.Helpers
 
         public static int GetIndex(string  name)
         {
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 1)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 1)
             {
-                int.TryParse(lst[1], out var index);
+                int.TryParse(parts[1], out var index);
                 return index;
             }
             else
@@ -54,10 +54,10 @@ namespace LayerManagerUI.Helpers
         /// </summary>
         public static TypeEnum GetType(string name)
         {
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 2)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 2)
             {
-                string typeStr = lst[2];
+                string typeStr = parts[2];
                 if (typeStr == "Element")
                     return TypeEnum.Element;
                 else if (typeStr == "Category")
@@ -79,11 +79,11 @@ namespace LayerManagerUI.Helpers
 
         public static int GetIndex2(string  name)
         {
-            var lst = name.Split('_');
-            if (lst != null && lst.Length > 3)
+            var parts = name.Split('_');
+            if (parts != null && parts.Length > 3)
             {
                 // A non-numeric fourth part gives 0; fewer than four parts give -1.
-                int.TryParse(lst[3], out var index);
+                int.TryParse(parts[3], out var index);
                 return index;
             }
             else

@@ -75,11 +75,11 @@ namespace LayerManagerUI.Helpers
 
             for (int i = 0; i < numVisuals; i++)
             {
-                var v = (Visual)VisualTreeHelper.GetChild(parent, i);
-                child = v as T;
+                var childVisual = (Visual)VisualTreeHelper.GetChild(parent, i);
+                child = childVisual as T;
                 if (child == null)
                 {
-                    child = GetVisualChild<T>(v);
+                    child = GetVisualChild<T>(childVisual);
                 }
                 if (child != null)
                 {
@@ -187,10 +187,10 @@ namespace LayerManagerUI.Helpers
                     // Contains is ordinal and case-sensitive; an empty element Name matches only
                     // when exactMatch is true and childName is empty, which this branch never
                     // reaches.
-                    Func<string, string, bool, bool> boolStringMethod = (str1, str2, b) => { return b ? str1 == str2 : str1.Contains(str2); };
+                    Func<string, string, bool, bool> namesMatch = (str1, str2, b) => { return b ? str1 == str2 : str1.Contains(str2); };
 
                     // If the child's name is set for search
-                    if (frameworkElement != null && boolStringMethod(frameworkElement.Name, childName, exactMatch))
+                    if (frameworkElement != null && namesMatch(frameworkElement.Name, childName, exactMatch))
                     {
                         foundChild = (T)child;
                         break;
@@ -397,23 +397,21 @@ namespace LayerManagerUI.Helpers
 
         internal static DataColumn GetDataColumnByColumnHeader(LamaTable lmTable, DataGridColumn gridCol)
         {
-            DataColumn dataColumn=null;
-     
             // GetType comparisons match only exactly string or Image headers, not subclasses; a
             // null Header throws here.
             if (gridCol.Header.GetType() == typeof(string))
-                return ((DataTable)lmTable).Columns.Cast<DataColumn>().Where(c => c.ColumnName == gridCol.Header.ToString()).FirstOrDefault();
+                return lmTable.Columns.Cast<DataColumn>().Where(c => c.ColumnName == gridCol.Header.ToString()).FirstOrDefault();
             if (gridCol.Header.GetType()==typeof(Image))
             {
-                Image imageGrid = gridCol.Header as Image;
+                Image headerImage = gridCol.Header as Image;
 
-                string imgName = imageGrid.Name;
-                if (lmTable is NumberTable nuTab)
+                string imgName = headerImage.Name;
+                if (lmTable is NumberTable numberTable)
                 {
                     if (imgName.Contains("Greater"))
-                        return nuTab.GetMinColumn();
+                        return numberTable.GetMinColumn();
                     else if (imgName.Contains("Smaller"))
-                        return nuTab.GetMaxColumn();
+                        return numberTable.GetMaxColumn();
                 }
 
                 if (lmTable is ILayerTable layerTable)
@@ -424,7 +422,7 @@ namespace LayerManagerUI.Helpers
                         return layerTable.GetIsVisibleColumn();
                 }
             }
-            return dataColumn;
+            return null;
         }
 
         internal static void ItemPanelMouseEnter_BtnDelete(object sender)
