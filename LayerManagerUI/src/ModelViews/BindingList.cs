@@ -95,11 +95,11 @@ namespace LayerManagerUI.ModelViews
         }
         public TableBinding GetBinding(LamaTable tableDB)
         {
-            return _list.Cast<TableBinding>().Where(i => i.TableID == tableDB.Id).FirstOrDefault();
+            return _list.Where(i => i.TableID == tableDB.Id).FirstOrDefault();
         }
         public TableBinding GetBinding(Guid tableID)
         {
-            return _list.Cast<TableBinding>().Where(i => i.TableID == tableID).FirstOrDefault();
+            return _list.Where(i => i.TableID == tableID).FirstOrDefault();
         }
         /// <summary>
         /// Syncs bindings with the given tables in three passes: rebuild element names, add or

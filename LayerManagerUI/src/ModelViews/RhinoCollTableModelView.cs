@@ -71,8 +71,7 @@ namespace LayerManagerUI.ModelViews
                 return null; // View not found
 
             // RhinoCollTable is not null-checked here, unlike in SetActiveViewTables.
-            var resultTable = RhinoCollTable.ApplyLamaView(lmView);
-            return resultTable;
+            return RhinoCollTable.ApplyLamaView(lmView);
         }
 
         public void DisableView() {

@@ -47,9 +47,9 @@ namespace LayerManagerUI.Models
         /// <summary>
         /// A value that is not a LamaTable, null included, leaves this binding unchanged.
         /// </summary>
-        public void Update<T>(T attrTable) where T : ILeafTable
+        public void Update<T>(T leafTable) where T : ILeafTable
         {
-            LamaTable lmTable = attrTable as LamaTable;
+            LamaTable lmTable = leafTable as LamaTable;
             if (lmTable != null)
             {
                 Table = lmTable;
@@ -71,11 +71,11 @@ namespace LayerManagerUI.Models
                     LayerTable layerTable = tableDB as LayerTable;
                     if (layerTable != null)
                     {
-                        LayerNameColumn nameBT = layerTable.GetLayerNameColumn();
-                        if (nameBT == null)
+                        LayerNameColumn nameColumn = layerTable.GetLayerNameColumn();
+                        if (nameColumn == null)
                             return;
                         foreach (System.Data.DataRow row in tableDB.Rows)
-                            dynamicList.Add(row[nameBT]);
+                            dynamicList.Add(row[nameColumn]);
                     }
                 }
             }

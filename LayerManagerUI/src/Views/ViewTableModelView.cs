@@ -69,8 +69,7 @@ public class ViewTableModelView
     {
         // Returns without touching the previous view table when either the table or the view is
         // null, so a stale view table can remain.
-        var table = (LamaTable)LmTable;
-        if (table == null) return;
+        if (LmTable == null) return;
 
         if (lmView == null) return;
 
