@@ -103,16 +103,16 @@ namespace LayerManagerUI.Views
             menu.Style = this.Resources["StandardContextMenu"] as Style;
             menu.Closed += AddViewContextMenu_Closed;
 
-            MenuItem AddStandardView = new MenuItem();
-            AddStandardView.Header = "Standard";
-            AddStandardView.Click += AddStandardView_Click;
+            MenuItem standardViewItem = new MenuItem();
+            standardViewItem.Header = "Standard";
+            standardViewItem.Click += AddStandardView_Click;
 
-            MenuItem AddValidationView = new MenuItem();
-            AddValidationView.Header = "Validation";
-            AddValidationView.Click += AddValidationView_Click;
+            MenuItem validationViewItem = new MenuItem();
+            validationViewItem.Header = "Validation";
+            validationViewItem.Click += AddValidationView_Click;
 
-            menu.Items.Add(AddStandardView);
-            menu.Items.Add(AddValidationView);
+            menu.Items.Add(standardViewItem);
+            menu.Items.Add(validationViewItem);
 
             return menu;
         }
@@ -304,12 +304,12 @@ namespace LayerManagerUI.Views
             bitmapMoveUp.UriSource = new Uri("pack://application:,,,/LayerManagerUI;component/Images/Left.png", UriKind.RelativeOrAbsolute);
             bitmapMoveUp.Rotation = System.Windows.Media.Imaging.Rotation.Rotate90;
             bitmapMoveUp.EndInit();
-            var imageMoveDown = new Image()
+            var imageMoveUp = new Image()
             {
                 Source = bitmapMoveUp,
                 Stretch = System.Windows.Media.Stretch.Fill
             };
-            btnMoveUp.Content = imageMoveDown;
+            btnMoveUp.Content = imageMoveUp;
             stackPanel.Children.Add(btnMoveUp);
 
             Button btnMoveDown = new Button();
@@ -319,12 +319,12 @@ namespace LayerManagerUI.Views
             bitmapMoveDown.UriSource = new Uri("pack://application:,,,/LayerManagerUI;component/Images/Left.png", UriKind.RelativeOrAbsolute);
             bitmapMoveDown.Rotation = System.Windows.Media.Imaging.Rotation.Rotate270; 
             bitmapMoveDown.EndInit();
-            var imageMoveUp = new Image()
+            var imageMoveDown = new Image()
             {
                 Source = bitmapMoveDown,
                 Stretch = System.Windows.Media.Stretch.Fill
             };
-            btnMoveDown.Content = imageMoveUp;
+            btnMoveDown.Content = imageMoveDown;
             stackPanel.Children.Add(btnMoveDown);
 
             Button btnSetColumns = new Button();
@@ -349,28 +349,28 @@ namespace LayerManagerUI.Views
 
         private DataGrid CreateDataGrid(LamaTable viewTable)
         {
-            DataGrid myDataGrid = new DataGrid();
-            myDataGrid.ColumnWidth = DataGridLength.Auto;
-            myDataGrid.Margin = new Thickness(0, 0, 0, 0);
-            myDataGrid.CanUserAddRows = false;
-            myDataGrid.CanUserDeleteRows = false;
-            myDataGrid.CanUserResizeColumns = true;
-            myDataGrid.CanUserResizeRows = false;
-            myDataGrid.CanUserReorderColumns = false;
-            myDataGrid.IsReadOnly = true;
-            myDataGrid.AutoGenerateColumns = true;
-            myDataGrid.HeadersVisibility = DataGridHeadersVisibility.Column;
-            myDataGrid.Background = Brushes.White;
-            myDataGrid.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            DataGrid dataGrid = new DataGrid();
+            dataGrid.ColumnWidth = DataGridLength.Auto;
+            dataGrid.Margin = new Thickness(0, 0, 0, 0);
+            dataGrid.CanUserAddRows = false;
+            dataGrid.CanUserDeleteRows = false;
+            dataGrid.CanUserResizeColumns = true;
+            dataGrid.CanUserResizeRows = false;
+            dataGrid.CanUserReorderColumns = false;
+            dataGrid.IsReadOnly = true;
+            dataGrid.AutoGenerateColumns = true;
+            dataGrid.HeadersVisibility = DataGridHeadersVisibility.Column;
+            dataGrid.Background = Brushes.White;
+            dataGrid.HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
 
-            myDataGrid.Style = this.Resources["StandardDataGrid"] as Style;
+            dataGrid.Style = this.Resources["StandardDataGrid"] as Style;
 
-            myDataGrid.CommitEdit();
+            dataGrid.CommitEdit();
 
             // Assigning a DataTable as a source
-            myDataGrid.ItemsSource = viewTable.DefaultView;
+            dataGrid.ItemsSource = viewTable.DefaultView;
 
-            return myDataGrid;
+            return dataGrid;
         }
 
         /// <summary>
@@ -399,18 +399,18 @@ namespace LayerManagerUI.Views
             DockPanel.SetDock(dragArea, Dock.Left);
             dockPanel.Children.Add(dragArea);
 
-            var CheckBoxTableItemColor = new CheckBox();
-            CheckBoxTableItemColor.Name = NameParserExt.WriteName("CheckBoxTableItemColor", index, NameParserExt.TypeEnum.Element);
-            CheckBoxTableItemColor.Style = this.Resources["ToggleButton_ListBoxItem"] as Style;
-            CheckBoxTableItemColor.AllowDrop = false;
-            CheckBoxTableItemColor.BorderBrush = GetColorBrushByView(LmViewModel.LmTable, item);
-            CheckBoxTableItemColor.Checked += CheckBoxTableItemColor_Changed;
-            CheckBoxTableItemColor.Unchecked += CheckBoxTableItemColor_Changed;
-            CheckBoxTableItemColor.IsChecked = item.IsActive;
-            CheckBoxTableItemColor.Width = 4;
-            CheckBoxTableItemColor.Margin = new Thickness(2, 0, 0, 0);
-            DockPanel.SetDock(CheckBoxTableItemColor, Dock.Left);
-            dockPanel.Children.Add(CheckBoxTableItemColor);
+            var activeCheckBox = new CheckBox();
+            activeCheckBox.Name = NameParserExt.WriteName("CheckBoxTableItemColor", index, NameParserExt.TypeEnum.Element);
+            activeCheckBox.Style = this.Resources["ToggleButton_ListBoxItem"] as Style;
+            activeCheckBox.AllowDrop = false;
+            activeCheckBox.BorderBrush = GetColorBrushByView(LmViewModel.LmTable, item);
+            activeCheckBox.Checked += CheckBoxTableItemColor_Changed;
+            activeCheckBox.Unchecked += CheckBoxTableItemColor_Changed;
+            activeCheckBox.IsChecked = item.IsActive;
+            activeCheckBox.Width = 4;
+            activeCheckBox.Margin = new Thickness(2, 0, 0, 0);
+            DockPanel.SetDock(activeCheckBox, Dock.Left);
+            dockPanel.Children.Add(activeCheckBox);
 
             var btnDelete = new Button();
             btnDelete.Name = NameParserExt.WriteName("BtnDelete", index, type);
@@ -461,8 +461,8 @@ namespace LayerManagerUI.Views
             var checkBox = sender as CheckBox;
             if (checkBox != null)
             {
-                var IndexOfView = NameParserExt.GetIndex(checkBox.Name);
-                var lmView = LmViewModel.Data.LamaViews[IndexOfView];
+                var viewIndex = NameParserExt.GetIndex(checkBox.Name);
+                var lmView = LmViewModel.Data.LamaViews[viewIndex];
 
                 if (lmView == null) return;
 
@@ -694,7 +694,7 @@ namespace LayerManagerUI.Views
         /// </summary>
         private void OnPreviewTextInput_TableName(object sender, TextCompositionEventArgs e)
         {
-            if (sender is TextBox textBox)
+            if (sender is TextBox)
             {
                 var regex = WPFHelper.GetLimitedStringRegex();
                 if(regex != null)
@@ -743,20 +743,18 @@ namespace LayerManagerUI.Views
         {
             var itemTarget = e.Source as ListBoxItem;
 
-            if (itemTarget != null && e.Data.GetData("NameSource") is string NameOfSource)
+            if (itemTarget != null && e.Data.GetData("NameSource") is string sourceName)
             {
                 var nameTarget = itemTarget.Name;
 
-                var sourceIndex = NameParserExt.GetIndex(NameOfSource);
-                var targetindex = NameParserExt.GetIndex(nameTarget);
-                var sourceType = NameParserExt.GetType(NameOfSource);
-                var targetType = NameParserExt.GetType(nameTarget);
+                var sourceIndex = NameParserExt.GetIndex(sourceName);
+                var targetIndex = NameParserExt.GetIndex(nameTarget);
 
                 // The placeholders just before and just after the dragged view stay thin, because
                 // dropping there would not move it. Other placeholders widen to 25 to show the
                 // drop spot.
                 var placeholderSize = 25d;
-                if (sourceIndex == targetindex || sourceIndex == targetindex - 1)
+                if (sourceIndex == targetIndex || sourceIndex == targetIndex - 1)
                     placeholderSize = 1.5d;
                 itemTarget.Height = placeholderSize;
             }
@@ -766,12 +764,12 @@ namespace LayerManagerUI.Views
         {
             var controlTarget = e.Source as Control;
 
-            if (controlTarget != null && e.Data.GetData("NameSource") is string NameOfSource)
+            if (controlTarget != null && e.Data.GetData("NameSource") is string sourceName)
             {
                 var nameTarget = controlTarget.Name;
 
-                var sourceIndex = NameParserExt.GetIndex(NameOfSource);
-                var targetindex = NameParserExt.GetIndex(nameTarget);
+                var sourceIndex = NameParserExt.GetIndex(sourceName);
+                var targetIndex = NameParserExt.GetIndex(nameTarget);
 
                 var lmViewSource = LmViewModel.Data.LamaViews[sourceIndex];
                 LmViewModel.Data.LamaViews.RemoveAt(sourceIndex);
@@ -779,7 +777,7 @@ namespace LayerManagerUI.Views
                 // The source is removed before inserting, so targets after it shift down by one.
                 // For example, source 1 and target 3 (before old view 3) gives insert position 2
                 // in the shortened list.
-                var insertAtPosition = targetindex <= sourceIndex ? targetindex : targetindex - 1;
+                var insertAtPosition = targetIndex <= sourceIndex ? targetIndex : targetIndex - 1;
                 // A target past the end of the shortened list, meaning the last placeholder,
                 // appends instead.
                 if (insertAtPosition < LmViewModel.Data.LamaViews.Count)
@@ -874,17 +872,17 @@ namespace LayerManagerUI.Views
         {
             var setSettings = true;
             Topmost = false;
-            var CsvSettings = new SetCsvSettings(LmViewModel.LmCsvSettings.Copy());
-            CsvSettings.ShowDialog();
+            var settingsDialog = new SetCsvSettings(LmViewModel.LmCsvSettings.Copy());
+            settingsDialog.ShowDialog();
 
             Topmost = true;
-            if (CsvSettings.DialogResult == true)
+            if (settingsDialog.DialogResult == true)
             {
-                LmViewModel.LmCsvSettings.MultipleSeperator = CsvSettings.LmExportSettings.MultipleSeperator;
-                LmViewModel.LmCsvSettings.CsvSeperator = CsvSettings.LmExportSettings.CsvSeperator;
-                LmViewModel.LmCsvSettings.DecimalSeperator = CsvSettings.LmExportSettings.DecimalSeperator;
-                LmViewModel.LmCsvSettings.Header = CsvSettings.LmExportSettings.Header;
-                LmViewModel.LmCsvSettings.DecimalPlaces = CsvSettings.LmExportSettings.DecimalPlaces;
+                LmViewModel.LmCsvSettings.MultipleSeperator = settingsDialog.LmExportSettings.MultipleSeperator;
+                LmViewModel.LmCsvSettings.CsvSeperator = settingsDialog.LmExportSettings.CsvSeperator;
+                LmViewModel.LmCsvSettings.DecimalSeperator = settingsDialog.LmExportSettings.DecimalSeperator;
+                LmViewModel.LmCsvSettings.Header = settingsDialog.LmExportSettings.Header;
+                LmViewModel.LmCsvSettings.DecimalPlaces = settingsDialog.LmExportSettings.DecimalPlaces;
             }
             else
             {
