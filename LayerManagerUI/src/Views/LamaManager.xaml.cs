@@ -49,7 +49,7 @@ namespace LayerManagerUI.Views
                     return false;
             var beforeLastItem = ListBoxProjects.Items[ListBoxProjects.Items.Count - 2] as TabItem;
             if (beforeLastItem != null)
-                if (beforeLastItem.Content == null || beforeLastItem.Content.Equals("+"))
+                if (beforeLastItem.Content == null || beforeLastItem.Content.Equals(addSign))
                     return false;
             return true;
         }
@@ -71,7 +71,7 @@ namespace LayerManagerUI.Views
                     return false;
             var beforeLastItem = ListBoxModels.Items[ListBoxModels.Items.Count - 2] as TabItem;
             if (beforeLastItem != null)
-                if (beforeLastItem.Content == null || beforeLastItem.Content.Equals("+"))
+                if (beforeLastItem.Content == null || beforeLastItem.Content.Equals(addSign))
                     return false;
             return true;
         }
@@ -149,7 +149,7 @@ namespace LayerManagerUI.Views
             }
 
             ListBoxItem addModelItem = new ListBoxItem();
-            addModelItem.Content = "+";
+            addModelItem.Content = addSign;
             addModelItem.PreviewMouseLeftButtonDown += ModelHeader_MouseLeftButtonDown;
             // The right button also raises the interaction flag, so a right-click selects the item
             // before its context menu acts on the selection.
@@ -253,7 +253,7 @@ namespace LayerManagerUI.Views
         /// Takes a list box index, not a model index. SelectedIndex is set to -1 first so that
         /// selecting the same index again still raises SelectionChanged and rebuilds the panels.
         /// </summary>
-        private void Raise_ModelSelectionChangedEvent(int indexAfter)
+        private void Raise_ModelSelectionChangedEvent(int listBoxIndex)
         {
             internalSelection = true;
             isInterAction_Model = false;
@@ -262,8 +262,8 @@ namespace LayerManagerUI.Views
             // Valid targets lie below the "+" item. Anything else, including -1, parks the
             // selection on the hidden item with the flag off, so no panel is rebuilt.
             Func<int, bool> checkValidity = x => -1 < x && x < IndexAddItem_Model;
-            isInterAction_Model = checkValidity(indexAfter);
-            ListBoxModels.SelectedIndex = checkValidity(indexAfter) ? indexAfter : IndexDefaultItem_Model;
+            isInterAction_Model = checkValidity(listBoxIndex);
+            ListBoxModels.SelectedIndex = checkValidity(listBoxIndex) ? listBoxIndex : IndexDefaultItem_Model;
 
             internalSelection = false;
         }
@@ -290,10 +290,10 @@ namespace LayerManagerUI.Views
         /// </summary>
         private LamaModel GetSelectedModel()
         {
-            var tabItem = ListBoxModels.SelectedItem as ListBoxItem;
-            if (tabItem != null)
+            var selectedItem = ListBoxModels.SelectedItem as ListBoxItem;
+            if (selectedItem != null)
             {
-                var index = Helpers.NameParserExt.GetIndex(tabItem.Name);
+                var index = Helpers.NameParserExt.GetIndex(selectedItem.Name);
                 if (index >= 0 && LmBase.Models.Count > index)
                     return LmBase.Models[index];
             }
@@ -325,7 +325,7 @@ namespace LayerManagerUI.Views
             }
 
             ListBoxItem addProjectItem = new ListBoxItem();
-            addProjectItem.Content = "+";
+            addProjectItem.Content = addSign;
             addProjectItem.PreviewMouseLeftButtonDown += ProjectHeader_MouseLeftButtonDown;
             addProjectItem.PreviewMouseRightButtonDown += ProjectHeader_MouseLeftButtonDown;
             ListBoxProjects.Items.Add(addProjectItem);
@@ -438,10 +438,10 @@ namespace LayerManagerUI.Views
             if (model == null)
                 return null;
 
-            var tabItem = ListBoxProjects.SelectedItem as ListBoxItem;
-            if (tabItem == null)
+            var selectedItem = ListBoxProjects.SelectedItem as ListBoxItem;
+            if (selectedItem == null)
                 return null;
-            var index = NameParserExt.GetIndex(tabItem.Name);
+            var index = NameParserExt.GetIndex(selectedItem.Name);
             if (index >= 0 && model.Projects.Count > index)
                 return model.Projects[index];
             else return null;
@@ -451,15 +451,15 @@ namespace LayerManagerUI.Views
         /// Same reset-then-select sequence as for models, so reselecting an index still fires the
         /// change and invalid indices park on the hidden item.
         /// </summary>
-        private void Raise_ProjectSelectionChangedEvent(int indexAfter)
+        private void Raise_ProjectSelectionChangedEvent(int listBoxIndex)
         {
             internalSelection = true;
             isInterAction_Project = false;
             ListBoxProjects.SelectedIndex = -1;
 
             Func<int, bool> checkValidity = x => -1 < x && x < IndexAddItem_Project;
-            isInterAction_Project = checkValidity(indexAfter);
-            ListBoxProjects.SelectedIndex = checkValidity(indexAfter) ? indexAfter : IndexDefaultItem_Project;
+            isInterAction_Project = checkValidity(listBoxIndex);
+            ListBoxProjects.SelectedIndex = checkValidity(listBoxIndex) ? listBoxIndex : IndexDefaultItem_Project;
 
             internalSelection = false;
         }
@@ -500,7 +500,7 @@ namespace LayerManagerUI.Views
 
             // Values are looked up by item id, so every metadata item must have an entry in
             // MetaDataValues.
-            foreach (MetaDataItem item in LmBase?.MetaDataItems as MetaDataItemList)
+            foreach (MetaDataItem item in LmBase?.MetaDataItems)
             {
                 var index = LmBase.MetaDataItems.IndexOf(item);
                 var value = LmBase.MetaDataValues[item.Id];
@@ -557,7 +557,7 @@ namespace LayerManagerUI.Views
             ModelMetaDataBtn.IsEnabled = true;
 
             if (LmBase.Models?.MetaDataItems != null && LmBase.Models?.MetaDataItems.Count > 0)
-                foreach (MetaDataItem item in LmBase.Models?.MetaDataItems as MetaDataItemList)
+                foreach (MetaDataItem item in LmBase.Models?.MetaDataItems)
                 {
                     var index = LmBase.Models.MetaDataItems.IndexOf(item);
                     var value = model.MetaDataValues[item.Id];
@@ -579,7 +579,7 @@ namespace LayerManagerUI.Views
             ProjectMetaDataBtn.IsEnabled = true;
 
             if (model.Projects.MetaDataItems != null && model.Projects.MetaDataItems.Count > 0)
-                foreach (MetaDataItem item in model.Projects.MetaDataItems as MetaDataItemList)
+                foreach (MetaDataItem item in model.Projects.MetaDataItems)
                 {
                     var index = model.Projects.MetaDataItems.IndexOf(item);
                     var value = project.MetaDataValues[item.Id];
@@ -600,13 +600,13 @@ namespace LayerManagerUI.Views
             keyTextBlock.Style = Resources["MetaDataKeyTextBlock"] as Style;
             DockPanel.SetDock(keyTextBlock, Dock.Left);
             // TextBlock for 'Value'
-            TextBlock stringTextBlock = new TextBlock();
-            stringTextBlock.Text = value;
-            stringTextBlock.HorizontalAlignment = HorizontalAlignment.Stretch;
-            DockPanel.SetDock(stringTextBlock, Dock.Left);
+            TextBlock valueTextBlock = new TextBlock();
+            valueTextBlock.Text = value;
+            valueTextBlock.HorizontalAlignment = HorizontalAlignment.Stretch;
+            DockPanel.SetDock(valueTextBlock, Dock.Left);
 
             dockPanel.Children.Add(keyTextBlock);
-            dockPanel.Children.Add(stringTextBlock);
+            dockPanel.Children.Add(valueTextBlock);
             return dockPanel;
         }
 
@@ -697,8 +697,8 @@ namespace LayerManagerUI.Views
                     {
                         // The project's owning model is taken from the current model selection,
                         // because project item names carry only the project index.
-                        var tabItem = ListBoxModels.SelectedItem as ListBoxItem;
-                        var modelIndex = Helpers.NameParserExt.GetIndex(tabItem.Name);
+                        var selectedItem = ListBoxModels.SelectedItem as ListBoxItem;
+                        var modelIndex = Helpers.NameParserExt.GetIndex(selectedItem.Name);
                         LamaProject changingProject = LmBase.Models[modelIndex].Projects[indexBox];
                         LmBase.Models[modelIndex].Projects.RenameProject(changingProject, text);
 
@@ -734,8 +734,7 @@ namespace LayerManagerUI.Views
 
         private void OnPreviewTextInput_TableName(object sender, TextCompositionEventArgs e)
         {
-            var textBox = sender as TextBox;
-            if (textBox is TextBox)
+            if (sender is TextBox)
             {
                 System.Text.RegularExpressions.Regex regex = WPFHelper.GetLimitedStringRegex();
                 if (regex != null)
@@ -763,14 +762,14 @@ namespace LayerManagerUI.Views
         /// </summary>
         private void TabItem_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            Rectangle Rect = e.Source as Rectangle;
-            if (Rect != null && NameParser.GetName(Rect.Name) == "RectDragDrop")
+            Rectangle rectSource = e.Source as Rectangle;
+            if (rectSource != null && NameParser.GetName(rectSource.Name) == "RectDragDrop")
             {
                 if (Mouse.PrimaryDevice.LeftButton == MouseButtonState.Pressed)
                 {
                     DataObject data = new DataObject();
-                    data.SetData("NameSource", Rect.Name);
-                    DragDrop.DoDragDrop(Rect, data, DragDropEffects.All);
+                    data.SetData("NameSource", rectSource.Name);
+                    DragDrop.DoDragDrop(rectSource, data, DragDropEffects.All);
                 }
             }
         }
@@ -780,23 +779,22 @@ namespace LayerManagerUI.Views
             var placeholder = e.Source as ListBoxItem;
             if (placeholder != null && e.Data.GetData("NameSource") is string nameSource)
             {
-                var indexA = placeholder.Name;
-                var indexS = Helpers.NameParserExt.GetIndex(nameSource);
+                var targetName = placeholder.Name;
+                var sourceIndex = Helpers.NameParserExt.GetIndex(nameSource);
 
-                var indexIntA = Helpers.NameParserExt.GetIndex(indexA);
-                var indexIntS = indexS;
+                var targetIndex = Helpers.NameParserExt.GetIndex(targetName);
 
-                var typeA = Helpers.NameParserExt.GetType(nameSource);
-                var typeS = Helpers.NameParserExt.GetType(indexA);
+                var sourceType = Helpers.NameParserExt.GetType(nameSource);
+                var targetType = Helpers.NameParserExt.GetType(targetName);
                 // Only a placeholder of the same type widens, so a model cannot appear to drop
                 // into the project list.
-                if (typeA == typeS)
+                if (sourceType == targetType)
                 {
                     var height = 25.0;
                     // Placeholders directly above and below the source stay thin, because dropping
                     // there leaves the order unchanged. For a source at 2, placeholders 2 and 3 do
                     // not widen.
-                    if (indexIntS == indexIntA || indexIntS == indexIntA - 1)
+                    if (sourceIndex == targetIndex || sourceIndex == targetIndex - 1)
                         height = 1.5;
                     placeholder.Height = height;
                 }
@@ -809,54 +807,53 @@ namespace LayerManagerUI.Views
             var control = e.Source as Control;
             if (control != null && e.Data.GetData("NameSource") is string nameSource)
             {
-                var indexA = control.Name;
-                var indexS = Helpers.NameParserExt.GetIndex(nameSource);
+                var targetName = control.Name;
+                var sourceIndex = Helpers.NameParserExt.GetIndex(nameSource);
 
-                var indexIntA = Helpers.NameParserExt.GetIndex(indexA);
-                var indexIntS = indexS;
+                var targetIndex = Helpers.NameParserExt.GetIndex(targetName);
 
-                var typeA = Helpers.NameParserExt.GetType(nameSource);
-                var typeS = Helpers.NameParserExt.GetType(indexA);
+                var sourceType = Helpers.NameParserExt.GetType(nameSource);
+                var targetType = Helpers.NameParserExt.GetType(targetName);
 
-                if (typeA == NameParserExt.TypeEnum.Model && typeS == NameParserExt.TypeEnum.Model)
+                if (sourceType == NameParserExt.TypeEnum.Model && targetType == NameParserExt.TypeEnum.Model)
                 {
-                    var itemSource = LmBase.Models[indexS];
-                    LmBase.Models.RemoveAt(indexS);
+                    var itemSource = LmBase.Models[sourceIndex];
+                    LmBase.Models.RemoveAt(sourceIndex);
 
                     // The source is removed first, so targets after it shift down by one. For
                     // example, with 4 models, dragging 0 onto placeholder 4 gives 4 - 1 = 3, which
                     // equals the count after removal, so the model is appended. Dragging 3 onto
                     // placeholder 1 inserts at 1.
-                    var newindexInt = indexIntA <= indexIntS ? indexIntA : indexIntA - 1;
+                    var insertIndex = targetIndex <= sourceIndex ? targetIndex : targetIndex - 1;
 
-                    if (newindexInt < LmBase.Models.Count)
-                        LmBase.Models.Insert(newindexInt, itemSource);
+                    if (insertIndex < LmBase.Models.Count)
+                        LmBase.Models.Insert(insertIndex, itemSource);
                     else
                         LmBase.Models.Add(itemSource);
 
                     InitListBoxModels();
                     // The rebuild renames every item, so the moved model is reselected by its new
                     // index.
-                    Raise_ModelSelectionChangedEventByListIndex(newindexInt);
+                    Raise_ModelSelectionChangedEventByListIndex(insertIndex);
                 }
 
-                if (typeA == NameParserExt.TypeEnum.Project && typeS == NameParserExt.TypeEnum.Project)
+                if (sourceType == NameParserExt.TypeEnum.Project && targetType == NameParserExt.TypeEnum.Project)
                 {
                     var model = GetSelectedModel();
                     if (model == null) return;
 
-                    var itemSource = model.Projects[indexS];
-                    model.Projects.RemoveAt(indexS);
+                    var itemSource = model.Projects[sourceIndex];
+                    model.Projects.RemoveAt(sourceIndex);
 
-                    var newindexInt = indexIntA <= indexIntS ? indexIntA : indexIntA - 1;
+                    var insertIndex = targetIndex <= sourceIndex ? targetIndex : targetIndex - 1;
 
-                    if (newindexInt < model.Projects.Count)
-                        model.Projects.Insert(newindexInt, itemSource);
+                    if (insertIndex < model.Projects.Count)
+                        model.Projects.Insert(insertIndex, itemSource);
                     else
                         model.Projects.Add(itemSource);
 
                     InitListBoxProjects();
-                    Raise_ProjectSelectionChangedEventByListIndex(newindexInt);
+                    Raise_ProjectSelectionChangedEventByListIndex(insertIndex);
                 }
             }
         }
@@ -939,7 +936,7 @@ namespace LayerManagerUI.Views
             {
                 var itemToCheck = metaClass.MetaDataItems[i];
                 var check =
-                    from m in newItems.Cast<MetaDataItem>()
+                    from m in newItems
                     where m.Id == itemToCheck.Id
                     select m;
 
@@ -949,17 +946,17 @@ namespace LayerManagerUI.Views
             for (int i = 0; i < newItems.Count; i++)
             {
                 var itemToCheck = newItems[i];
-                var newItemIndexCurrent = metaClass.MetaDataItems.GetItem(itemToCheck.Id);
-                if (newItemIndexCurrent == null)
+                var existingItem = metaClass.MetaDataItems.GetItem(itemToCheck.Id);
+                if (existingItem == null)
                     metaClass.AddMetaDataItem(itemToCheck);
                 var newItem = metaClass.MetaDataItems.GetItem(itemToCheck.Id);
                 if (newItem == null)
                     continue;
                 newItem.Name = itemToCheck.Name;
-                var indexAfter = metaClass.MetaDataItems.IndexOf(newItem);
+                var currentIndex = metaClass.MetaDataItems.IndexOf(newItem);
                 // After step i the first i + 1 items match the dialog order. For example, live [B,
                 // A] with result [A, B] moves A from 1 to 0.
-                DataHelpers.Move(metaClass.MetaDataItems, indexAfter, i);
+                DataHelpers.Move(metaClass.MetaDataItems, currentIndex, i);
             }
         }
 
@@ -970,9 +967,9 @@ namespace LayerManagerUI.Views
             // was chosen.
             if (!(MiscHelpers.IsValidLamaFilePath(LmDoc.LamaFilePath)))
             {
-                MessageBoxResult result2 = MessageBox.Show("Save Lama file?", "File path",
+                MessageBoxResult result = MessageBox.Show("Save Lama file?", "File path",
                         MessageBoxButton.YesNo);
-                if (result2 == MessageBoxResult.Yes)
+                if (result == MessageBoxResult.Yes)
                 {
                     SaveFileDialog saveFileDialog = new SaveFileDialog();
                     saveFileDialog.FileName = "Document";
@@ -1068,9 +1065,9 @@ namespace LayerManagerUI.Views
             // dialog sets the path first, and both the data and the licence are written to it.
             if (LmBase.Models != null && LmBase.Models.Count > 0)
             {
-                MessageBoxResult result2 = MessageBox.Show("Save previous Lama file?", "Save Lama file",
+                MessageBoxResult result = MessageBox.Show("Save previous Lama file?", "Save Lama file",
                         MessageBoxButton.YesNo);
-                if (result2 == MessageBoxResult.Yes)
+                if (result == MessageBoxResult.Yes)
                 {
                     if (MiscHelpers.IsValidLamaFilePath(LmDoc.LamaFilePath))
                     {
