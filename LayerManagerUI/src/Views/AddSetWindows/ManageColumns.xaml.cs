@@ -72,9 +72,9 @@ namespace LayerManagerUI.Views.AddSetWindows
                 foreach (CategoryItem catItem in categoryItems)
                 {
                     AddCategoryItem(catItem);
-                    int endIndex = categoryItems.IndexOf(catItem);
+                    int catIndex = categoryItems.IndexOf(catItem);
 
-                    AddPlaceHolderRectangleItem(LamaCategoryStackPanel, endIndex + 1);
+                    AddPlaceHolderRectangleItem(LamaCategoryStackPanel, catIndex + 1);
                 }
             }
             CreateAddLamaCategoryButton();
@@ -103,24 +103,24 @@ namespace LayerManagerUI.Views.AddSetWindows
 
         private void AddCategoryItem(CategoryItem category)
         {
-            int colIndex = categoryItems.IndexOf(category);
-            if (colIndex == -1) return;
+            int catIndex = categoryItems.IndexOf(category);
+            if (catIndex == -1) return;
 
             DockPanel categoryPanel = new DockPanel();
-            categoryPanel.Name = NameParserExt.WriteName("DockPanelLamaCategory", colIndex, NameParserExt.TypeEnum.Category);
+            categoryPanel.Name = NameParserExt.WriteName("DockPanelLamaCategory", catIndex, NameParserExt.TypeEnum.Category);
             categoryPanel.Width = 120;
             categoryPanel.VerticalAlignment = VerticalAlignment.Stretch;
             categoryPanel.Margin = new Thickness(0, 0, 0, 5);
 
             DockPanel headerDockPanel = new DockPanel();
-            headerDockPanel.Name = NameParserExt.WriteName("HeaderDockPanelLamaCategory", colIndex, NameParserExt.TypeEnum.Category);
+            headerDockPanel.Name = NameParserExt.WriteName("HeaderDockPanelLamaCategory", catIndex, NameParserExt.TypeEnum.Category);
             headerDockPanel.MouseEnter += ItemPanelBtnDelete_MouseEnter;
             headerDockPanel.MouseLeave += ItemPanel_MouseLeave;
             headerDockPanel.Margin = new Thickness(0, 3, 0, 3);
             DockPanel.SetDock(headerDockPanel, Dock.Top);
 
             Rectangle rectDragDrop = new Rectangle();
-            rectDragDrop.Name = NameParserExt.WriteName("RectDragDrop", colIndex, NameParserExt.TypeEnum.Category);
+            rectDragDrop.Name = NameParserExt.WriteName("RectDragDrop", catIndex, NameParserExt.TypeEnum.Category);
             rectDragDrop.Style = Resources["RectangleDragDrop_ListBoxItem_Horizontal"] as Style;
             rectDragDrop.PreviewMouseMove += TabItem_PreviewMouseMove;
             rectDragDrop.Width = 110;
@@ -129,7 +129,7 @@ namespace LayerManagerUI.Views.AddSetWindows
             headerDockPanel.Children.Add(rectDragDrop);
 
             TextBox header = new TextBox();
-            header.Name = NameParserExt.WriteName("HeaderTextBox", colIndex, NameParserExt.TypeEnum.Category);
+            header.Name = NameParserExt.WriteName("HeaderTextBox", catIndex, NameParserExt.TypeEnum.Category);
             header.Style = Resources["RenameTextBox"] as Style;
             header.Text = category.Name;
             header.HorizontalAlignment = HorizontalAlignment.Left;
@@ -142,7 +142,7 @@ namespace LayerManagerUI.Views.AddSetWindows
             DockPanel.SetDock(header, Dock.Left);
 
             Button buttonDelete = new Button();
-            buttonDelete.Name = NameParserExt.WriteName("BtnDelete", colIndex, NameParserExt.TypeEnum.Category);
+            buttonDelete.Name = NameParserExt.WriteName("BtnDelete", catIndex, NameParserExt.TypeEnum.Category);
             buttonDelete.Style = Resources["ItemButton"] as Style;
             buttonDelete.Click += ButtonRemoveLamaCategory_Click;
             buttonDelete.HorizontalAlignment = HorizontalAlignment.Right;
@@ -162,7 +162,7 @@ namespace LayerManagerUI.Views.AddSetWindows
             headerDockPanel.Children.Add(buttonDelete);
 
             ListBox listBox = new ListBox();
-            listBox.Name = NameParserExt.WriteName("ListBoxLamaCategory", colIndex, NameParserExt.TypeEnum.Category);
+            listBox.Name = NameParserExt.WriteName("ListBoxLamaCategory", catIndex, NameParserExt.TypeEnum.Category);
             listBox.Style = Resources["KanbanListBox"] as Style;
             listBox.SelectionChanged += ListBox_SelectionChanged;
             listBox.VerticalAlignment = VerticalAlignment.Stretch;
@@ -197,7 +197,7 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                 string currentPlaceholderName = dockPanel.Name;
 
-                int index = NameParserExt.GetIndex(sourceName);
+                int sourceIndex = NameParserExt.GetIndex(sourceName);
                 int placeHolderIndex = NameParserExt.GetIndex(currentPlaceholderName);
 
                 NameParserExt.TypeEnum typeSource = NameParserExt.GetType(sourceName);
@@ -208,7 +208,7 @@ namespace LayerManagerUI.Views.AddSetWindows
                     int width = 80;
                     // Placeholders directly before and after the dragged category would leave the
                     // order unchanged, so they stay narrow instead of widening as a target.
-                    if (index == placeHolderIndex || (index == placeHolderIndex - 1)) width = 10;
+                    if (sourceIndex == placeHolderIndex || (sourceIndex == placeHolderIndex - 1)) width = 10;
                     dockPanel.Width = width;
                 }
             }
@@ -231,7 +231,7 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                 string currentPlaceholderName = dockPanel.Name;
 
-                int index = NameParserExt.GetIndex(sourceName);
+                int sourceIndex = NameParserExt.GetIndex(sourceName);
                 int placeHolderIndex = NameParserExt.GetIndex(currentPlaceholderName);
 
                 NameParserExt.TypeEnum typeSource = NameParserExt.GetType(sourceName);
@@ -240,13 +240,13 @@ namespace LayerManagerUI.Views.AddSetWindows
                 if (typeSource == NameParserExt.TypeEnum.Category && typePlaceHolder == NameParserExt.TypeEnum.Category)
                 {
 
-                    CategoryItem categorySource = categoryItems[index];
-                    categoryItems.RemoveAt(index);
+                    CategoryItem categorySource = categoryItems[sourceIndex];
+                    categoryItems.RemoveAt(sourceIndex);
 
                     // When the category moves right, removing it first shifts later slots down by
                     // one. Example: dragging index 0 onto placeholder 3 removes it, then inserts
                     // at 2, which lands it between the old items 2 and 3.
-                    int newIndex = placeHolderIndex <= index ? placeHolderIndex : placeHolderIndex - 1;
+                    int newIndex = placeHolderIndex <= sourceIndex ? placeHolderIndex : placeHolderIndex - 1;
 
                     // Placeholder after the last category gives newIndex == Count once the source
                     // is removed, so the item is appended.
@@ -299,8 +299,8 @@ namespace LayerManagerUI.Views.AddSetWindows
                 foreach (ColumnItem colItem in categoryItem.ColumnItems)
                 {
                     AddListBoxItem(listBox, colItem);
-                    int endIndex = categoryItem.ColumnItems.IndexOf(colItem);
-                    AddPlaceHolderItem(listBox, endIndex + 1);
+                    int colIndex = categoryItem.ColumnItems.IndexOf(colItem);
+                    AddPlaceHolderItem(listBox, colIndex + 1);
                 }
             }
         }
@@ -375,9 +375,9 @@ namespace LayerManagerUI.Views.AddSetWindows
 
             listBoxPanel.Children.Add(rectDragDrop);
 
-            DockPanel list = new DockPanel();
-            list.Margin = list.Margin = new Thickness(2, 0, 0, 0);
-            DockPanel.SetDock(list, Dock.Top);
+            DockPanel headerPanel = new DockPanel();
+            headerPanel.Margin = new Thickness(2, 0, 0, 0);
+            DockPanel.SetDock(headerPanel, Dock.Top);
             
                 
             if (colItem.ColType == ColumnItem.ColumnType.ClassColumn)
@@ -387,35 +387,35 @@ namespace LayerManagerUI.Views.AddSetWindows
                 {
                     int tableIndex = Data.LamaTables.IndexOf(lamaTable);
 
-                    CheckBox color = new CheckBox();
-                    color.Name = NameParserExt.WriteName("CheckBoxTableItemColor", tableIndex, NameParserExt.TypeEnum.Table);
-                    color.Style = Resources["ToggleButton_ListBoxItem"] as Style;
-                    color.BorderBrush = GetColorBrushByTable(lamaTable);
-                    color.Checked += CheckBoxTableItemColor_Changed;
-                    color.Unchecked += CheckBoxTableItemColor_Changed;
+                    CheckBox colorCheckBox = new CheckBox();
+                    colorCheckBox.Name = NameParserExt.WriteName("CheckBoxTableItemColor", tableIndex, NameParserExt.TypeEnum.Table);
+                    colorCheckBox.Style = Resources["ToggleButton_ListBoxItem"] as Style;
+                    colorCheckBox.BorderBrush = GetColorBrushByTable(lamaTable);
+                    colorCheckBox.Checked += CheckBoxTableItemColor_Changed;
+                    colorCheckBox.Unchecked += CheckBoxTableItemColor_Changed;
                     // IsChecked is set after the handlers are attached, so
                     // CheckBoxTableItemColor_Changed runs on creation and sets the background
                     // brush.
-                    color.IsChecked = lamaTable.IsActive;
-                    color.Width = 4;
-                    color.IsEnabled = false;
-                    DockPanel.SetDock(color, Dock.Left);
-                    list.Children.Add(color);
+                    colorCheckBox.IsChecked = lamaTable.IsActive;
+                    colorCheckBox.Width = 4;
+                    colorCheckBox.IsEnabled = false;
+                    DockPanel.SetDock(colorCheckBox, Dock.Left);
+                    headerPanel.Children.Add(colorCheckBox);
                 }
             }
 
             if (colItem.ColType == ColumnItem.ColumnType.LeafColumn)
             {
                 
-                CheckBox color = new CheckBox();
-                color.Name = NameParserExt.WriteName("CheckBoxTableItemColor", colIndex, NameParserExt.TypeEnum.Table);
-                color.Style = Resources["ToggleButton_ListBoxItem"] as Style;
-                color.BorderBrush = Brushes.Transparent;
-                color.Background = Brushes.Transparent;
-                color.Width = 4;
-                color.IsEnabled = false;
-                DockPanel.SetDock(color, Dock.Left);
-                listBoxPanel.Children.Add(color);
+                CheckBox colorCheckBox = new CheckBox();
+                colorCheckBox.Name = NameParserExt.WriteName("CheckBoxTableItemColor", colIndex, NameParserExt.TypeEnum.Table);
+                colorCheckBox.Style = Resources["ToggleButton_ListBoxItem"] as Style;
+                colorCheckBox.BorderBrush = Brushes.Transparent;
+                colorCheckBox.Background = Brushes.Transparent;
+                colorCheckBox.Width = 4;
+                colorCheckBox.IsEnabled = false;
+                DockPanel.SetDock(colorCheckBox, Dock.Left);
+                listBoxPanel.Children.Add(colorCheckBox);
             }
           
             TextBox textBoxHeader = new TextBox();
@@ -435,10 +435,10 @@ namespace LayerManagerUI.Views.AddSetWindows
             buttonDelete.Style = Resources["ItemButton"] as Style;
             DockPanel.SetDock(buttonDelete, Dock.Right);
 
-            list.Children.Add(textBoxHeader);
-            list.Children.Add(buttonDelete);
+            headerPanel.Children.Add(textBoxHeader);
+            headerPanel.Children.Add(buttonDelete);
 
-            listBoxPanel.Children.Add(list);
+            listBoxPanel.Children.Add(headerPanel);
 
             DockPanel editPanel = new DockPanel();
             editPanel.Height = 20;
@@ -509,10 +509,10 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                 string currentPlaceholderName = listBoxItem.Name;
 
-                int catIndex = NameParserExt.GetIndex(sourceName);
+                int sourceCatIndex = NameParserExt.GetIndex(sourceName);
                 int placeHolderCatIndex = NameParserExt.GetIndex(currentPlaceholderName);
-                int tabIndex = NameParserExt.GetIndex2(sourceName);
-                int placeHolderTabIndex = NameParserExt.GetIndex2(currentPlaceholderName);
+                int colIndex = NameParserExt.GetIndex2(sourceName);
+                int placeHolderColIndex = NameParserExt.GetIndex2(currentPlaceholderName);
 
                 NameParserExt.TypeEnum typeSource = NameParserExt.GetType(sourceName);
                 NameParserExt.TypeEnum typePlaceHolder = NameParserExt.GetType(currentPlaceholderName);
@@ -520,11 +520,11 @@ namespace LayerManagerUI.Views.AddSetWindows
                 if (typeSource == NameParserExt.TypeEnum.Table && typePlaceHolder == NameParserExt.TypeEnum.Table)
                 {
                     int height = 50;
-                    if (catIndex == placeHolderCatIndex)
+                    if (sourceCatIndex == placeHolderCatIndex)
                     {
                         // Within the same category the gaps immediately above and below the
                         // dragged column mean no move, so they are not enlarged.
-                        if (tabIndex == placeHolderTabIndex || (tabIndex == placeHolderTabIndex - 1)) height = 3;
+                        if (colIndex == placeHolderColIndex || (colIndex == placeHolderColIndex - 1)) height = 3;
                     }
 
                     listBoxItem.Height = height;
@@ -548,10 +548,10 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                 string currentPlaceholderName = listBoxItem.Name;
 
-                int catIndex = NameParserExt.GetIndex(sourceName);
+                int sourceCatIndex = NameParserExt.GetIndex(sourceName);
                 int placeHolderCatIndex = NameParserExt.GetIndex(currentPlaceholderName);
-                int tabIndex = NameParserExt.GetIndex2(sourceName);
-                int placeHolderTabIndex = NameParserExt.GetIndex2(currentPlaceholderName);
+                int colIndex = NameParserExt.GetIndex2(sourceName);
+                int placeHolderColIndex = NameParserExt.GetIndex2(currentPlaceholderName);
 
                 NameParserExt.TypeEnum typeSource = NameParserExt.GetType(sourceName);
                 NameParserExt.TypeEnum typePlaceHolder = NameParserExt.GetType(currentPlaceholderName);
@@ -559,26 +559,26 @@ namespace LayerManagerUI.Views.AddSetWindows
                 if (typeSource == NameParserExt.TypeEnum.Table && typePlaceHolder == NameParserExt.TypeEnum.Table)
                 {
 
-                    CategoryItem categorySource = categoryItems[catIndex];
-                    ColumnItem colItemSource = categorySource.ColumnItems[tabIndex];
+                    CategoryItem categorySource = categoryItems[sourceCatIndex];
+                    ColumnItem colItemSource = categorySource.ColumnItems[colIndex];
 
                     CategoryItem categoryPlaceHolder = categoryItems[placeHolderCatIndex];
 
                     // Same shift as for categories: within one list, removing the source first
                     // moves later slots up by one. Across categories the raw placeholder index is
                     // used, because the target list does not lose an item.
-                    int newIndex = placeHolderTabIndex <= tabIndex ? placeHolderTabIndex : placeHolderTabIndex - 1;
+                    int newIndex = placeHolderColIndex <= colIndex ? placeHolderColIndex : placeHolderColIndex - 1;
 
                     // Moving to another category removes from the source list and inserts at the
                     // placeholder position, appending when the position is past the end.
-                    if (catIndex != placeHolderCatIndex)
+                    if (sourceCatIndex != placeHolderCatIndex)
                     {
-                        categorySource.ColumnItems.RemoveAt(tabIndex);
-                        if (placeHolderTabIndex < categoryPlaceHolder.ColumnItems.Count) categoryPlaceHolder.ColumnItems.Insert(placeHolderTabIndex, colItemSource);
+                        categorySource.ColumnItems.RemoveAt(colIndex);
+                        if (placeHolderColIndex < categoryPlaceHolder.ColumnItems.Count) categoryPlaceHolder.ColumnItems.Insert(placeHolderColIndex, colItemSource);
                         else categoryPlaceHolder.ColumnItems.Add(colItemSource);
                     }
                     else if (newIndex < categoryPlaceHolder.ColumnItems.Count)
-                        DataHelpers.Move(categoryPlaceHolder.ColumnItems, tabIndex, newIndex);
+                        DataHelpers.Move(categoryPlaceHolder.ColumnItems, colIndex, newIndex);
                     else categoryPlaceHolder.ColumnItems.Add(colItemSource);
 
                     // Names carry the category and column indices, so the whole panel is rebuilt
@@ -647,7 +647,7 @@ namespace LayerManagerUI.Views.AddSetWindows
             }
         }
 
-        private void Raise_SelectionChangedEvent(ListBox listBox, int indexAfter)
+        private void Raise_SelectionChangedEvent(ListBox listBox, int listBoxIndex)
         {
             // Clearing the selection with the flag off, then setting it with the flag on, always
             // raises SelectionChanged for the target index without re-triggering the add logic on
@@ -655,7 +655,7 @@ namespace LayerManagerUI.Views.AddSetWindows
             isInterAction = false;
             listBox.SelectedIndex = -1;
             isInterAction = true;
-            listBox.SelectedIndex = indexAfter;
+            listBox.SelectedIndex = listBoxIndex;
         }
 
         private void ButtonAddLamaCategory_Click(object sender, RoutedEventArgs e)
@@ -671,14 +671,14 @@ namespace LayerManagerUI.Views.AddSetWindows
             IExtensionTable extTable = LmTable as IExtensionTable;
             if (extTable != null)
             {
-                List<ExtensionColumn> attr = extTable.GetExtensionColumns();
+                List<ExtensionColumn> extColumns = extTable.GetExtensionColumns();
                 List<ColumnItem> columnItems = GetColumnItems();
 
                 //Delete
-                foreach (ExtensionColumn attrCol in attr)
+                foreach (ExtensionColumn extColumn in extColumns)
                 {
-                    ColumnItem cols = columnItems.Cast<ColumnItem>().Where(c => c.ColumnID == attrCol.Id).FirstOrDefault();
-                    if (cols == null) LmTable.Columns.Remove(attrCol);
+                    ColumnItem matchingItem = columnItems.Where(c => c.ColumnID == extColumn.Id).FirstOrDefault();
+                    if (matchingItem == null) LmTable.Columns.Remove(extColumn);
                 }
 
                 //Create/Change
@@ -698,17 +698,17 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                         CategoryItem category = GetLamaCategoryItemOfColumnItem(col);
 
-                        ExtensionColumn attrCol = attr.Cast<ExtensionColumn>().Where(c => c.Id == col.ColumnID).FirstOrDefault();
-                        if (attrCol != null)
+                        ExtensionColumn extColumn = extColumns.Where(c => c.Id == col.ColumnID).FirstOrDefault();
+                        if (extColumn != null)
                         {
-                            ClassColumn classExtColumn = attrCol as ClassColumn;
+                            ClassColumn classExtColumn = extColumn as ClassColumn;
                             if (classExtColumn != null) classExtColumn.LamaColumnName = col.Name;
-                            LeafColumn leafExtColumn = attrCol as LeafColumn;
+                            LeafColumn leafExtColumn = extColumn as LeafColumn;
                             if (leafExtColumn != null) leafExtColumn.LamaColumnName = col.Name;
-                            attrCol.LamaDataType = col.DataType;
-                            attrCol.IsMultiple = col.IsMultiple;
-                            attrCol.CategoryID = category.CategoryID;
-                            attrCol.SetOrdinal(newIndex);
+                            extColumn.LamaDataType = col.DataType;
+                            extColumn.IsMultiple = col.IsMultiple;
+                            extColumn.CategoryID = category.CategoryID;
+                            extColumn.SetOrdinal(newIndex);
                         }
                         else
                         {
@@ -743,8 +743,8 @@ namespace LayerManagerUI.Views.AddSetWindows
                     {
                         // Categories removed here are removed from the shared data, which is why
                         // deleting asks for confirmation that they go for all tables.
-                        CategoryItem item0 = categoryItems.Cast<CategoryItem>().Where(c => c.CategoryID == Data.LamaCategories[i].Id).FirstOrDefault();
-                        if (item0 == null) Data.LamaCategories.RemoveAt(i);
+                        CategoryItem matchingItem = categoryItems.Where(c => c.CategoryID == Data.LamaCategories[i].Id).FirstOrDefault();
+                        if (matchingItem == null) Data.LamaCategories.RemoveAt(i);
                     }
                 }
 
@@ -752,7 +752,7 @@ namespace LayerManagerUI.Views.AddSetWindows
                 {
                     int newIndex = categoryItems.IndexOf(catItem);
 
-                    LamaCategory lamaCategory = Data.LamaCategories.Cast<LamaCategory>().Where(c => c.Id == catItem.CategoryID).FirstOrDefault();
+                    LamaCategory lamaCategory = Data.LamaCategories.Where(c => c.Id == catItem.CategoryID).FirstOrDefault();
                     if (lamaCategory != null)
                     {
                         lamaCategory.Name = catItem.Name;
@@ -929,8 +929,8 @@ namespace LayerManagerUI.Views.AddSetWindows
                         int index = NameParserExt.GetIndex2(textBox.Name);
                         ListBox listBox = WPFHelper.FindAncestor<ListBox>(textBox);
                         if (listBox == null) return;
-                        int intIndex = NameParserExt.GetIndex(listBox.Name);
-                        ColumnItem colItem = categoryItems[intIndex].ColumnItems[index];
+                        int catIndex = NameParserExt.GetIndex(listBox.Name);
+                        ColumnItem colItem = categoryItems[catIndex].ColumnItems[index];
 
                         RenameColumnItem(colItem, text);
 
@@ -1012,7 +1012,7 @@ namespace LayerManagerUI.Views.AddSetWindows
 
         private static ColumnItem GetColumnItemByName(CategoryItem catItem, string columnName)
         {
-            return catItem.ColumnItems.Cast<ColumnItem>().Where(c => c.Equals(columnName)).FirstOrDefault();
+            return catItem.ColumnItems.Where(c => c.Equals(columnName)).FirstOrDefault();
         }
 
         private CategoryItem GetLamaCategoryItemByListBox(ListBox listBox)
@@ -1084,10 +1084,10 @@ namespace LayerManagerUI.Views.AddSetWindows
             {
                 CategoryItem category = new CategoryItem(lamaCategory);
 
-                List<ExtensionColumn> attr = extTable.GetExtensionColumnsByCategory(lamaCategory);
-                if (attr != null)
+                List<ExtensionColumn> extColumns = extTable.GetExtensionColumnsByCategory(lamaCategory);
+                if (extColumns != null)
                 {
-                    foreach (ExtensionColumn extCol in attr) category.ColumnItems.Add(new ColumnItem(extCol));
+                    foreach (ExtensionColumn extCol in extColumns) category.ColumnItems.Add(new ColumnItem(extCol));
                 }
 
                 lamaCatItems.Add(category);
@@ -1117,12 +1117,12 @@ namespace LayerManagerUI.Views.AddSetWindows
                 {
                     continue;
                 }
-                foreach (ColumnItem tabItem in lamaCat.ColumnItems)
+                foreach (ColumnItem otherColItem in lamaCat.ColumnItems)
                 {
                     // The item being renamed is skipped so it can keep its own name.
-                    if (tabItem.ColumnID == colItem.ColumnID) continue;
+                    if (otherColItem.ColumnID == colItem.ColumnID) continue;
 
-                    illegalNames.Add(tabItem.Name);
+                    illegalNames.Add(otherColItem.Name);
                 }
             }
 
@@ -1142,10 +1142,10 @@ namespace LayerManagerUI.Views.AddSetWindows
             {
                 // The edited table's stored leaves are skipped; its current ones are reserved above.
                 if (lamaTable.Id == LmTable.Id) continue;
-                ILeafTable leafParent = lamaTable as ILeafTable;
-                if (leafParent != null)
+                ILeafTable leafTable = lamaTable as ILeafTable;
+                if (leafTable != null)
                 {
-                    List<LeafColumn> leafColumns = leafParent.GetLeafColumns();
+                    List<LeafColumn> leafColumns = leafTable.GetLeafColumns();
                     if (leafColumns == null || leafColumns.Count == 0)
                     {
                         continue;
@@ -1171,8 +1171,8 @@ namespace LayerManagerUI.Views.AddSetWindows
             if (categoryItem == null) return;
             if (categoryItems != null && categoryItems.Count > 0)
             {
-                List<string> illegaleCatNames = categoryItems.Cast<CategoryItem>().Select(r => r.Name).ToList();
-                DataHelpers.CheckSingleNaming(name, illegaleCatNames, out string newName);
+                List<string> illegalCatNames = categoryItems.Select(r => r.Name).ToList();
+                DataHelpers.CheckSingleNaming(name, illegalCatNames, out string newName);
                 name = newName;
             }
 
@@ -1207,7 +1207,7 @@ namespace LayerManagerUI.Views.AddSetWindows
         {
             // The edited table and tables already linked as columns are left out of the picker, so
             // each table is linked at most once.
-            List<System.Guid> usedColTablIDs = new List<System.Guid>() { LmTable.Id };
+            List<System.Guid> usedTableIds = new List<System.Guid>() { LmTable.Id };
             if (categoryItems != null && categoryItems.Count > 0)
             {
                 foreach (CategoryItem category in categoryItems)
@@ -1219,14 +1219,14 @@ namespace LayerManagerUI.Views.AddSetWindows
 
                     foreach (ColumnItem colItem in category.ColumnItems)
                     {
-                        if (colItem.ColType == ColumnItem.ColumnType.ClassColumn) usedColTablIDs.Add(colItem.TableID);
+                        if (colItem.ColType == ColumnItem.ColumnType.ClassColumn) usedTableIds.Add(colItem.TableID);
                     }
 
                 }
             }
 
             List<LamaTable> availableTables = new List<LamaTable>();
-            foreach (LamaTable table in Data.LamaTables) if (!usedColTablIDs.Contains(table.Id)) availableTables.Add(table);
+            foreach (LamaTable table in Data.LamaTables) if (!usedTableIds.Contains(table.Id)) availableTables.Add(table);
 
             // Topmost is turned off while the picker is open so it is not hidden behind this
             // window, and turned back on afterward.
