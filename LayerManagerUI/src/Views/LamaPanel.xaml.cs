@@ -175,11 +175,11 @@ namespace LayerManagerUI.Views
 
         private void SetPanelEnabled(bool enablePanel)
         {
-            btnUpdateLayers.IsEnabled = enablePanel;
+            btnShowLayers.IsEnabled = enablePanel;
             ComboBoxLayer.IsEnabled = enablePanel;
 
-            btn_OpenDataManager.IsEnabled = enablePanel;
-            btn_OpenLayerManager.IsEnabled = enablePanel;
+            btn_OpenViewManager.IsEnabled = enablePanel;
+            btn_OpenTableManager.IsEnabled = enablePanel;
         }
 
         private void InitAttributesPanel()
@@ -372,7 +372,7 @@ namespace LayerManagerUI.Views
             dockPanel.Children.Add(p1);
 
             // While this flag is set, assigning IsChecked to the filter buttons does not run
-            // ToggleButton_Checked.
+            // ToggleButton_Changed.
             isInternalSelection_ToggleButton = true;
 
             ToggleButton standardFilterButton = new ToggleButton();
@@ -613,7 +613,7 @@ namespace LayerManagerUI.Views
             RaiseSelectionChangedEvent(-1);
         }
 
-        private void ToggleButton_Checked(object sender, RoutedEventArgs e)
+        private void ToggleButton_Changed(object sender, RoutedEventArgs e)
         {
             ToggleButton toggleBtn = sender as ToggleButton;
             if (toggleBtn != null)
@@ -2551,7 +2551,7 @@ namespace LayerManagerUI.Views
             }
         }
 
-        private void BtnOpenDataManager_Click(object sender, RoutedEventArgs e)
+        private void BtnOpenTableManager_Click(object sender, RoutedEventArgs e)
         {
             if (lmDataModelView.LmData == null) return;
 
