@@ -41,7 +41,7 @@ namespace LayerManagerUI.Views
 
         private ComboBoxElement previousElement;
 
-        private string previousLayerElement;
+        private string previousElementName;
 
         private int previousRowIndex = -1;
 
@@ -363,13 +363,13 @@ namespace LayerManagerUI.Views
             DockPanel.SetDock(clearButton, Dock.Left);
             dockPanel.Children.Add(clearButton);
 
-            Border p1 = new Border();
-            p1.Width = 0.5;
-            p1.Height = 20;
-            p1.BorderBrush = Brushes.LightGray;
-            p1.BorderThickness = new Thickness(2);
-            p1.Margin = new Thickness(3, 0, 0, 0);
-            dockPanel.Children.Add(p1);
+            Border separator = new Border();
+            separator.Width = 0.5;
+            separator.Height = 20;
+            separator.BorderBrush = Brushes.LightGray;
+            separator.BorderThickness = new Thickness(2);
+            separator.Margin = new Thickness(3, 0, 0, 0);
+            dockPanel.Children.Add(separator);
 
             // While this flag is set, assigning IsChecked to the filter buttons does not run
             // ToggleButton_Changed.
@@ -500,12 +500,12 @@ namespace LayerManagerUI.Views
                 isHide = standardFilterButton.IsChecked != true;
             }
 
-            if (lmView is ValidationViewTable sview)
+            if (lmView is ValidationViewTable validationView)
             {
-                if (sview.IsFulfilled == null) isHide = true;
+                if (validationView.IsFulfilled == null) isHide = true;
 
-                if (sview.IsFulfilled == true) isHide = fullfilledFilterButton.IsChecked != true;
-                if (sview.IsFulfilled == false) isHide = notfullfilledFilterButton.IsChecked != true;
+                if (validationView.IsFulfilled == true) isHide = fullfilledFilterButton.IsChecked != true;
+                if (validationView.IsFulfilled == false) isHide = notfullfilledFilterButton.IsChecked != true;
             }
 
             return isHide;
@@ -519,11 +519,11 @@ namespace LayerManagerUI.Views
         {
             if (lmView is StandardViewTable) return Resources["StandardViewTableBrush"] as SolidColorBrush;
 
-            if (lmView is ValidationViewTable sview)
+            if (lmView is ValidationViewTable validationView)
             {
-                if (sview.IsFulfilled == null) return Resources["StandardViewTableBrush"] as SolidColorBrush;
-                if (sview.IsFulfilled == true) return Resources["IsFullfilledViewTableBrush"] as SolidColorBrush;
-                if (sview.IsFulfilled == false) return Resources["IsNotFullfilledViewTableBrush"] as SolidColorBrush;
+                if (validationView.IsFulfilled == null) return Resources["StandardViewTableBrush"] as SolidColorBrush;
+                if (validationView.IsFulfilled == true) return Resources["IsFullfilledViewTableBrush"] as SolidColorBrush;
+                if (validationView.IsFulfilled == false) return Resources["IsNotFullfilledViewTableBrush"] as SolidColorBrush;
             }
 
             return Brushes.Black;
@@ -681,8 +681,8 @@ namespace LayerManagerUI.Views
 
             // Indices outside -1 … Count-1 are normalised to -1, e.g. index 5 in a list of 3 gives
             // -1.
-            Func<int, bool> p = (x) => -1 <= x && x < ListBoxViews.Items.Count;
-            int newListBoxIndex = p(listBoxIndex) ? listBoxIndex : -1;
+            Func<int, bool> isInRange = (x) => -1 <= x && x < ListBoxViews.Items.Count;
+            int newListBoxIndex = isInRange(listBoxIndex) ? listBoxIndex : -1;
 
             // Suppress the SelectionChanged handler so the grid is updated exactly once, by the
             // explicit call below.
@@ -700,9 +700,9 @@ namespace LayerManagerUI.Views
         /// </summary>
         private bool ToggleButton_CheckedTwiceSingle(ToggleButton toggleBtn, bool switchIsChecked)
         {
-            bool ToggleButtonIsChecked = (!switchIsChecked && toggleBtn.IsChecked == true) || (switchIsChecked && toggleBtn.IsChecked == false);
+            bool checkedTwice = (!switchIsChecked && toggleBtn.IsChecked == true) || (switchIsChecked && toggleBtn.IsChecked == false);
 
-            if (!ToggleButtonIsChecked) return false;
+            if (!checkedTwice) return false;
 
             ToggleButton standardFilterButton = WPFHelper.FindChild<ToggleButton>(DataDockPanel, "StandardViewFilter");
             ToggleButton fullfilledFilterButton = WPFHelper.FindChild<ToggleButton>(DataDockPanel, "ValidationViewFilter");
@@ -726,7 +726,7 @@ namespace LayerManagerUI.Views
             // The attribute model view must be updated before the element combo box reads LmData.
             lmDataModelView.Update(LamaDoc.Instance.ActiveLamaData);
 
-            Grid elementGrid = CreatElementGrid();
+            Grid elementGrid = CreateElementGrid();
             DataDockPanel.Children.Add(elementGrid);
 
             Rectangle line = new Rectangle();
@@ -987,7 +987,7 @@ namespace LayerManagerUI.Views
                         templateEditing.VisualTree = comboBox;
                         (dataGridColumn as DataGridTemplateColumn).CellEditingTemplate = templateEditing;
                     }
-                    else if (col is ClassColumn dbcol && lmDataModelView.LmData.LamaTables.GetTable(dbcol.TableId) is DropdownTable)
+                    else if (col is ClassColumn classColumn && lmDataModelView.LmData.LamaTables.GetTable(classColumn.TableId) is DropdownTable)
                     {
                         dataGridColumn = new DataGridTemplateColumn() { Header = columnHeader };
 
@@ -1000,7 +1000,7 @@ namespace LayerManagerUI.Views
 
                         DataTemplate templateEditing = new DataTemplate();
                         FrameworkElementFactory comboBox = new FrameworkElementFactory(typeof(ComboBox));
-                        comboBox.SetBinding(ComboBox.ItemsSourceProperty, new Binding("dynamicList") { Source = rhinoCollTableModelView.DropDownBindingList.GetBinding(dbcol.TableId), Mode = BindingMode.OneWay });
+                        comboBox.SetBinding(ComboBox.ItemsSourceProperty, new Binding("dynamicList") { Source = rhinoCollTableModelView.DropDownBindingList.GetBinding(classColumn.TableId), Mode = BindingMode.OneWay });
                         comboBox.SetBinding(Selector.SelectedValueProperty, new Binding(columnHeader) { Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
 
                         templateEditing.VisualTree = comboBox;
@@ -1059,7 +1059,7 @@ namespace LayerManagerUI.Views
 
         }
 
-        private Grid CreatElementGrid()
+        private Grid CreateElementGrid()
         {
             Grid elementGrid = new Grid();
             elementGrid.Margin = new Thickness(10, 5, 10, 0);
@@ -1325,12 +1325,12 @@ namespace LayerManagerUI.Views
                             // Dropdown and bool tables offer the layer names of their rows as
                             // choices.
                             LayerNameColumn nameColumn = (relatedTable as ILayerTable).GetLayerNameColumn();
-                            List<string> boolCategories = relatedTable.Rows.Cast<DataRow>().Select(r => r[nameColumn].ToString()).ToList();
-                            comboBox.ItemsSource = boolCategories;
+                            List<string> layerNames = relatedTable.Rows.Cast<DataRow>().Select(r => r[nameColumn].ToString()).ToList();
+                            comboBox.ItemsSource = layerNames;
 
                             comboBox.Text = comboBoxElement.IsVaries ? "varies" : "";
                             if (!comboBoxElement.IsVaries)
-                                if (boolCategories != null && boolCategories.Contains(comboBoxElement.Value))
+                                if (layerNames != null && layerNames.Contains(comboBoxElement.Value))
                                     comboBox.SelectedItem = comboBoxElement.Value;
 
                             Grid.SetColumn(comboBox, 2);
@@ -1567,13 +1567,13 @@ namespace LayerManagerUI.Views
             if (cell != null)
             {
                 LamaTable lmTable = rhinoCollTableModelView.RhinoCollTable;
-                IExtensionTable lamaTable = lmTable as IExtensionTable;
-                if (lamaTable != null)
+                IExtensionTable extensionTable = lmTable as IExtensionTable;
+                if (extensionTable != null)
                 {
                     string columnHeader = (string)cell.Column.Header;
                     if (string.IsNullOrEmpty(columnHeader)) return;
 
-                    ExtensionColumn column = lamaTable.GetExtensionColumn(columnHeader);
+                    ExtensionColumn column = extensionTable.GetExtensionColumn(columnHeader);
                     if (column == null || !column.IsMultiple) return;
 
                     DataGridRow row = WPFHelper.FindAncestor<DataGridRow>(cell);
@@ -1607,18 +1607,18 @@ namespace LayerManagerUI.Views
                         isRhinoObjectTable = classTable is RhinoElementTable;
                         isDropdownTable = classTable is DropdownTable;
                     }
-                    SetItems multipleWindows = new SetItems(items, column.LamaDataType, options, isDropdownTable, isRhinoObjectTable);
+                    SetItems setItemsDialog = new SetItems(items, column.LamaDataType, options, isDropdownTable, isRhinoObjectTable);
 
-                    multipleWindows.ShowDialog();
-                    if (multipleWindows.DialogResult == true)
+                    setItemsDialog.ShowDialog();
+                    if (setItemsDialog.DialogResult == true)
                     {
                         // The dialog returns a list that is stored as one concatenated string in
                         // the cell.
-                        string concatText = multipleWindows.newValueList == null ? "" : DataHelpers.ConcatToString(multipleWindows.newValueList);
+                        string concatText = setItemsDialog.newValueList == null ? "" : DataHelpers.ConcatToString(setItemsDialog.newValueList);
 
                         lmTable.Rows[rowIndex][column] = concatText;
 
-                        RhinoTable rhinoTable = lamaTable as RhinoTable;
+                        RhinoTable rhinoTable = extensionTable as RhinoTable;
                         if (rhinoTable != null) rhinoTable.WriteRhinoObjects();
                     }
                 }
@@ -1655,7 +1655,7 @@ namespace LayerManagerUI.Views
                     var extTable = table as IExtensionTable;
                     if (extTable != null)
                     {
-                        var exentensions = extTable.GetExtensionColumns()?.Select(c => c.ColumnName).ToList();
+                        var extensionNames = extTable.GetExtensionColumns()?.Select(c => c.ColumnName).ToList();
 
                         for (int j = 0; j < rhinoCollTableModelView.RhinoCollTable.Columns.Count; j++)
                         {
@@ -1663,7 +1663,7 @@ namespace LayerManagerUI.Views
                             ExtensionColumn extCol = col as ExtensionColumn;
                             if (extCol != null)
                             {
-                                if (!exentensions.Contains(extCol.ColumnName))
+                                if (!extensionNames.Contains(extCol.ColumnName))
                                 {
                                     Rhino.RhinoApp.Write(elementName + ": " + i.ToString() + " " + extCol.ColumnName + ": " + j.ToString());
                                     var cell = WPFHelper.GetCell(dataGrid, i, j);
@@ -1718,7 +1718,7 @@ namespace LayerManagerUI.Views
                     var extTable = table as IExtensionTable;
                     if (extTable != null)
                     {
-                        var exentensions = extTable.GetExtensionColumns()?.Select(c => c.ColumnName).ToList();
+                        var extensionNames = extTable.GetExtensionColumns()?.Select(c => c.ColumnName).ToList();
 
                         for (int j = 0; j < rhinoCollTableModelView.RhinoCollTable.Columns.Count; j++)
                         {
@@ -1726,7 +1726,7 @@ namespace LayerManagerUI.Views
                             ExtensionColumn extCol = col as ExtensionColumn;
                             if (extCol != null)
                             {
-                                if (!exentensions.Contains(extCol.ColumnName))
+                                if (!extensionNames.Contains(extCol.ColumnName))
                                 {
                                     var cell = WPFHelper.GetCell(dataGrid, i, j);
                                     if (cell != null) cell.IsEnabled = false;
@@ -1868,14 +1868,14 @@ namespace LayerManagerUI.Views
             if (button != null)
             {
                 int buttonIndex = NameParserExt.GetIndex(button.Name);
-                LamaTable t = GetActiveRhinoElementTable();
+                LamaTable elementTable = GetActiveRhinoElementTable();
 
                 string value = "";
 
-                ExtensionColumn extCol = t.Columns[buttonIndex] as ExtensionColumn;
+                ExtensionColumn extCol = elementTable.Columns[buttonIndex] as ExtensionColumn;
                 if (extCol != null)
                 {
-                    foreach (DataRow row in t.Rows) row[extCol] = value;
+                    foreach (DataRow row in elementTable.Rows) row[extCol] = value;
 
                     // changes to table
                     lmDataModelView.LmData.WriteRhinoObjects();
@@ -1891,11 +1891,11 @@ namespace LayerManagerUI.Views
 
         private void MultipleTextBox_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            TextBox mul = sender as TextBox;
-            if (mul != null)
+            TextBox multipleTextBox = sender as TextBox;
+            if (multipleTextBox != null)
             {
-                var items = DataHelpers.ToList<string>(mul.Text);
-                int index = NameParserExt.GetIndex(mul.Name);
+                var items = DataHelpers.ToList<string>(multipleTextBox.Text);
+                int index = NameParserExt.GetIndex(multipleTextBox.Name);
                 if (index == -1) return;
 
                 var rhinoTable = GetActiveRhinoElementTable();
@@ -1930,13 +1930,13 @@ namespace LayerManagerUI.Views
                         isRhinoObjectTable = classTable is RhinoElementTable;
                         isDropdownTable = classTable is DropdownTable;
                     }
-                    SetItems multipleWindows = new SetItems(items, extCol.LamaDataType, options, isDropdownTable, isRhinoObjectTable);
+                    SetItems setItemsDialog = new SetItems(items, extCol.LamaDataType, options, isDropdownTable, isRhinoObjectTable);
 
-                    multipleWindows.ShowDialog();
-                    if (multipleWindows.DialogResult == true)
+                    setItemsDialog.ShowDialog();
+                    if (setItemsDialog.DialogResult == true)
                     {
-                        mul.Text = multipleWindows.newValueList == null ? "" : DataHelpers.ConcatToString(multipleWindows.newValueList);
-                        UpdateDataFromControl(mul);
+                        multipleTextBox.Text = setItemsDialog.newValueList == null ? "" : DataHelpers.ConcatToString(setItemsDialog.newValueList);
+                        UpdateDataFromControl(multipleTextBox);
                     }
                 }
             }
@@ -2168,9 +2168,9 @@ namespace LayerManagerUI.Views
             var comboBox = sender as ComboBox;
             if (comboBox != null)
             {
-                // previousLayerElement is set on cell focus. Only a real change of the element
+                // previousElementName is set on cell focus. Only a real change of the element
                 // name writes and rebuilds the panel.
-                if (previousLayerElement != comboBox.SelectedItem.ToString())
+                if (previousElementName != comboBox.SelectedItem.ToString())
                 {
                     RhinoCollectionTable rhinoCollTable = rhinoCollTableModelView.RhinoCollTable;
                     rhinoCollTable.WriteRhinoObjects();
@@ -2182,7 +2182,7 @@ namespace LayerManagerUI.Views
                     // Changing an element type affects the attribute panel, so it is rebuilt.
                     if (rhinoCollTable.Columns[columnIndex] is ElementNameColumn) InitAttributesPanel();
 
-                    previousLayerElement = "";
+                    previousElementName = "";
                 }
             }
         }
@@ -2211,7 +2211,7 @@ namespace LayerManagerUI.Views
                     var currentElement = rhinoCollTableModelView.RhinoCollTable.Rows[rowIndex][column];
                     // Remembered so that ComboBox_RhCollTable_SelectionChanged can detect a real
                     // change.
-                    previousLayerElement = DataHelpers.ConvertToString(currentElement);
+                    previousElementName = DataHelpers.ConvertToString(currentElement);
                 }
             }
         }
@@ -2523,18 +2523,18 @@ namespace LayerManagerUI.Views
             // cancel.
             var tempLamaData = lmDataModelView.LmData.Copy(true);
 
-            LamaMainParser jsonHelper = new LamaMainParser();
-            LamaBase set = jsonHelper.ReadLamaBase();
-            if (set == null) return;
+            LamaMainParser parser = new LamaMainParser();
+            LamaBase lamaBase = parser.ReadLamaBase();
+            if (lamaBase == null) return;
 
-            LamaModel activeAttributeSet = set.GetModel(lmDataModelView.LmData.ModelId);
-            if (activeAttributeSet == null) return;
+            LamaModel activeLamaModel = lamaBase.GetModel(lmDataModelView.LmData.ModelId);
+            if (activeLamaModel == null) return;
 
-            CsvSettings tempCsvSetting = activeAttributeSet.Settings.CsvSettings.Copy();
+            CsvSettings tempCsvSetting = activeLamaModel.Settings.CsvSettings.Copy();
 
             Rhino.RhinoApp.WriteLine("Open ViewManager...");
 
-            var viewManager = new ViewManager(lmDataModelView.LmData, activeAttributeSet.Settings.CsvSettings);
+            var viewManager = new ViewManager(lmDataModelView.LmData, activeLamaModel.Settings.CsvSettings);
             viewManager.ShowDialog();
 
             if (viewManager.DialogResult == true)
@@ -2560,8 +2560,8 @@ namespace LayerManagerUI.Views
 
             var tempLamaData = lmDataModelView.LmData.Copy(true);
 
-            LamaMainParser jsonHelper = new LamaMainParser();
-            LamaBase lamaBase = jsonHelper.ReadLamaBase();
+            LamaMainParser parser = new LamaMainParser();
+            LamaBase lamaBase = parser.ReadLamaBase();
             if (lamaBase == null) return;
 
             LamaModel activeLamaModel = lamaBase.GetModel(lmDataModelView.LmData.ModelId);
