@@ -384,7 +384,7 @@ namespace LayerManagerUI.Views
             standardFilterButton.Margin = new Thickness(3, 0, 0, 0);
             // Each filter button shows how many views it covers: standard views, fulfilled
             // validation views, and unfulfilled validation views.
-            standardFilterButton.Content = rhinoCollTableModelView.LmViewTables.Cast<ViewTable>().Where(c => c is StandardViewTable)?.ToList()?.Count() ?? 0;
+            standardFilterButton.Content = rhinoCollTableModelView.LmViewTables.Where(c => c is StandardViewTable)?.ToList()?.Count() ?? 0;
             standardFilterButton.IsChecked = rhinoCollTableModelView.DisplayStandardView;
             DockPanel.SetDock(standardFilterButton, Dock.Left);
             dockPanel.Children.Add(standardFilterButton);
@@ -394,7 +394,7 @@ namespace LayerManagerUI.Views
             fullfilledFilterButton.Style = Resources["CubicFilterToggleButton"] as Style;
             fullfilledFilterButton.BorderBrush = Resources["IsFullfilledViewTableBrush"] as Brush;
             fullfilledFilterButton.Margin = new Thickness(3, 0, 0, 0);
-            fullfilledFilterButton.Content = rhinoCollTableModelView.LmViewTables.Cast<ViewTable>().Where(c => c is ValidationViewTable s && s.IsFulfilled == true)?.ToList()?.Count() ?? 0;
+            fullfilledFilterButton.Content = rhinoCollTableModelView.LmViewTables.Where(c => c is ValidationViewTable s && s.IsFulfilled == true)?.ToList()?.Count() ?? 0;
             fullfilledFilterButton.IsChecked = rhinoCollTableModelView.DisplayFullfilledView;
             DockPanel.SetDock(fullfilledFilterButton, Dock.Left);
             dockPanel.Children.Add(fullfilledFilterButton);
@@ -404,7 +404,7 @@ namespace LayerManagerUI.Views
             notfullfilledFilterButton.Style = Resources["CubicFilterToggleButton"] as Style;
             notfullfilledFilterButton.BorderBrush = Resources["IsNotFullfilledViewTableBrush"] as Brush;
             notfullfilledFilterButton.Margin = new Thickness(3, 0, 0, 0);
-            notfullfilledFilterButton.Content = rhinoCollTableModelView.LmViewTables.Cast<ViewTable>().Where(c => c is ValidationViewTable s && s.IsFulfilled == false)?.ToList()?.Count() ?? 0;
+            notfullfilledFilterButton.Content = rhinoCollTableModelView.LmViewTables.Where(c => c is ValidationViewTable s && s.IsFulfilled == false)?.ToList()?.Count() ?? 0;
             notfullfilledFilterButton.IsChecked = rhinoCollTableModelView.DisplayIsNotFullfilledView;
             DockPanel.SetDock(notfullfilledFilterButton, Dock.Left);
             dockPanel.Children.Add(notfullfilledFilterButton);
@@ -765,7 +765,7 @@ namespace LayerManagerUI.Views
             List<RhinoElementTable> rhinoElementTables = lmDataModelView.LmData?.LamaTables.RhinoElementTables();
             if (rhinoElementTables == null || rhinoElementTables.Count == 0) return;
 
-            List<string> elementNames = rhinoElementTables.Cast<RhinoElementTable>().Select(t => t.Name).ToList();
+            List<string> elementNames = rhinoElementTables.Select(t => t.Name).ToList();
 
             comboBox.ItemsSource = elementNames;
             comboBox.IsEnabled = true;
@@ -1112,7 +1112,7 @@ namespace LayerManagerUI.Views
             expanderGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(10) });
             expanderGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(GridColumnWidth) });
 
-            List<ExtensionColumn> columns = ((RhinoElementTable)(lmTable as RhinoElementTable)).GetExtensionColumnsByCategory(category);
+            List<ExtensionColumn> columns = (lmTable as RhinoElementTable).GetExtensionColumnsByCategory(category);
 
             foreach (ExtensionColumn col in columns)
             {
@@ -1241,8 +1241,6 @@ namespace LayerManagerUI.Views
                     newRow.Height = new GridLength(25);
                     expanderGrid.RowDefinitions.Add(newRow);
                     var rowIndex = expanderGrid.RowDefinitions.Count - 1;
-
-                    bool isMultiple = col.IsMultiple;
 
                     if (relatedTable is RhinoElementTable)
                     {
@@ -2250,10 +2248,7 @@ namespace LayerManagerUI.Views
         {
             if (previousElement == null) return null;
 
-            var lamaTable = lmDataModelView.LmData.LamaTables.GetTable(previousElement.Value);
-            RhinoElementTable rhinoElementTable = lamaTable as RhinoElementTable;
-
-            return rhinoElementTable != null ? rhinoElementTable : null;
+            return lmDataModelView.LmData.LamaTables.GetTable(previousElement.Value) as RhinoElementTable;
         }
 
         #endregion
