@@ -101,9 +101,9 @@ namespace LayerManagerUI.Views {
       if (this.elementListBox == null || this.elementListBox.Items == null || this.elementListBox.Items.Count < 2)
         return false;
 
-      if (this.elementListBox.Items[this.elementListBox.Items.Count - 1] is TabItem itemAdd && itemAdd.Height != 0)
+      if (this.elementListBox.Items[this.elementListBox.Items.Count - 1] is TabItem emptyItem && emptyItem.Height != 0)
         return false;
-      if (this.elementListBox.Items[this.elementListBox.Items.Count - 2] is TabItem itemDefault && (itemDefault.Content == null || itemDefault.Content.Equals("+")))
+      if (this.elementListBox.Items[this.elementListBox.Items.Count - 2] is TabItem addItem && (addItem.Content == null || addItem.Content.Equals("+")))
         return false;
 
       return true;
@@ -216,37 +216,37 @@ namespace LayerManagerUI.Views {
       cbxTableItemColor.Margin = new Thickness(2, 0, 0, 0);
       DockPanel.SetDock(cbxTableItemColor, Dock.Left);
 
-      TextBox hdrTextBox = new TextBox {
+      TextBox nameTextBox = new TextBox {
         Name = NameParserExt.WriteName("textBoxHeader", index, NameParserExt.TypeEnum.Element),
         Margin = new Thickness(2, 0, 0, 0),
         Text = lmTable.Name
       };
-      hdrTextBox.PreviewTextInput += this.OnPreviewTextInput_TableName;
-      hdrTextBox.MouseLeftButtonDown += this.ElementHeader_MouseLeftButtonDown;
+      nameTextBox.PreviewTextInput += this.OnPreviewTextInput_TableName;
+      nameTextBox.MouseLeftButtonDown += this.ElementHeader_MouseLeftButtonDown;
       // Not focusable, so a single click selects the list item. A double-click turns on editing in
       // TextBox_MouseDoubleClick.
-      hdrTextBox.Focusable = false;
-      hdrTextBox.Cursor = Cursors.Arrow;
-      hdrTextBox.Style = (Style)this.Resources["RenameTextBox"];
+      nameTextBox.Focusable = false;
+      nameTextBox.Cursor = Cursors.Arrow;
+      nameTextBox.Style = (Style)this.Resources["RenameTextBox"];
       // Only element tables offer "Copy" in their context menu.
-      hdrTextBox.ContextMenu = lmTable is RhinoElementTable ?
+      nameTextBox.ContextMenu = lmTable is RhinoElementTable ?
           (ContextMenu)this.Resources["RhinoElementTableContextMenu"] :
           (ContextMenu)this.Resources["TableContextMenu"];
-      DockPanel.SetDock(hdrTextBox, Dock.Left);
+      DockPanel.SetDock(nameTextBox, Dock.Left);
 
-      Button hdrButton = new Button {
+      Button deleteButton = new Button {
         Name = NameParserExt.WriteName("BtnDelete", index, NameParserExt.TypeEnum.Element),
       };
-      hdrButton.Click += this.btnDeleteElement_Click;
-      hdrButton.Style = (Style)this.Resources["ItemButton"];
-      DockPanel.SetDock(hdrButton, Dock.Right);
+      deleteButton.Click += this.btnDeleteElement_Click;
+      deleteButton.Style = (Style)this.Resources["ItemButton"];
+      DockPanel.SetDock(deleteButton, Dock.Right);
 
       // The right-docked button is added before the name box, so the name box, added last, fills
       // the remaining width.
       header.Children.Add(rectTabItem);
       header.Children.Add(cbxTableItemColor);
-      header.Children.Add(hdrButton);
-      header.Children.Add(hdrTextBox);
+      header.Children.Add(deleteButton);
+      header.Children.Add(nameTextBox);
 
       tabItem.Content = header;
 
@@ -280,14 +280,14 @@ namespace LayerManagerUI.Views {
     /// Builds the row-command buttons for a table's grid. Names carry the table index and the
     /// Element/Table kind, so a click can find the matching grid.
     /// </summary>
-    private StackPanel CreateStackPanel(LamaTable tableDB, NameParserExt.TypeEnum elementTyp) {
-      int index = this.LmDataModelView.LmData.LamaTables.IndexOf(tableDB);
+    private StackPanel CreateStackPanel(LamaTable table, NameParserExt.TypeEnum elementTyp) {
+      int index = this.LmDataModelView.LmData.LamaTables.IndexOf(table);
       if (index == -1)
         return null;
 
       StackPanel panel = new StackPanel {
         Style = (Style)this.Resources["ControlStackPanel"],
-        Name = NameParserExt.WriteName("StackPanel", this.LmDataModelView.LmData.LamaTables.IndexOf(tableDB), elementTyp)
+        Name = NameParserExt.WriteName("StackPanel", this.LmDataModelView.LmData.LamaTables.IndexOf(table), elementTyp)
       };
 
       Button btnAddRow = new Button {
@@ -490,25 +490,25 @@ namespace LayerManagerUI.Views {
             else if (dataColumn is ValueColumn valueColumn) {
               // Text columns commit on LostFocus. Input is checked keystroke by keystroke in
               // DataGridCell_OnPreviewTextInput.
-              Binding idBinding = new Binding(colName) {
+              Binding columnBinding = new Binding(colName) {
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus,
               };
               Image image = WPFHelper.GetImageByValueColumn(valueColumn);
 
               newColumn = new DataGridTextColumn {
                 Header = image,
-                Binding = idBinding,
+                Binding = columnBinding,
               };
             }
 
             // Create Default Column
             else {
-              Binding idBinding = new Binding(colName) {
+              Binding columnBinding = new Binding(colName) {
                 UpdateSourceTrigger = UpdateSourceTrigger.LostFocus
               };
               newColumn = new DataGridTextColumn {
                 Header = colName,
-                Binding = idBinding,
+                Binding = columnBinding,
               };
             }
           }
@@ -636,8 +636,8 @@ namespace LayerManagerUI.Views {
         if (this.elementListBox.SelectedItem is ListBoxItem selectedItem) {
           // Selecting "+" opens the menu of table kinds instead of showing a table.
           if (selectedItem.Content != null && selectedItem.Content.Equals("+")) {
-            ContextMenu viewContextMenu = this.CreateContextMenu();
-            viewContextMenu.IsOpen = true;
+            ContextMenu addTableMenu = this.CreateContextMenu();
+            addTableMenu.IsOpen = true;
           } else {
 
             this.elementDockPanel.Children.Clear();
@@ -900,11 +900,11 @@ namespace LayerManagerUI.Views {
         // window.
         if (lmTable is IExtensionTable ext) {
           this.Topmost = false;
-          ManageColumns manColumns = new ManageColumns(ext, this.LmDataModelView.LmData);
-          manColumns.ShowDialog();
+          ManageColumns manageColumnsDialog = new ManageColumns(ext, this.LmDataModelView.LmData);
+          manageColumnsDialog.ShowDialog();
           this.Topmost = true;
 
-          if (manColumns.DialogResult == true) {
+          if (manageColumnsDialog.DialogResult == true) {
             // Columns may have changed, so the current table's grid is rebuilt.
             this.Raise_SelectionChangedEvent(this.elementListBox.SelectedIndex);
           }
@@ -960,14 +960,14 @@ namespace LayerManagerUI.Views {
       // Topmost is turned off for each modal dialog and back on afterwards, so the dialog shows in
       // front.
       this.Topmost = false;
-      SelectTable select = new SelectTable(this.LmDataModelView.LmData.LamaTables);
-      select.ShowDialog();
+      SelectTable selectTableDialog = new SelectTable(this.LmDataModelView.LmData.LamaTables);
+      selectTableDialog.ShowDialog();
       this.Topmost = true;
 
-      if (select.CheckedTables == null || select.CheckedTables.Count == 0)
+      if (selectTableDialog.CheckedTables == null || selectTableDialog.CheckedTables.Count == 0)
         return;
 
-      if (select.DialogResult == true) {
+      if (selectTableDialog.DialogResult == true) {
         bool proceed = true;
 
         this.Topmost = false;
@@ -999,8 +999,8 @@ namespace LayerManagerUI.Views {
 
             // The base and its model of ModelId are only checked: a missing base or model ends the
             // export without writing.
-            LamaMainParser handler = new LamaMainParser();
-            LamaBase lmBase = handler.ReadLamaBase();
+            LamaMainParser parser = new LamaMainParser();
+            LamaBase lmBase = parser.ReadLamaBase();
             if (lmBase == null)
               return;
 
@@ -1009,7 +1009,7 @@ namespace LayerManagerUI.Views {
               return;
             ExcelParser exParser = new ExcelParser(this.Settings);
 
-            exParser.WriteFile(select.CheckedTables, fileName);
+            exParser.WriteFile(selectTableDialog.CheckedTables, fileName);
           }
         }
 
@@ -1051,8 +1051,8 @@ namespace LayerManagerUI.Views {
 
           string fileName = openFileDialog.FileName;
 
-          LamaMainParser handler = new LamaMainParser();
-          LamaBase lmBase = handler.ReadLamaBase();
+          LamaMainParser parser = new LamaMainParser();
+          LamaBase lmBase = parser.ReadLamaBase();
           if (lmBase == null)
             return;
 
@@ -1216,21 +1216,21 @@ namespace LayerManagerUI.Views {
       int index = NameParserExt.GetIndex(dataGrid.Name);
       LamaTable lmTable = this.LmDataModelView.LmData.LamaTables[index];
 
-      if (lmTable is ILayerTable derivedTable) {
-        LayerRow row = (LayerRow)derivedTable.NewLayerRow();
+      if (lmTable is ILayerTable layerTable) {
+        LayerRow row = (LayerRow)layerTable.NewLayerRow();
 
-        derivedTable.AddLayerRow(row);
+        layerTable.AddLayerRow(row);
 
         // For example, with 5 rows and row 2 selected, the new row is index 5 and moves to index
         // 3.
-        int newRow = dataGrid.Items.Count - 1;
-        int selectedRow = dataGrid.SelectedIndex + 1;
+        int newRowIndex = dataGrid.Items.Count - 1;
+        int targetIndex = dataGrid.SelectedIndex + 1;
 
-        if (selectedRow > 0) {
-          lmTable.MoveRow(newRow, selectedRow);
+        if (targetIndex > 0) {
+          lmTable.MoveRow(newRowIndex, targetIndex);
 
-          dataGrid.CurrentItem = dataGrid.Items[selectedRow];
-          dataGrid.SelectedItem = dataGrid.Items[selectedRow];
+          dataGrid.CurrentItem = dataGrid.Items[targetIndex];
+          dataGrid.SelectedItem = dataGrid.Items[targetIndex];
         }
       }
     }
@@ -1364,7 +1364,7 @@ namespace LayerManagerUI.Views {
         int index = NameParserExt.GetIndex(dataGrid.Name);
         LamaTable lmTable = this.LmDataModelView.LmData.LamaTables[index];
 
-        if (lmTable is IExtensionTable clsTable && dataGridCell.Column.Header.GetType() == typeof(string)) {
+        if (lmTable is IExtensionTable extTable && dataGridCell.Column.Header.GetType() == typeof(string)) {
 
           string colName = dataGridCell.Column.Header.ToString();
           if (string.IsNullOrEmpty(colName))
@@ -1379,7 +1379,7 @@ namespace LayerManagerUI.Views {
           this.tableDockPanel.Children.Clear();
           this.HideTableDataGrid();
 
-          ExtensionColumn colExt = clsTable.GetExtensionColumn(colName);
+          ExtensionColumn colExt = extTable.GetExtensionColumn(colName);
           if (colExt == null)
             return;
 
@@ -1432,44 +1432,44 @@ namespace LayerManagerUI.Views {
         int index = NameParserExt.GetIndex(dataGrid.Name);
         LamaTable lmTable = this.LmDataModelView.LmData.LamaTables[index];
 
-        if (lmTable is IExtensionTable clsTable) {
+        if (lmTable is IExtensionTable extTable) {
 
           string colName = (string)dataGridCell.Column.Header;
           if (string.IsNullOrEmpty(colName))
             return;
 
-          ExtensionColumn dtColumn = clsTable.GetExtensionColumn(colName);
+          ExtensionColumn dtColumn = extTable.GetExtensionColumn(colName);
           if (dtColumn == null || !dtColumn.IsMultiple)
             return;
 
           DataGridRow row = WPFHelper.FindAncestor<DataGridRow>(dataGridCell);
           int rowIndex = row.GetIndex();
 
-          string strCell = lmTable.Rows[rowIndex][dtColumn].ToString();
-          List<string> strCellList = strCell.ToList<string>();
-          ObservableCollection<object> list = null;
+          string cellText = lmTable.Rows[rowIndex][dtColumn].ToString();
+          List<string> cellValues = cellText.ToList<string>();
+          ObservableCollection<object> options = null;
 
           // Choices come from the linked dropdown table, or the bool options for bool columns.
-          // Otherwise the list stays null and values are entered freely.
-          if (dtColumn is ClassColumn leafColumn1 && this.LmDataModelView.LmData.LamaTables.GetTable(leafColumn1.TableId) is DropdownTable) {
-            TableBinding tableBinding = this.LmDataModelView.DropDownBindingList.GetBinding(leafColumn1.TableId);
-            list = tableBinding.dynamicList;
+          // Otherwise options stays null and values are entered freely.
+          if (dtColumn is ClassColumn dropdownColumn && this.LmDataModelView.LmData.LamaTables.GetTable(dropdownColumn.TableId) is DropdownTable) {
+            TableBinding tableBinding = this.LmDataModelView.DropDownBindingList.GetBinding(dropdownColumn.TableId);
+            options = tableBinding.dynamicList;
           }
           if (dtColumn is LeafColumn leafColumn && leafColumn.LamaDataType == typeof(bool)) {
-            list = this.LmDataModelView.DropDownBindingList.BoolOptions;
+            options = this.LmDataModelView.DropDownBindingList.BoolOptions;
           }
 
-          bool disableColor = false;
-          bool disableDropDown = false;
+          bool isElementTable = false;
+          bool isDropdownTable = false;
 
           if (dtColumn is ClassColumn clsColumn) {
             LamaTable clsLmTable = this.LmDataModelView.LmData.LamaTables.GetTable(clsColumn.TableId);
-            disableColor = clsLmTable is RhinoElementTable;
-            disableDropDown = clsLmTable is DropdownTable;
+            isElementTable = clsLmTable is RhinoElementTable;
+            isDropdownTable = clsLmTable is DropdownTable;
           }
 
           this.Topmost = false;
-          SetItems setItems = new SetItems(strCellList, dtColumn.LamaDataType, list, disableDropDown, disableColor);
+          SetItems setItems = new SetItems(cellValues, dtColumn.LamaDataType, options, isDropdownTable, isElementTable);
           setItems.ShowDialog();
           this.Topmost = true;
 
@@ -1526,11 +1526,11 @@ namespace LayerManagerUI.Views {
         string nameTarget = placeHolder.Name;
 
         int tableIndex = NameParserExt.GetIndex(nameSource);
-        int perspectiveIndex = NameParserExt.GetIndex(nameTarget);
+        int placeHolderIndex = NameParserExt.GetIndex(nameTarget);
 
         double newHeight = 25;
 
-        if (tableIndex == perspectiveIndex || tableIndex == perspectiveIndex - 1)
+        if (tableIndex == placeHolderIndex || tableIndex == placeHolderIndex - 1)
           newHeight = 1.5;
 
         placeHolder.Height = newHeight;
@@ -1546,9 +1546,9 @@ namespace LayerManagerUI.Views {
         string nameTarget = placeHolder.Name;
 
         int tableIndex = NameParserExt.GetIndex(nameSource);
-        int perspectiveIndex = NameParserExt.GetIndex(nameTarget);
+        int placeHolderIndex = NameParserExt.GetIndex(nameTarget);
 
-        if (tableIndex == perspectiveIndex || tableIndex == perspectiveIndex - 1)
+        if (tableIndex == placeHolderIndex || tableIndex == placeHolderIndex - 1)
           return;
 
         LamaTable lamaTable = this.LmDataModelView.LmData.LamaTables[tableIndex];
@@ -1556,7 +1556,7 @@ namespace LayerManagerUI.Views {
         // Moving downward needs one subtracted, because taking the table out shifts later indices
         // up. For example, table 0 dropped on placeholder 3 lands at index 2, between old tables 2
         // and 3.
-        int newIndex = perspectiveIndex <= tableIndex ? perspectiveIndex : perspectiveIndex - 1;
+        int newIndex = placeHolderIndex <= tableIndex ? placeHolderIndex : placeHolderIndex - 1;
 
         if (newIndex < LmDataModelView.LmData.LamaTables.Count) {
           this.LmDataModelView.LmData.LamaTables.Move(tableIndex, newIndex);
