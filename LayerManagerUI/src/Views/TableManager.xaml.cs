@@ -103,7 +103,7 @@ namespace LayerManagerUI.Views {
 
       if (this.elementListBox.Items[this.elementListBox.Items.Count - 1] is TabItem emptyItem && emptyItem.Height != 0)
         return false;
-      if (this.elementListBox.Items[this.elementListBox.Items.Count - 2] is TabItem addItem && (addItem.Content == null || addItem.Content.Equals("+")))
+      if (this.elementListBox.Items[this.elementListBox.Items.Count - 2] is TabItem addItem && (addItem.Content == null || addItem.Content.Equals(addSign)))
         return false;
 
       return true;
@@ -155,7 +155,7 @@ namespace LayerManagerUI.Views {
         }
       }
 
-      ListBoxItem addItem = new ListBoxItem {Content = "+"};
+      ListBoxItem addItem = new ListBoxItem {Content = addSign};
       addItem.PreviewMouseLeftButtonDown += this.ElementHeader_MouseLeftButtonDown;
       addItem.PreviewMouseRightButtonDown += this.ElementHeader_MouseLeftButtonDown;
       this.elementListBox.Items.Add(addItem);
@@ -250,8 +250,7 @@ namespace LayerManagerUI.Views {
 
       tabItem.Content = header;
 
-      int newTabIndex = this.elementListBox.Items.Count;
-      this.elementListBox.Items.Insert(newTabIndex, tabItem);
+      this.elementListBox.Items.Insert(this.elementListBox.Items.Count, tabItem);
     }
 
     /// <summary>
@@ -269,8 +268,7 @@ namespace LayerManagerUI.Views {
       // PreviewDragOver is handled so text boxes inside do not take over the drag.
       placeHolderItem.Height = 1.5;
 
-      int newTabIndex = this.elementListBox.Items.Count;
-      this.elementListBox.Items.Insert(newTabIndex, placeHolderItem);
+      this.elementListBox.Items.Insert(this.elementListBox.Items.Count, placeHolderItem);
     }
 
     #endregion
@@ -472,7 +470,7 @@ namespace LayerManagerUI.Views {
             }
 
             // Create Column with Bulb Image as Header for VisibilityColumns
-            else if (dataColumn is VisibilityColumn visibilityColumn) {
+            else if (dataColumn is VisibilityColumn) {
               var image = new Image {
                 Source = new BitmapImage(new Uri(@"pack://application:,,,/LayerManagerUI;component/Images/LayerBulb.png")),
                 Name = "Bulb",
@@ -537,7 +535,7 @@ namespace LayerManagerUI.Views {
             newColumn.CellStyle = (Style)this.Resources["ColorPickerCell"];
 
           // The header style lets a double-click toggle the column's min/max mode.
-          if (dataColumn is ValueColumn valueColumn1)
+          if (dataColumn is ValueColumn)
             newColumn.HeaderStyle = (Style)this.Resources["MinMaxColumnHeader"];
 
           dataGrid.Columns.Add(newColumn);
@@ -635,7 +633,7 @@ namespace LayerManagerUI.Views {
 
         if (this.elementListBox.SelectedItem is ListBoxItem selectedItem) {
           // Selecting "+" opens the menu of table kinds instead of showing a table.
-          if (selectedItem.Content != null && selectedItem.Content.Equals("+")) {
+          if (selectedItem.Content != null && selectedItem.Content.Equals(addSign)) {
             ContextMenu addTableMenu = this.CreateContextMenu();
             addTableMenu.IsOpen = true;
           } else {
@@ -968,8 +966,6 @@ namespace LayerManagerUI.Views {
         return;
 
       if (selectTableDialog.DialogResult == true) {
-        bool proceed = true;
-
         this.Topmost = false;
         SetExcelSettings setSettings = new SetExcelSettings(this.Settings);
         setSettings.ShowDialog();
@@ -985,8 +981,6 @@ namespace LayerManagerUI.Views {
         }
 
         if (setSettings.DialogResult == true) {
-          proceed = true;
-
           SaveFileDialog saveFileDialog = new SaveFileDialog {
             FileName = "Document",
             DefaultExt = ".xlsx",
@@ -1024,8 +1018,6 @@ namespace LayerManagerUI.Views {
       if (this.LmDataModelView.LmData == null || this.LmDataModelView.LmData.LamaTables == null || this.LmDataModelView.LmData.LamaTables.Count == 0)
         return;
 
-      bool proceed = true;
-
       this.Topmost = false;
       SetExcelSettings setSettings = new SetExcelSettings(this.Settings);
       setSettings.ShowDialog();
@@ -1039,8 +1031,6 @@ namespace LayerManagerUI.Views {
       }
 
       if (setSettings.DialogResult == true) {
-        proceed = true;
-
         OpenFileDialog openFileDialog = new OpenFileDialog {
           FileName = "Document",
           DefaultExt = ".xlsx",
@@ -1175,7 +1165,6 @@ namespace LayerManagerUI.Views {
     /// Left Ctrl with +, -, Down or Up adds, removes or moves rows, for non-bool layer tables.
     /// </summary>
     private void dataGrid_KeyDown(object sender, KeyEventArgs e) {
-      Key key = e.Key;
       bool ctrlKey = Keyboard.IsKeyDown(Key.LeftCtrl);
       if (!ctrlKey)
         return;
@@ -1857,8 +1846,7 @@ namespace LayerManagerUI.Views {
       if (selectedIndex == -1 || selectedIndex > this.LmDataModelView.LmData.LamaTables.Count - 1)
         return null;
 
-      LamaTable selectedTable = this.LmDataModelView.LmData.LamaTables[selectedIndex];
-      return selectedTable;
+      return this.LmDataModelView.LmData.LamaTables[selectedIndex];
     }
 
     #endregion
