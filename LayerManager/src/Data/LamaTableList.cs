@@ -51,7 +51,7 @@ namespace LayerManager.Data
         /// Each list starts with a fresh learning model under a new random Guid, so two lists never
         /// share a model id.
         /// </summary>
-        internal LamaElementLearning ElementRmModel { get; set; } = new LamaElementLearning(Guid.NewGuid());
+        internal LamaElementLearning ElementLearningModel { get; set; } = new LamaElementLearning(Guid.NewGuid());
 
         // Constructors ############################################
         public LamaTableList()
@@ -231,9 +231,9 @@ namespace LayerManager.Data
         // Enumerator ##############################################
         public IEnumerator<LamaTable> GetEnumerator()
         {
-            foreach (LamaTable LayerManagerTable in _list)
+            foreach (LamaTable table in _list)
             {
-                yield return LayerManagerTable;
+                yield return table;
             }
         }
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -246,7 +246,7 @@ namespace LayerManager.Data
         // Custom Methods #############################################
         internal RhinoGeometryTable RhinoGeometryTable()
         {
-            var geomeTable = new RhinoGeometryTable();
+            var geometryTable = new RhinoGeometryTable();
 
             var rhinotables = RhinoElementTables();
             foreach (RhinoElementTable table in rhinotables)
@@ -256,11 +256,11 @@ namespace LayerManager.Data
                 if (table.Rows.Count == 0) continue;
 
                 foreach (RhinoElementRow row in table.Rows)
-                    geomeTable.AddRow(row.GetRhinoObject());
+                    geometryTable.AddRow(row.GetRhinoObject());
             }
 
-            geomeTable.LamaTables = this;
-            return geomeTable;
+            geometryTable.LamaTables = this;
+            return geometryTable;
         }
         public LamaTable GetTable(Guid tableGuid)
         {
@@ -273,7 +273,7 @@ namespace LayerManager.Data
             else if (tableGuid.ToString() == "fa516b22-1260-4360-9d5a-c2b72ae329b0")
                 return Elementtable;
 
-            return _list.Cast<LamaTable>().Where(t => t.Id == tableGuid).FirstOrDefault();
+            return _list.Where(t => t.Id == tableGuid).FirstOrDefault();
         }
         public LamaTable GetTable(string tableName)
         {
@@ -286,42 +286,42 @@ namespace LayerManager.Data
             else if (tableName.ToString() == "Element")
                 return Elementtable;
 
-            return _list.Cast<LamaTable>().Where(t => t.Name == tableName).FirstOrDefault();
+            return _list.Where(t => t.Name == tableName).FirstOrDefault();
         }
 
         public List<IExtensionTable> IExtensionTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is IExtensionTable).Select(t => t as IExtensionTable).ToList();
+            return _list.Where(t => t is IExtensionTable).Select(t => t as IExtensionTable).ToList();
         }
         public List<IClassTable> IClassTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is IClassTable).Select(t => t as IClassTable).ToList();
+            return _list.Where(t => t is IClassTable).Select(t => t as IClassTable).ToList();
         }
         public List<ILayerTable> ILayerTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is ILayerTable).Select(t => t as ILayerTable).ToList();
+            return _list.Where(t => t is ILayerTable).Select(t => t as ILayerTable).ToList();
         }
 
         public List<RhinoElementTable> RhinoElementTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is RhinoElementTable).Select(t => t as RhinoElementTable).ToList();
+            return _list.Where(t => t is RhinoElementTable).Select(t => t as RhinoElementTable).ToList();
         }
         public List<DropdownTable> AttributeTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is DropdownTable).Select(t => t as DropdownTable).ToList();
+            return _list.Where(t => t is DropdownTable).Select(t => t as DropdownTable).ToList();
         }
         public List<LayerTable> LayerTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is LayerTable).Select(t => t as LayerTable).ToList();
+            return _list.Where(t => t is LayerTable).Select(t => t as LayerTable).ToList();
         }
         public List<NumberTable> ValueTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is NumberTable).Select(t => t as NumberTable).ToList();
+            return _list.Where(t => t is NumberTable).Select(t => t as NumberTable).ToList();
         }
 
         public List<TextTable> TextTables()
         {
-            return _list.Cast<LamaTable>().Where(t => t is TextTable).Select(t => t as TextTable).ToList();
+            return _list.Where(t => t is TextTable).Select(t => t as TextTable).ToList();
         }
 
         internal CombinedTable GetCombinedTable(List<Guid> tableIds)
@@ -377,18 +377,18 @@ namespace LayerManager.Data
         }
         public RhinoCollectionTable RhinoCollectionTable(bool includeAllObjects)
         {
-            RhinoCollectionTable _collTable = new RhinoCollectionTable();
+            RhinoCollectionTable collectionTable = new RhinoCollectionTable();
 
-            List<RhinoElementTable> _rhinoElementTables = RhinoElementTables();
-            foreach (RhinoElementTable _rhinoTable in _rhinoElementTables)
-                if (_rhinoTable.Rows.Count > 0)
-                    _collTable.AddRhinoTable(_rhinoTable);
+            List<RhinoElementTable> rhinoElementTables = RhinoElementTables();
+            foreach (RhinoElementTable rhinoTable in rhinoElementTables)
+                if (rhinoTable.Rows.Count > 0)
+                    collectionTable.AddRhinoTable(rhinoTable);
 
             if (includeAllObjects)
-                GetNonElementObjects(_collTable);
+                GetNonElementObjects(collectionTable);
 
-            _collTable.LamaTables = this;
-            return _collTable;
+            collectionTable.LamaTables = this;
+            return collectionTable;
         }
 
         /// <summary>
@@ -464,7 +464,7 @@ namespace LayerManager.Data
                 int oldIndexRow = elementtable.Rows.IndexOf(layerRow);
 
                 // now that the list has been set, retrive the active RhinoElementTables
-                var rhinoTables = _list.Cast<LamaTable>().Where(r => r is RhinoElementTable rTable && rTable.IsActive).ToList();
+                var rhinoTables = _list.Where(r => r is RhinoElementTable rTable && rTable.IsActive).ToList();
                 if (rhinoTables == null || rhinoTables.Count == 0)
                     return;
 
@@ -504,7 +504,7 @@ namespace LayerManager.Data
         private bool TryGetValueByRelatedTable(IClassTable tableToCheck, ILayerTable relatedLayerTable, ref string layerValue, ref string foundCellValue)
         {
             // Check if the classtable and layertable are LamaTables
-            if (tableToCheck is LamaTable table && relatedLayerTable is LamaTable LayerTable)
+            if (tableToCheck is LamaTable table && relatedLayerTable is LamaTable layerTable)
             {
                 // Get the row with the layerValue in the table
                 DataRow row = table.GetRowByValue(layerValue);
@@ -513,11 +513,11 @@ namespace LayerManager.Data
                     return false;
 
                 // get all columns of the classtable
-                List<ClassColumn> classTables = tableToCheck.GetClassColumns();
-                if (classTables == null)
+                List<ClassColumn> classColumns = tableToCheck.GetClassColumns();
+                if (classColumns == null)
                     return true;
 
-                foreach (ClassColumn col in classTables)
+                foreach (ClassColumn col in classColumns)
                 {
                     // get underlaying table
                     Guid tableId = col.TableId;
@@ -548,12 +548,12 @@ namespace LayerManager.Data
                         // Each value of the cell is followed on its own to the related table.
                         layerValue = DataHelpers.ConvertToString(subValue);
 
-                        if (tableId == LayerTable.Id) // if the cell is related to a layertable, we found our match
+                        if (tableId == layerTable.Id) // if the cell is related to a layertable, we found our match
                             return true;
 
                         // Any referenced table that is not a class table stops the walk through
                         // this column, and the search moves on to the next column.
-                        IClassTable ctable = GetTable(tableId) as IClassTable ?? null;
+                        IClassTable ctable = GetTable(tableId) as IClassTable;
                         if (ctable == null)
                             break;
 
@@ -577,18 +577,18 @@ namespace LayerManager.Data
             if (guids == null || guids.Count == 0)
                 return null;
 
-            List<RhinoElementTable> retrn = new List<RhinoElementTable>();
+            List<RhinoElementTable> rhinoTables = new List<RhinoElementTable>();
             foreach (var guid in guids)
             {
-                var lmt = GetTable(guid);
-                if (lmt != null && lmt is RhinoElementTable rhinoTable)
-                    retrn.Add(rhinoTable);
+                var table = GetTable(guid);
+                if (table != null && table is RhinoElementTable rhinoTable)
+                    rhinoTables.Add(rhinoTable);
             }
 
-            return retrn;
+            return rhinoTables;
         }
 
-        private void GetRootRhinoTables(Guid relatedID, ref List<Guid> RhinoTableGuid)
+        private void GetRootRhinoTables(Guid relatedID, ref List<Guid> rhinoTableGuids)
         {
             List<LamaTable> tables = GetTablesWithRelatedID(relatedID);
             if (tables == null || tables.Count == 0)
@@ -601,11 +601,11 @@ namespace LayerManager.Data
                 // without end.
                 if (table is RhinoElementTable rTable)
                 {
-                    RhinoTableGuid.Add(table.Id);
+                    rhinoTableGuids.Add(table.Id);
                     continue;
                 }
 
-                GetRootRhinoTables(table.Id, ref RhinoTableGuid);
+                GetRootRhinoTables(table.Id, ref rhinoTableGuids);
             }
         }
 
@@ -676,26 +676,26 @@ namespace LayerManager.Data
                             continue;
 
                         // get the related table of said column
-                        var LmCol = GetTable(tableId);
-                        if (LmCol == null)
+                        var relatedTable = GetTable(tableId);
+                        if (relatedTable == null)
                             continue;
 
                         // Find Rhino-relevant columns
-                        if (LmCol is RhinoElementTable rhinoCol)
+                        if (relatedTable is RhinoElementTable rhinoTable)
                         {
                             // repeat for each rows
                             foreach (DataRow row in lmTable.Rows)
                             {
                                 // Get cell value
-                                var tablesValue = DataHelpers.ConvertToString(row[column]);
+                                var cellValue = DataHelpers.ConvertToString(row[column]);
 
-                                if (string.IsNullOrWhiteSpace(tablesValue))
+                                if (string.IsNullOrWhiteSpace(cellValue))
                                 {
                                     continue;
                                 }
                                 // seperate Guids
                                 List<Guid> adjusted = new List<Guid>();
-                                List<Guid> guids = DataHelpers.ToList<Guid>(tablesValue);
+                                List<Guid> guids = DataHelpers.ToList<Guid>(cellValue);
                                 foreach (var guid in guids)
                                 {
                                     if (guid == Guid.Empty)
@@ -708,7 +708,7 @@ namespace LayerManager.Data
                                     string aliveName = rObject.GetElementName() ?? string.Empty;
 
                                     // If the name and table.Name still are the same, everything is okey
-                                    if (aliveName == rhinoCol.Name)
+                                    if (aliveName == rhinoTable.Name)
                                         adjusted.Add(guid);
                                 }
 
@@ -825,7 +825,7 @@ namespace LayerManager.Data
             if(fullCopy)
                 newList.LmData = LmData;
 
-            newList.Elementtable = Elementtable?.Copy(fullCopy) as ElementTable ?? null;
+            newList.Elementtable = Elementtable?.Copy(fullCopy) as ElementTable;
 
             // Remap ClassTable TableIds to new Copies Tables if incomplete copy
             if(!fullCopy)
