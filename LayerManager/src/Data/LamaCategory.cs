@@ -142,8 +142,8 @@ namespace LayerManager.Data
       // owning data, and this happens even when the item was not in the list.
       if (LmData != null)
       {
-        foreach (var tb in LmData.LamaTables.IExtensionTables())
-          tb.RemoveExtensionColumnsByCategory(item);
+        foreach (var extTable in LmData.LamaTables.IExtensionTables())
+          extTable.RemoveExtensionColumnsByCategory(item);
       }
 
       OnRemoveLamaCategory(args);
@@ -164,9 +164,9 @@ namespace LayerManager.Data
 
     public IEnumerator<LamaCategory> GetEnumerator()
     {
-      foreach (LamaCategory tableDB in _list)
+      foreach (LamaCategory category in _list)
       {
-        yield return tableDB;
+        yield return category;
       }
     }
 
@@ -182,14 +182,14 @@ namespace LayerManager.Data
 
     public LamaCategory GetCategory(Guid categoryId)
     {
-      return _list.Cast<LamaCategory>().Where(i => i.Id == categoryId).FirstOrDefault();
+      return _list.Where(i => i.Id == categoryId).FirstOrDefault();
     }
 
     public LamaCategory GetCategory(string categoryName)
     {
       // Returns the first match by name; Copy(false) relies on names being unique to map old
       // categories to new ones.
-      return _list.Cast<LamaCategory>().Where(i => i.Name == categoryName).FirstOrDefault();
+      return _list.Where(i => i.Name == categoryName).FirstOrDefault();
     }
 
     public void RenameCategory(LamaCategory category, string newName)
@@ -213,7 +213,7 @@ namespace LayerManager.Data
 
       if (_list != null && _list.Count > 0)
       {
-        List<string> allNames = _list.Cast<LamaCategory>().Select(i => i.Name).ToList();
+        List<string> allNames = _list.Select(i => i.Name).ToList();
 
         isChange = DataHelpers.CheckSingleNaming(name, allNames, out newName);
       }
@@ -229,7 +229,7 @@ namespace LayerManager.Data
 
       if (_list != null && _list.Count > 0)
       {
-        LamaCategory lamaCategory = _list.Cast<LamaCategory>().Where(i => i.Id == guid).FirstOrDefault();
+        LamaCategory lamaCategory = _list.Where(i => i.Id == guid).FirstOrDefault();
 
         if (lamaCategory != null)
         {
@@ -258,8 +258,8 @@ namespace LayerManager.Data
 
       if (LmData != null)
       {
-        foreach (var tb in LmData.LamaTables.IExtensionTables())
-          UpdateCategoryOrder(tb);
+        foreach (var extTable in LmData.LamaTables.IExtensionTables())
+          UpdateCategoryOrder(extTable);
       }
     }
 
@@ -282,8 +282,7 @@ namespace LayerManager.Data
           LamaColumn col = extCols[i];
           if (col != null)
           {
-            int overrallIndex = index + i;
-            col.SetOrdinal(overrallIndex);
+            col.SetOrdinal(index + i);
           }
         }
 
