@@ -39,8 +39,8 @@ namespace LayerManager.Data
                 {
                     if (LamaTables != null && LamaTables.Elementtable != null)
                     {
-                        LayerRow lamaRow = LamaTables.Elementtable.GetRowByLayerID(Id);
-                        if (lamaRow != null) lamaRow.SetLayerName(_name);
+                        LayerRow elementRow = LamaTables.Elementtable.GetRowByLayerID(Id);
+                        if (elementRow != null) elementRow.SetLayerName(_name);
                     }
                 }
             }
@@ -54,11 +54,11 @@ namespace LayerManager.Data
         /// </summary>
         internal string GetSingleName(string newName)
         {
-            string addValue = newName;
+            string uniqueName = newName;
 
             if (LamaTables != null && LamaTables.Count > 0)
             {
-                List<string> allValues = new List<string> {"Element", "RhinoCollectionTable",
+                List<string> usedNames = new List<string> {"Element", "RhinoCollectionTable",
                     "RhinoGeometryTable","Multiple","Default","Lama","Color","IsVisible"};
                 
                 foreach (LamaTable lmTable in LamaTables)
@@ -69,21 +69,21 @@ namespace LayerManager.Data
                         if(leafCols != null)
                         {
                             foreach (LeafColumn item in leafCols)
-                                allValues.Add(item.LamaColumnName);
+                                usedNames.Add(item.LamaColumnName);
                         }
                     }
 
                     if (Id == lmTable.Id) continue;
 
-                    allValues.Add(lmTable.Name);
+                    usedNames.Add(lmTable.Name);
                 }
 
 
-                DataHelpers.CheckSingleNaming(newName, allValues, out string singleValue);
-                addValue = singleValue;
+                DataHelpers.CheckSingleNaming(newName, usedNames, out string checkedName);
+                uniqueName = checkedName;
             }
 
-            return addValue;
+            return uniqueName;
         }
 
         public virtual bool IsActive { get => _isActive; set => _isActive = value; }
@@ -321,7 +321,7 @@ namespace LayerManager.Data
 
                 copy.IsActive = IsActive;
 
-                if (copy is RhinoElementTable rhstuff1 && this is RhinoElementTable rhstuff2) rhstuff1.LayerColor = rhstuff2.LayerColor;
+                if (copy is RhinoElementTable rhinoCopy && this is RhinoElementTable rhinoSource) rhinoCopy.LayerColor = rhinoSource.LayerColor;
 
                 // Only a full copy keeps this table's Id; otherwise the copy keeps whatever Id its
                 // constructor gave.
@@ -377,14 +377,14 @@ namespace LayerManager.Data
         /// </summary>
         public ViewTable ApplyLamaView(LamaView lmView)
         {
-            ViewTable coupled;
+            ViewTable viewTable;
             if (lmView.ViewTableType == ViewTableEnum.StandardViewTable)
-                coupled = new StandardViewTable(lmView.Name);
+                viewTable = new StandardViewTable(lmView.Name);
             else
-                coupled = new ValidationViewTable(lmView.Name);
+                viewTable = new ValidationViewTable(lmView.Name);
 
-            coupled.Init(this, lmView);
-            return coupled;
+            viewTable.Init(this, lmView);
+            return viewTable;
         }
     }
 
@@ -480,9 +480,9 @@ namespace LayerManager.Data
 
         public void RemoveExtensionColumnsByCategory(Guid categoryID)
         {
-            List<ExtensionColumn> extCol = GetExtensionColumnsByCategory(categoryID);
-            if (extCol == null || extCol.Count == 0) return;
-            foreach (ExtensionColumn col in extCol) Columns.Remove(col);
+            List<ExtensionColumn> extCols = GetExtensionColumnsByCategory(categoryID);
+            if (extCols == null || extCols.Count == 0) return;
+            foreach (ExtensionColumn col in extCols) Columns.Remove(col);
         }
 
         public void RemoveExtensionColumnsByCategory(LamaCategory category)
