@@ -28,19 +28,19 @@ namespace LayerManager.Data
     public LamaViewList LamaViews { get; internal set; } = new LamaViewList();
     #endregion
 
-    internal LamaData(Guid ModelId)
+    internal LamaData(Guid modelId)
     {
-      this.ModelId = ModelId;
+      this.ModelId = modelId;
       this.ProjectId = System.Guid.Empty;
 
       LamaTables.LmData = this;
       LamaCategories.LmData = this;
       LamaViews.LmData = this;
     }
-    internal LamaData(Guid ModelId, Guid ProjectId)
+    internal LamaData(Guid modelId, Guid projectId)
     {
-      this.ModelId = ModelId;
-      this.ProjectId = ProjectId;
+      this.ModelId = modelId;
+      this.ProjectId = projectId;
 
       LamaTables.LmData = this;
       LamaCategories.LmData = this;
@@ -190,7 +190,7 @@ namespace LayerManager.Data
         AttributeToLayer(layerRow, defaultLayer);
     }
 
-    private void AttributeToLayer(ILayerTable layerTable, bool defaultBool)
+    private void AttributeToLayer(ILayerTable layerTable, bool useDefaultLayer)
     {
       if (layerTable is LamaTable lamaTable)
       {
@@ -219,9 +219,9 @@ namespace LayerManager.Data
               // value layer.
               Layer layer = DataHelpers.IsStringList(valueToSet) 
               ? RhinoHelpers.FindOrCreateMultipleLayer()
-              : GetLayer(valueToSet, defaultBool);
+              : GetLayer(valueToSet, useDefaultLayer);
               
-              // With defaultBool false, an object whose value matches no layer is left where it
+              // With useDefaultLayer false, an object whose value matches no layer is left where it
               // is.
               if (layer == null) continue;
 
@@ -236,7 +236,7 @@ namespace LayerManager.Data
 
         // Objects in element tables that are not roots of this table go to the default layer, so
         // only objects that match stay off it.
-        if(defaultBool)
+        if(useDefaultLayer)
         {
           Layer defLayer = RhinoHelpers.FindOrCreateDefaultLayer();
           if(defLayer == null) return;
@@ -264,7 +264,7 @@ namespace LayerManager.Data
       }
     }
 
-    private void AttributeToLayer(LayerRow layerRow, bool defaultBool)
+    private void AttributeToLayer(LayerRow layerRow, bool useDefaultLayer)
     {
       if (layerRow.Table is LamaTable lamaTable
           && layerRow.Table is ILayerTable layerTable)
@@ -288,7 +288,7 @@ namespace LayerManager.Data
 
               // The layer starts as the default (or null) and only the first list value the row
               // accepts picks a specific layer.
-              Layer layer = GetDefaultLayer(defaultBool);
+              Layer layer = GetDefaultLayer(useDefaultLayer);
 
               List<string> valuesToSet = DataHelpers.ToList<string>(valueToSet);
 
@@ -297,7 +297,7 @@ namespace LayerManager.Data
                 foreach (string value in valuesToSet)
                   if(layerRow.EvaluateValue(value))
                   {
-                    layer = GetLayer(value, defaultBool);
+                    layer = GetLayer(value, useDefaultLayer);
                     break;
                   }
               }
@@ -313,7 +313,7 @@ namespace LayerManager.Data
           }
         }
 
-        if(defaultBool)
+        if(useDefaultLayer)
         {
           Layer defLayer = RhinoHelpers.FindOrCreateDefaultLayer();
           if(defLayer == null) return;
@@ -341,18 +341,18 @@ namespace LayerManager.Data
       }
     }
 
-    private void ElementToLayer(ElementTable elementTable, bool defaultBool)
+    private void ElementToLayer(ElementTable elementTable, bool useDefaultLayer)
     {
       foreach (DataRow dataRow in elementTable.Rows)
       {
         if (dataRow is LayerRow layerRow)
         {
-          Layer layerFromRow = layerRow.GetLayer(true) ?? null;
+          Layer layerFromRow = layerRow.GetLayer(true);
           if (layerFromRow == null) continue;
 
           // The layer row's layer id is used as a table id to find the element table whose objects
           // go on that layer.
-          LamaTable table = elementTable.LamaTables?.GetTable(layerRow.GetLayerID()) ?? null;
+          LamaTable table = elementTable.LamaTables?.GetTable(layerRow.GetLayerID());
           if (table == null) continue;
 
           if (table is RhinoElementTable rhinoTable)
@@ -373,7 +373,7 @@ namespace LayerManager.Data
       }
     }
 
-    private void ElementToLayer(LayerRow layerRow, bool defaultBool)
+    private void ElementToLayer(LayerRow layerRow, bool useDefaultLayer)
     {
       if (layerRow.Table is ElementTable elementTable)
       {
@@ -399,7 +399,7 @@ namespace LayerManager.Data
           }
         }
 
-        if (defaultBool)
+        if (useDefaultLayer)
         {
           Layer defLayer = RhinoHelpers.FindOrCreateDefaultLayer();
           if (defLayer == null) return;
@@ -413,14 +413,14 @@ namespace LayerManager.Data
               // element stays visible on its own layer.
               if (id == table.Id) continue;
 
-              LamaTable tb = table.LamaTables?.GetTable(id) ?? null;
-              if (tb == null) continue;
+              LamaTable otherTable = table.LamaTables?.GetTable(id);
+              if (otherTable == null) continue;
 
-              if (tb is RhinoElementTable rhTable)
+              if (otherTable is RhinoElementTable rhTable)
               {
-                foreach (DataRow dataRow1 in rhTable.Rows)
+                foreach (DataRow objectRow in rhTable.Rows)
                 {
-                  if (dataRow1 is RhinoElementRow rhinoRow)
+                  if (objectRow is RhinoElementRow rhinoRow)
                   {
                     RhinoObject obj = rhinoRow.GetRhinoObject();
                     if(obj is null) continue;
@@ -441,20 +441,20 @@ namespace LayerManager.Data
 
     internal LamaData CopyAs(Guid newModelId, Guid newProjectId)
     {
-      LamaData _copy = new LamaData(newModelId, newProjectId);
-      _copy.LamaCategories = LamaCategories.Copy(false);
-      _copy.LamaTables = LamaTables.Copy(false);
-      _copy.LamaViews = LamaViews.Copy(false);
+      LamaData copy = new LamaData(newModelId, newProjectId);
+      copy.LamaCategories = LamaCategories.Copy(false);
+      copy.LamaTables = LamaTables.Copy(false);
+      copy.LamaViews = LamaViews.Copy(false);
 
       // The copied lists must point at the new data, not at this one, or later changes would reach
       // the original's tables.
-      _copy.LamaTables.LmData = _copy;
-      _copy.LamaCategories.LmData= _copy;
-      _copy.LamaViews.LmData= _copy;
+      copy.LamaTables.LmData = copy;
+      copy.LamaCategories.LmData= copy;
+      copy.LamaViews.LmData= copy;
 
-      MoveExtensionColumnsToCopiedCategories(_copy);
+      MoveExtensionColumnsToCopiedCategories(copy);
 
-      return _copy;
+      return copy;
     }
 
     public LamaData Copy(bool fullCopy)
@@ -463,26 +463,26 @@ namespace LayerManager.Data
       Guid newModelId = fullCopy ? this.ModelId : Guid.NewGuid();
       Guid newProjectId = fullCopy ? this.ProjectId : Guid.NewGuid();
 
-      LamaData _copy = new LamaData(newModelId, newProjectId);
-      _copy.LamaCategories = LamaCategories.Copy(fullCopy);
-      _copy.LamaTables = LamaTables.Copy(fullCopy);
-      _copy.LamaViews = LamaViews.Copy(fullCopy);
+      LamaData copy = new LamaData(newModelId, newProjectId);
+      copy.LamaCategories = LamaCategories.Copy(fullCopy);
+      copy.LamaTables = LamaTables.Copy(fullCopy);
+      copy.LamaViews = LamaViews.Copy(fullCopy);
 
-      _copy.LamaTables.LmData = _copy;
-      _copy.LamaCategories.LmData = _copy;
-      _copy.LamaViews.LmData = _copy;
+      copy.LamaTables.LmData = copy;
+      copy.LamaCategories.LmData = copy;
+      copy.LamaViews.LmData = copy;
 
       if (!fullCopy)
-        MoveExtensionColumnsToCopiedCategories(_copy);
+        MoveExtensionColumnsToCopiedCategories(copy);
 
-      return _copy;
+      return copy;
     }
 
-    private void MoveExtensionColumnsToCopiedCategories(LamaData _copy)
+    private void MoveExtensionColumnsToCopiedCategories(LamaData copy)
     {
       // Copied categories have new Ids, so each extension column is moved to the copied category
       // with the same name as its old one.
-      foreach (IExtensionTable extTable in _copy.LamaTables.IExtensionTables())
+      foreach (IExtensionTable extTable in copy.LamaTables.IExtensionTables())
       {
         // Categories
         List<ExtensionColumn> extCols = extTable.GetExtensionColumns();
@@ -493,7 +493,7 @@ namespace LayerManager.Data
           LamaCategory category = LamaCategories.GetCategory(extCol.CategoryID);
           if (category == null) continue;
 
-          LamaCategory catCopy = _copy.LamaCategories.GetCategory(category.Name);
+          LamaCategory catCopy = copy.LamaCategories.GetCategory(category.Name);
           if (catCopy == null) continue;
 
           extCol.CategoryID = catCopy.Id;
