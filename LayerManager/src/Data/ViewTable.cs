@@ -72,12 +72,12 @@ namespace LayerManager.Data
             if (groupByColumns.Count == 0)
                 return;
 
-            List<int> noteRows = new List<int>();
+            List<int> mergedRowIndexes = new List<int>();
             for (int i = 0; i < Rows.Count; i++)
             {
                 // Rows already merged into an earlier group are skipped, so each row is counted
                 // once.
-                if (noteRows.Contains(i))
+                if (mergedRowIndexes.Contains(i))
                     continue;
 
                 DataRow row = Rows[i];
@@ -86,12 +86,12 @@ namespace LayerManager.Data
                 {
                     for (int j = i + 1; j < Rows.Count; j++)
                     {
-                        DataRow secRow = Rows[j];
+                        DataRow otherRow = Rows[j];
                         bool compareIsMatch = true;
                         foreach (DataColumn compareCol in groupByColumns)
                         {
                             // Keys are compared as text, so 2 and "2" fall into the same group.
-                            if (row[compareCol].ToString() != secRow[compareCol].ToString())
+                            if (row[compareCol].ToString() != otherRow[compareCol].ToString())
                             {
                                 compareIsMatch = false;
                                 break;
@@ -99,10 +99,10 @@ namespace LayerManager.Data
                         }
                         if (compareIsMatch)
                         {
-                            rowsToRemove.Add(secRow);
+                            rowsToRemove.Add(otherRow);
                             // Indexes are collected and rows removed only at the end, so indexes
                             // stay valid during the scan.
-                            noteRows.Add(j);
+                            mergedRowIndexes.Add(j);
                         }
                     }
                 }
@@ -135,14 +135,14 @@ namespace LayerManager.Data
                                     {
                                         // With no function, all rows of the group are compared; one
                                         // distinct value is kept, more than one gives "varies".
-                                        List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
-                                        IEnumerable<string> distinctCols = toConvert.Distinct();
+                                        List<string> groupValues = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                                        IEnumerable<string> distinctValues = groupValues.Distinct();
 
-                                        if (distinctCols.Count() > 1)
+                                        if (distinctValues.Count() > 1)
                                             row[col] = "varies";
 
-                                        if (distinctCols.Count() == 1)
-                                            row[col] = toConvert[0];
+                                        if (distinctValues.Count() == 1)
+                                            row[col] = groupValues[0];
                                     }
 
                                     // Number is sum or average
@@ -152,9 +152,9 @@ namespace LayerManager.Data
                                         // example, 2, 3 and 7 sum to 12, and their average is 12 /
                                         // 3 = 4.
                                         double val = (double)DataHelpers.ConvertTo(row[col], typeof(double));
-                                        foreach (DataRow rowRow in rowsToRemove)
+                                        foreach (DataRow mergedRow in rowsToRemove)
                                         {
-                                            val += (double)DataHelpers.ConvertTo(rowRow[col], typeof(double));
+                                            val += (double)DataHelpers.ConvertTo(mergedRow[col], typeof(double));
                                         }
 
                                         if (lmColView.NumberFunction == NumberFunctions.Average)
@@ -170,17 +170,17 @@ namespace LayerManager.Data
                                     {
                                         // The first row's value is included, so a group of one row
                                         // keeps its own value as min and max.
-                                        List<double> toConvert = new List<double>() { (double)DataHelpers.ConvertTo(row[col], typeof(double)) };
-                                        foreach (DataRow rowRow in rowsToRemove)
+                                        List<double> groupValues = new List<double>() { (double)DataHelpers.ConvertTo(row[col], typeof(double)) };
+                                        foreach (DataRow mergedRow in rowsToRemove)
                                         {
-                                            toConvert.Add((double)DataHelpers.ConvertTo(rowRow[col], typeof(double)));
+                                            groupValues.Add((double)DataHelpers.ConvertTo(mergedRow[col], typeof(double)));
                                         }
 
                                         double val = 0;
                                         if (lmColView.NumberFunction == NumberFunctions.Min)
-                                            val = toConvert.Min();
+                                            val = groupValues.Min();
                                         if (lmColView.NumberFunction == NumberFunctions.Max)
-                                            val = toConvert.Max();
+                                            val = groupValues.Max();
 
                                         row[col] = DataHelpers.ConvertToDataTableString(val);
                                     }
@@ -207,15 +207,15 @@ namespace LayerManager.Data
                                     // Number is no calc Function
                                     if (lmColView.NumberFunction == NumberFunctions.None)
                                     {
-                                        List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
-                                        IEnumerable<string> distinctCols = toConvert.Distinct();
+                                        List<string> groupValues = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                                        IEnumerable<string> distinctValues = groupValues.Distinct();
 
-                                        if (distinctCols.Count() > 1)
+                                        if (distinctValues.Count() > 1)
                                             row[col] = "varies";
 
-                                        if (distinctCols.Count() == 1)
+                                        if (distinctValues.Count() == 1)
                                         {
-                                            row[col] = toConvert[0];
+                                            row[col] = groupValues[0];
                                         }
                                     }
 
@@ -224,9 +224,9 @@ namespace LayerManager.Data
                                     {
                                         // Integer average truncates: 2, 3 and 6 give 11 / 3 = 3.
                                         int val = (int)DataHelpers.ConvertTo(row[col], typeof(int));
-                                        foreach (DataRow rowRow in rowsToRemove)
+                                        foreach (DataRow mergedRow in rowsToRemove)
                                         {
-                                            val += (int)DataHelpers.ConvertTo(rowRow[col], typeof(int));
+                                            val += (int)DataHelpers.ConvertTo(mergedRow[col], typeof(int));
                                         }
 
                                         if (lmColView.NumberFunction == NumberFunctions.Average)
@@ -241,17 +241,17 @@ namespace LayerManager.Data
                                     // Number is min or max
                                     if (lmColView.NumberFunction == NumberFunctions.Min || lmColView.NumberFunction == NumberFunctions.Max)
                                     {
-                                        List<int> toConvert = new List<int>() { (int)DataHelpers.ConvertTo(row[col], typeof(int)) };
-                                        foreach (DataRow rowRow in rowsToRemove)
+                                        List<int> groupValues = new List<int>() { (int)DataHelpers.ConvertTo(row[col], typeof(int)) };
+                                        foreach (DataRow mergedRow in rowsToRemove)
                                         {
-                                            toConvert.Add((int)DataHelpers.ConvertTo(rowRow[col], typeof(int)));
+                                            groupValues.Add((int)DataHelpers.ConvertTo(mergedRow[col], typeof(int)));
                                         }
 
                                         int val = 0;
                                         if (lmColView.NumberFunction == NumberFunctions.Min)
-                                            val = toConvert.Min();
+                                            val = groupValues.Min();
                                         if (lmColView.NumberFunction == NumberFunctions.Max)
-                                            val = toConvert.Max();
+                                            val = groupValues.Max();
 
                                         row[col] = DataHelpers.ConvertToDataTableString(val);
                                     }
@@ -263,14 +263,14 @@ namespace LayerManager.Data
                         // is kept, more than one gives "varies".
                         if (lmCol.LamaDataType == typeof(string))
                         {
-                            List<string> toConvert = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
-                            IEnumerable<string> distinctCols = toConvert.Distinct();
+                            List<string> groupValues = rowsToRemove.Prepend(row).Select(r => DataHelpers.ConvertToString(r[lmCol])).ToList();
+                            IEnumerable<string> distinctValues = groupValues.Distinct();
 
-                            if (distinctCols.Count() > 1)
+                            if (distinctValues.Count() > 1)
                                 row[col] = "varies";
 
-                            if (distinctCols.Count() == 1)
-                                row[col] = toConvert[0];
+                            if (distinctValues.Count() == 1)
+                                row[col] = groupValues[0];
                         }
 
                         // A grouped row stands for several objects, so it gets a fresh id rather
@@ -282,10 +282,10 @@ namespace LayerManager.Data
             }
             
             // Removing from the highest index down keeps the lower indexes valid.
-            noteRows.Sort();
-            noteRows.Reverse();
-            foreach (int rmIdx in noteRows)
-                Rows.RemoveAt(rmIdx);
+            mergedRowIndexes.Sort();
+            mergedRowIndexes.Reverse();
+            foreach (int rowIndex in mergedRowIndexes)
+                Rows.RemoveAt(rowIndex);
         }
         protected void FilterTable1(LamaView lmView) => FilterTable(lmView.GetFilterExpression1(GetLamaColumns()), false);
         protected void FilterTable2(LamaView lmView) => FilterTable(lmView.GetFilterExpression2(GetLamaColumns()), false);
