@@ -32,7 +32,7 @@ namespace LayerManager.Data
     {
         #region Properties
 
-        internal LamaLearning RmModel { get; set; }
+        internal LamaLearning LearningModel { get; set; }
         internal PredictionType PredType { get; set; }
 
         #endregion
@@ -61,7 +61,7 @@ namespace LayerManager.Data
             DataType = typeof(string);
             Id = Guid.NewGuid();
             PredType = GetPredictionType();
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         #endregion
@@ -69,7 +69,7 @@ namespace LayerManager.Data
 
         public override void TrainModel(LamaBase lamaFile)
         {
-            RmModel.Train(lamaFile, LamaColumnName, PredType);
+            LearningModel.Train(lamaFile, LamaColumnName, PredType);
         }
 
         internal override PredictionType GetPredictionType()
@@ -200,7 +200,7 @@ namespace LayerManager.Data
             IsMultiple = isMultiple;
             Id = Guid.NewGuid();
             PredType = PredictionType.Default;
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         internal ClassColumn(string name, Type dataType, Guid categoryID,
@@ -214,7 +214,7 @@ namespace LayerManager.Data
             IsMultiple = isMultiple;
             Id = Guid.NewGuid();
             PredType = predType;
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         /// <summary>
@@ -231,7 +231,7 @@ namespace LayerManager.Data
             IsMultiple = isMultiple;
             Id = Guid.NewGuid();
             PredType = GetPredictionType(relatedTable);
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         #endregion
@@ -253,7 +253,7 @@ namespace LayerManager.Data
 
         public override void TrainModel(LamaBase lamaFile)
         {
-            RmModel.Train(lamaFile, LamaColumnName, PredType);
+            LearningModel.Train(lamaFile, LamaColumnName, PredType);
         }
 
         /// <summary>
@@ -350,7 +350,7 @@ namespace LayerManager.Data
             CategoryID = categoryID;
             IsMultiple = isMultiple;
             PredType = GetPredictionType();
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         public LeafColumn(string name, Type dataType, Guid categoryID, bool isMultiple)
@@ -363,7 +363,7 @@ namespace LayerManager.Data
             CategoryID = categoryID;
             IsMultiple = isMultiple;
             PredType = GetPredictionType();
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         #endregion
@@ -371,7 +371,7 @@ namespace LayerManager.Data
 
         public override void TrainModel(LamaBase lamaFile)
         {
-            RmModel.Train(lamaFile, LamaColumnName, PredType);
+            LearningModel.Train(lamaFile, LamaColumnName, PredType);
         }
 
         internal override PredictionType GetPredictionType()
@@ -442,7 +442,7 @@ namespace LayerManager.Data
             ColumnName = _lamaColumnName;
             DataType = typeof(string);
             PredType = GetPredictionType();
-            RmModel = new LamaLearning(Id);
+            LearningModel = new LamaLearning(Id);
         }
 
         #endregion
@@ -450,7 +450,7 @@ namespace LayerManager.Data
 
         public override void TrainModel(LamaBase lamaFile)
         {
-            RmModel.Train(lamaFile, LamaColumnName, PredType);
+            LearningModel.Train(lamaFile, LamaColumnName, PredType);
         }
 
         /// <summary>
@@ -670,7 +670,7 @@ namespace LayerManager.Data
             if (Table is LamaTable lmTable)
             {
                 // Return null if there is no value
-                if (this[lmCol] == null || this[lmCol] == (object)DBNull.Value) return null;
+                if (this[lmCol] == null || this[lmCol] == DBNull.Value) return null;
 
                 // Return null if the value is empty. Empty is only possible for strings.
                 if (this[lmCol] is string strVal && string.IsNullOrWhiteSpace(strVal))
@@ -734,8 +734,8 @@ namespace LayerManager.Data
                         string valueInputString;
                         // A string is IEnumerable of char, so it is excluded to keep it as one
                         // value rather than a list of characters.
-                        if (value is IEnumerable enu && !(value is string))
-                            valueInputString = DataHelpers.ConvertToString(DataHelpers.ConcatToString(enu));
+                        if (value is IEnumerable itemsToAdd && !(value is string))
+                            valueInputString = DataHelpers.ConcatToString(itemsToAdd);
                         else valueInputString = DataHelpers.ConvertToString(value);
 
                         string resultString = this[lmCol].ToString();
@@ -750,8 +750,8 @@ namespace LayerManager.Data
                 }
 
                 // Lists are stored in the DataRow as one concatenated string.
-                this[lmCol] = value is IEnumerable enu1 && !(value is string) ?
-                    DataHelpers.ConvertToDataTableString(DataHelpers.ConcatToString(enu1)) :
+                this[lmCol] = value is IEnumerable items && !(value is string) ?
+                    DataHelpers.ConvertToDataTableString(DataHelpers.ConcatToString(items)) :
                     DataHelpers.ConvertToDataTableString(value);
             }
         }
@@ -896,12 +896,12 @@ namespace LayerManager.Data
                 {
                     // Non-Lama columns in the source are ignored, so a plain DataColumn with the
                     // same name never matches.
-                    IEnumerable<DataColumn> col = sourceRow.Table.Columns.Cast<DataColumn>()
+                    IEnumerable<DataColumn> matchingColumns = sourceRow.Table.Columns.Cast<DataColumn>()
                         .Where(column => column is LamaColumn c
                         && c.LamaColumnName.Equals(targetCol.LamaColumnName)
                         && column.DataType == target.DataType);
 
-                    if (col != null && col.Count() == 1)
+                    if (matchingColumns != null && matchingColumns.Count() == 1)
                     {
                         // Copies only when exactly one source column matches on both name and
                         // type; with none or several matches the target keeps its value.
@@ -1044,12 +1044,12 @@ namespace LayerManager.Data
             }
         }
 
-        public void Predict(LearningColumn rmColumn, LamaBase lamaFile)
+        public void Predict(LearningColumn learningColumn, LamaBase lamaFile)
         {
             var objID = GetRhinoObjectID();
-            var prediction = rmColumn.RmModel.Predict(objID, lamaFile);
+            var prediction = learningColumn.LearningModel.Predict(objID, lamaFile);
             // The prediction is stored as its string form, whatever type the model returns.
-            this[rmColumn] = prediction.ToString();
+            this[learningColumn] = prediction.ToString();
         }
 
         #endregion
@@ -1066,9 +1066,9 @@ namespace LayerManager.Data
 
         public string GetElementName()
         {
-            if (Table is RhinoCollectionTable rmTable)
+            if (Table is RhinoCollectionTable collectionTable)
             {
-                var nameColumn = rmTable.GetRhinoNameColumn();
+                var nameColumn = collectionTable.GetRhinoNameColumn();
                 // Only a string-typed name column is used; otherwise the name reads as empty and
                 // SetElementName does nothing.
                 if (nameColumn != null && nameColumn.DataType == typeof(string))
@@ -1077,13 +1077,13 @@ namespace LayerManager.Data
             return string.Empty;
         }
 
-        public void SetElementName(string elmentName)
+        public void SetElementName(string elementName)
         {
-            if (Table is RhinoCollectionTable rmTable)
+            if (Table is RhinoCollectionTable collectionTable)
             {
-                var nameColumn = rmTable.GetRhinoNameColumn();
+                var nameColumn = collectionTable.GetRhinoNameColumn();
                 if (nameColumn != null && nameColumn.DataType == typeof(string))
-                    this[nameColumn] = elmentName;
+                    this[nameColumn] = elementName;
             }
         }
 
