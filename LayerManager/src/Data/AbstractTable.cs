@@ -113,11 +113,11 @@ namespace LayerManager.Data
         /// <summary>
         /// Remove the first extension column that matches the given name.
         /// </summary>
-        /// <param name="tableName"></param>
-        public void RemoveExtensionColumnByName(string tableName)
+        /// <param name="columnName"></param>
+        public void RemoveExtensionColumnByName(string columnName)
         {
             // A name that matches nothing is ignored.
-            ExtensionColumn extCol = GetExtensionColumn(tableName);
+            ExtensionColumn extCol = GetExtensionColumn(columnName);
             if (extCol == null)
                 return;
 
@@ -301,11 +301,11 @@ namespace LayerManager.Data
         /// <summary>
         /// Remove the first leaf column that matches the given name.
         /// </summary>
-        /// <param name="tableName"></param>
-        public void RemoveLeafColumnByName(string tableName)
+        /// <param name="columnName"></param>
+        public void RemoveLeafColumnByName(string columnName)
         {
             // A name that matches nothing is ignored; only the first matching column is removed.
-            LeafColumn leaCol = GetLeafColumn(tableName);
+            LeafColumn leaCol = GetLeafColumn(columnName);
             if (leaCol == null)
                 return;
 

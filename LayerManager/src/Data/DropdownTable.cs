@@ -301,10 +301,10 @@ namespace LayerManager.Data
         /// <summary>
         /// Deletes a specific ExtensionColumn from the table
         /// </summary>
-        /// <param name="tableName">Name of the columns to delete</param>
-        public void RemoveExtensionColumnByName(string tableName)
+        /// <param name="columnName">Name of the columns to delete</param>
+        public void RemoveExtensionColumnByName(string columnName)
         {
-            ExtensionColumn column = GetExtensionColumn(tableName);
+            ExtensionColumn column = GetExtensionColumn(columnName);
 
             // An unknown name is ignored, so this call is a no-op when the column does not exist.
             if (column == null)
@@ -590,10 +590,10 @@ namespace LayerManager.Data
         /// <summary>
         /// Deletes a specific LeafColumn from the table
         /// </summary>
-        /// <param name="tableName">Name of the columns to delete</param>
-        public void RemoveLeafColumnByName(string tableName)
+        /// <param name="columnName">Name of the columns to delete</param>
+        public void RemoveLeafColumnByName(string columnName)
         {
-            LeafColumn column = GetLeafColumn(tableName);
+            LeafColumn column = GetLeafColumn(columnName);
 
             if (column == null)
                 return;

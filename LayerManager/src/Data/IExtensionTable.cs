@@ -18,7 +18,7 @@ namespace LayerManager.Data {
         ExtensionColumn GetExtensionColumn(string columnName);
         ExtensionColumn GetExtensionColumn(Guid columnID);
 
-        void RemoveExtensionColumnByName(string tableName);
+        void RemoveExtensionColumnByName(string columnName);
         void RemoveExtensionColumnsByCategory(Guid categoryID);
         void RemoveExtensionColumnsByCategory(LamaCategory category);
     }

@@ -21,6 +21,6 @@ namespace LayerManager.Data {
         LeafColumn GetLeafColumn(string columnName);
         LeafColumn GetLeafColumn(Guid columnID);
 
-        void RemoveLeafColumnByName(string tableName);
+        void RemoveLeafColumnByName(string columnName);
     }
 }

@@ -127,9 +127,9 @@ namespace LayerManager.Data
         /// The parameter is matched against the column name, not a table name; an unknown name does
         /// nothing.
         /// </summary>
-        public void RemoveExtensionColumnByName(string tableName)
+        public void RemoveExtensionColumnByName(string columnName)
         {
-            ExtensionColumn col = GetExtensionColumn(tableName);
+            ExtensionColumn col = GetExtensionColumn(columnName);
             if (col == null) return;
 
             Columns.Remove(col);
@@ -256,9 +256,9 @@ namespace LayerManager.Data
         /// <summary>
         /// Removes the first leaf column with this name; does nothing if none matches.
         /// </summary>
-        public void RemoveLeafColumnByName(string tableName)
+        public void RemoveLeafColumnByName(string columnName)
         {
-            LeafColumn col = GetLeafColumn(tableName);
+            LeafColumn col = GetLeafColumn(columnName);
             if (col == null) return;
 
             Columns.Remove(col);

@@ -104,9 +104,9 @@ namespace LayerManager.Data
         /// The parameter is matched against the column name; a missing name leaves the table
         /// unchanged.
         /// </summary>
-        public void RemoveExtensionColumnByName(string tableName)
+        public void RemoveExtensionColumnByName(string columnName)
         {
-            ExtensionColumn col = GetExtensionColumn(tableName);
+            ExtensionColumn col = GetExtensionColumn(columnName);
             if (col == null) return;
 
             Columns.Remove(col);
@@ -234,9 +234,9 @@ namespace LayerManager.Data
         /// <summary>
         /// Removes the first leaf column with this name; nothing happens if none matches.
         /// </summary>
-        public void RemoveLeafColumnByName(string tableName)
+        public void RemoveLeafColumnByName(string columnName)
         {
-            LeafColumn col = GetLeafColumn(tableName);
+            LeafColumn col = GetLeafColumn(columnName);
             if (col == null) return;
              
             Columns.Remove(col);
