@@ -57,7 +57,7 @@ namespace LayerManager.Data
             ColumnChanged += new DataColumnChangeEventHandler(OnColumnChanged_AdaptRelations);
 
             // adapt relations if layers are deleted
-            RowDeleting += new DataRowChangeEventHandler(OnRowDeleted_AdaptRelations);
+            RowDeleting += new DataRowChangeEventHandler(OnRowDeleting_AdaptRelations);
 
             // A fresh ID means the table cannot be referenced by a known ID. Use the other
             // constructor when another table has to find this one by a fixed ID.
@@ -95,7 +95,7 @@ namespace LayerManager.Data
             ColumnChanged += new DataColumnChangeEventHandler(OnColumnChanged_AdaptRelations);
 
             // adapt relations if layers are deleted
-            RowDeleting += new DataRowChangeEventHandler(OnRowDeleted_AdaptRelations);
+            RowDeleting += new DataRowChangeEventHandler(OnRowDeleting_AdaptRelations);
 
             // The caller's ID is kept as given. Related tables find their class column through
             // this ID, so it must stay stable across sessions.
@@ -175,7 +175,7 @@ namespace LayerManager.Data
         /// </summary>
         /// <param name="sender">events sender</param>
         /// <param name="e">Event parameters</param>
-        protected void OnRowDeleted_AdaptRelations(object sender, DataRowChangeEventArgs e)
+        protected void OnRowDeleting_AdaptRelations(object sender, DataRowChangeEventArgs e)
         {
             // Without a table collection there is nothing to clean up, and the row is deleted
             // anyway.

@@ -35,7 +35,7 @@ namespace LayerManager.Data
             //Events adaptations for keyrelationships------------------
             this.ColumnChanging += new DataColumnChangeEventHandler(OnColumnChanging_AdaptRelations);
             this.ColumnChanged += new DataColumnChangeEventHandler(OnColumnChanged_AdaptRelations);
-            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleted_AdaptRelations);
+            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleting_AdaptRelations);
 
             // Fixed Id, so relations stored against this table find it again after reload.
             Id = new Guid("6df1954d-a270-49f0-9eaa-96275a8e8207");
@@ -115,7 +115,7 @@ namespace LayerManager.Data
         /// On delete, the owning element table is taken from the row's element name, since rows
         /// here come from many tables.
         /// </summary>
-        protected void OnRowDeleted_AdaptRelations(object sender, DataRowChangeEventArgs e)
+        protected void OnRowDeleting_AdaptRelations(object sender, DataRowChangeEventArgs e)
         {
             if (LamaTables == null)
                 return;

@@ -31,7 +31,7 @@ namespace LayerManager.Data
             this.Columns.Add(column);
 
             //Events adaptations for keyrelationships------------------
-            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleted_AdaptRelations);
+            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleting_AdaptRelations);
 
             Id = Guid.NewGuid();
             Name = name;
@@ -43,7 +43,7 @@ namespace LayerManager.Data
             var column = new ObjectIDColumn();
             this.Columns.Add(column);
             //Events adaptations for keyrelationships------------------
-            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleted_AdaptRelations);
+            this.RowDeleting += new DataRowChangeEventHandler(OnRowDeleting_AdaptRelations);
 
             Id = tableID;
             Name = name;
@@ -53,7 +53,7 @@ namespace LayerManager.Data
         /// Runs on RowDeleting, while the row is still readable, so its object ID can be taken
         /// before it is gone.
         /// </summary>
-        protected void OnRowDeleted_AdaptRelations(object sender, DataRowChangeEventArgs e)
+        protected void OnRowDeleting_AdaptRelations(object sender, DataRowChangeEventArgs e)
         {
             if (LamaTables == null)
                 return;
