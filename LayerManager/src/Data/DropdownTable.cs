@@ -15,7 +15,7 @@ namespace LayerManager.Data
         /// <summary>
         /// Holding variables for calulating relations
         /// </summary>
-        private string IntermediateValue { get; set; }
+        private string OldLayerName { get; set; }
 
         /// <summary>
         /// Calculates the column index at which Extension columns should be inserted
@@ -110,10 +110,10 @@ namespace LayerManager.Data
         /// <param name="e">automatic</param>
         protected void OnColumnChanging_AdaptRelations(object sender, DataColumnChangeEventArgs e)
         {
-            // Only layer name edits record a value. Edits to other columns leave IntermediateValue
+            // Only layer name edits record a value. Edits to other columns leave OldLayerName
             // holding the name from the last layer name edit.
             if (e.Column is LayerNameColumn lnCol)
-                IntermediateValue = DataHelpers.ConvertToString(e.Row[lnCol]);
+                OldLayerName = DataHelpers.ConvertToString(e.Row[lnCol]);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace LayerManager.Data
             if (e.Column is LayerNameColumn lnCol)
             {
                 // The new name is read from the Proposed version. The old name comes from
-                // IntermediateValue, which the Changing handler captured just before this event.
+                // OldLayerName, which the Changing handler captured just before this event.
                 string newValue = DataHelpers.ConvertToString(e.Row[lnCol, DataRowVersion.Proposed]);
                 // relations are always group to non group tables
                 List<LamaTable> relatedTables = LamaTables.GetTablesWithRelatedID(Id);
@@ -148,7 +148,7 @@ namespace LayerManager.Data
                                 continue;
 
                             // get all rows which contain an out of date value
-                            List<DataRow> rows = lmTable.GetRows(relatedColumn, IntermediateValue, true);
+                            List<DataRow> rows = lmTable.GetRows(relatedColumn, OldLayerName, true);
                             // if there are no relations, continue with next table
                             if (rows == null || rows.Count == 0)
                                 continue;
@@ -159,7 +159,7 @@ namespace LayerManager.Data
                                 string value = DataHelpers.ConvertToString(row[relatedColumn]);
                                 // The class cell can hold a list of names. Only the entry matching
                                 // the old name is replaced, and the other entries stay in place.
-                                DataHelpers.ReplaceFromStringList(ref value, IntermediateValue, newValue);
+                                DataHelpers.ReplaceFromStringList(ref value, OldLayerName, newValue);
                                 // Writing the rewritten value back raises that related table's own
                                 // column events.
                                 row[relatedColumn] = value;

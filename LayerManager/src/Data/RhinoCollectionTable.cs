@@ -17,7 +17,7 @@ namespace LayerManager.Data
         /// Holds the element name before an edit, filled by ColumnChanging and read by
         /// ColumnChanged to find the table the row used to belong to.
         /// </summary>
-        private string IntermediateValue { get; set; }
+        private string OldElementName { get; set; }
 
         /// <summary>
         /// Extension columns start after the object ID and element name columns, which the
@@ -45,7 +45,7 @@ namespace LayerManager.Data
         protected void OnColumnChanging_AdaptRelations(object sender, DataColumnChangeEventArgs e)
         {
             if (e.Column is ElementNameColumn column)
-                IntermediateValue = DataHelpers.ConvertToString(e.Row[column]);
+                OldElementName = DataHelpers.ConvertToString(e.Row[column]);
         }
 
         /// <summary>
@@ -61,7 +61,7 @@ namespace LayerManager.Data
             {
                 string vStr = DataHelpers.ConvertToString(e.Row[column]);
 
-                if (vStr == IntermediateValue)
+                if (vStr == OldElementName)
                     return;
 
                 if (e.Row is RhinoCollectionRow row && row.Table is RhinoTable table)
@@ -70,7 +70,7 @@ namespace LayerManager.Data
 
                     // The old table is looked up by name, so a name with no matching table ends
                     // the update with no clean-up.
-                    LamaTable sTable = LamaTables.GetTable(IntermediateValue);
+                    LamaTable sTable = LamaTables.GetTable(OldElementName);
 
                     if(sTable == null)
                         return;
