@@ -54,7 +54,7 @@ namespace LayerManager.Tests
             AddColumn(views[1], "Thickness");
             views.Add(views[1].Copy(false)); // MenuCopyView_Click
             views[2].IsActive = false;
-            views[1].ClearLama(); // MenuClearView_Click
+            views[1].ClearColumnViews(); // MenuClearView_Click
             views.RemoveAt(0); // MenuDeleteView_Click
             var moved = views[1]; // PlaceHolder_DropItem, before the first view
             views.RemoveAt(1);

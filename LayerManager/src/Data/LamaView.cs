@@ -34,7 +34,7 @@ namespace LayerManager.Data
             Id = id;
         }
         #endregion
-        public void ClearLama()
+        public void ClearColumnViews()
         {
             LamaColumnViews.Clear();
         }

@@ -818,7 +818,7 @@ namespace LayerManagerUI.Views
 
                 // The view stays at its index, so the same item is selected again after the
                 // rebuild.
-                lmView.ClearLama();
+                lmView.ClearColumnViews();
 
                 InitListBox();
                 RaiseSelectionChangedEventByListIndex(lastSelectedIndex);
