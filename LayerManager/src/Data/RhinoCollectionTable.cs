@@ -30,8 +30,8 @@ namespace LayerManager.Data
             //Columns---------
             var column = new ObjectIDColumn();
             this.Columns.Add(column);
-            var column01 = new ElementNameColumn();
-            this.Columns.Add(column01);
+            var elementNameColumn = new ElementNameColumn();
+            this.Columns.Add(elementNameColumn);
             //Events adaptations for keyrelationships------------------
             this.ColumnChanging += new DataColumnChangeEventHandler(OnColumnChanging_AdaptRelations);
             this.ColumnChanged += new DataColumnChangeEventHandler(OnColumnChanged_AdaptRelations);
@@ -59,9 +59,9 @@ namespace LayerManager.Data
 
             if (e.Column is ElementNameColumn column)
             {
-                string vStr = DataHelpers.ConvertToString(e.Row[column]);
+                string newElementName = DataHelpers.ConvertToString(e.Row[column]);
 
-                if (vStr == OldElementName)
+                if (newElementName == OldElementName)
                     return;
 
                 if (e.Row is RhinoCollectionRow row && row.Table is RhinoTable table)
@@ -70,12 +70,12 @@ namespace LayerManager.Data
 
                     // The old table is looked up by name, so a name with no matching table ends
                     // the update with no clean-up.
-                    LamaTable sTable = LamaTables.GetTable(OldElementName);
+                    LamaTable oldTable = LamaTables.GetTable(OldElementName);
 
-                    if(sTable == null)
+                    if(oldTable == null)
                         return;
 
-                    List<LamaTable> tables = LamaTables.GetTablesWithRelatedID(sTable.Id);
+                    List<LamaTable> tables = LamaTables.GetTablesWithRelatedID(oldTable.Id);
 
                     if (tables == null || tables.Count == 0)
                         return;
@@ -84,25 +84,25 @@ namespace LayerManager.Data
                     {
                         if (t is IClassTable classTable)
                         {
-                            DataColumn tColumn = classTable.GetClassColumnByTable(sTable.Id);
+                            DataColumn classColumn = classTable.GetClassColumnByTable(oldTable.Id);
 
                             // A related class table without a column for the old table stops the
                             // loop for all remaining tables.
-                            if (tColumn == null)
+                            if (classColumn == null)
                                 return;
 
-                            List<DataRow> rows = t.GetRows(tColumn, id);
+                            List<DataRow> rows = t.GetRows(classColumn, id);
 
                             if (rows == null || rows.Count == 0)
                                 continue;
 
                             foreach (DataRow r in rows)
                             {
-                                string vStr2 = DataHelpers.ConvertToString(r[tColumn]);
-                                DataHelpers.RemoveFromStringList(ref vStr2, id);
+                                string idList = DataHelpers.ConvertToString(r[classColumn]);
+                                DataHelpers.RemoveFromStringList(ref idList, id);
                                 // Only the renamed object's ID is removed from the list string;
                                 // other IDs in the cell stay.
-                                r[tColumn] = vStr2;
+                                r[classColumn] = idList;
                             }
                             t.AcceptChanges();
                         }
@@ -128,12 +128,12 @@ namespace LayerManager.Data
 
                 string nameString = DataHelpers.ConvertToString(e.Row[nameColumn]);
 
-                LamaTable sTable = LamaTables.GetTable(nameString);
+                LamaTable elementTable = LamaTables.GetTable(nameString);
 
-                if(sTable == null)
+                if(elementTable == null)
                     return;
 
-                List<LamaTable> tables = LamaTables.GetTablesWithRelatedID(sTable.Id);
+                List<LamaTable> tables = LamaTables.GetTablesWithRelatedID(elementTable.Id);
 
                 if (tables == null || tables.Count == 0)
                     return;
@@ -142,7 +142,7 @@ namespace LayerManager.Data
                 {
                     if(t is IClassTable classTable)
                     {
-                        DataColumn column = classTable.GetClassColumnByTable(sTable.Id);
+                        DataColumn column = classTable.GetClassColumnByTable(elementTable.Id);
 
                         if (column == null)
                             return;
@@ -154,9 +154,9 @@ namespace LayerManager.Data
 
                         foreach (DataRow r in rows)
                         {
-                            string vStr = DataHelpers.ConvertToString(r[column]);
-                            DataHelpers.RemoveFromStringList(ref vStr, id);
-                            r[column] = vStr;
+                            string idList = DataHelpers.ConvertToString(r[column]);
+                            DataHelpers.RemoveFromStringList(ref idList, id);
+                            r[column] = idList;
                         }
                         t.AcceptChanges();
                     }
@@ -182,19 +182,18 @@ namespace LayerManager.Data
 
         public RhinoCollectionRow NewRhinoCollectionRow()
         {
-            var row = (RhinoCollectionRow)this.NewRow();
-            return row;
+            return (RhinoCollectionRow)this.NewRow();
         }
 
         public void AddRhinoCollectionRow(RhinoCollectionRow row)
         {
             if (this.Rows.Count > 0)
             {
-                var rEx = this.Rows.Cast<RhinoCollectionRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
-                if (rEx != null)
+                var existingRow = this.Rows.Cast<RhinoCollectionRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
+                if (existingRow != null)
                 {
                     foreach (DataColumn c in Columns)
-                        rEx[c] = row[c];
+                        existingRow[c] = row[c];
                     return;
                 }
             }
@@ -229,8 +228,7 @@ namespace LayerManager.Data
         public void AddRow(RhinoElementRow rhinoRow)
         {
             var row = NewRhinoCollectionRow();
-            DataTable dt = rhinoRow.Table;
-            if(dt is RhinoElementTable rhTable)
+            if(rhinoRow.Table is RhinoElementTable rhTable)
             {
                 row.SetElementName(rhTable.Name);
                 row.SetRhinoObjectID(rhinoRow.GetRhinoObjectID());
