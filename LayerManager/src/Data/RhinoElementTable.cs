@@ -86,12 +86,12 @@ namespace LayerManager.Data
 
                         foreach (DataRow r in rows)
                         {
-                            string vStr = DataHelpers.ConvertToString(r[column]);
+                            string idList = DataHelpers.ConvertToString(r[column]);
                             // The cell holds a list of IDs as one string; only the deleted ID is
                             // removed and the rest stay, e.g. "a,b,c" minus "b" leaves the other
                             // two.
-                            DataHelpers.RemoveFromStringList(ref vStr, id);
-                            r[column] = vStr;
+                            DataHelpers.RemoveFromStringList(ref idList, id);
+                            r[column] = idList;
                         }
                         // AcceptChanges commits the edits at once, so the removed references no
                         // longer show as pending changes in the related table.
@@ -119,8 +119,7 @@ namespace LayerManager.Data
 
         public RhinoElementRow NewRhinoElementRow()
         {
-            var row = (RhinoElementRow)this.NewRow();
-            return row;
+            return (RhinoElementRow)this.NewRow();
         }
 
         /// <summary>
@@ -131,18 +130,18 @@ namespace LayerManager.Data
         {
             if (this.Rows.Count > 0)
             {
-                var rEx = this.Rows.Cast<RhinoElementRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
-                if (rEx != null)
+                var existingRow = this.Rows.Cast<RhinoElementRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
+                if (existingRow != null)
                 {
                     foreach (DataColumn c in Columns)
-                        rEx[c] = row[c];
+                        existingRow[c] = row[c];
                     return;
                 }
             }
             this.Rows.Add(row);
         }
 
-        public void RemoveStandardRow(RhinoElementRow row)
+        public void RemoveRhinoElementRow(RhinoElementRow row)
         {
             this.Rows.Remove(row);
         }
@@ -163,11 +162,11 @@ namespace LayerManager.Data
             row.UpdateRhinoRow();
             if (this.Rows.Count > 0)
             {
-                var rEx = this.Rows.Cast<RhinoElementRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
-                if (rEx != null)
+                var existingRow = this.Rows.Cast<RhinoElementRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
+                if (existingRow != null)
                 {
                     foreach (DataColumn c in Columns)
-                        rEx[c] = row[c];
+                        existingRow[c] = row[c];
                     return;
                 }
             }

@@ -16,8 +16,8 @@ namespace LayerManager.Data
             //Columns---------
             var column = new ObjectIDColumn();
             this.Columns.Add(column);
-            var column02 = new DataColumn("GeometryType");
-            this.Columns.Add(column02);
+            var geometryTypeColumn = new DataColumn("GeometryType");
+            this.Columns.Add(geometryTypeColumn);
 
             // Fixed Id, so relations and layers keyed to this table stay stable across sessions.
             Id = new Guid("b0cd5bb1-0fec-4fc0-b438-084f82f88f58");
@@ -42,8 +42,7 @@ namespace LayerManager.Data
 
         public RhinoGeometryRow NewRhinoGeometryRow()
         {
-            var row = (RhinoGeometryRow)this.NewRow();
-            return row;
+            return (RhinoGeometryRow)this.NewRow();
         }
 
         /// <summary>
@@ -54,18 +53,18 @@ namespace LayerManager.Data
         {
             if (this.Rows.Count > 0)
             {
-                var rEx = this.Rows.Cast<RhinoGeometryRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
-                if (rEx != null)
+                var existingRow = this.Rows.Cast<RhinoGeometryRow>().Where(r => r.GetRhinoObjectID() == row.GetRhinoObjectID()).FirstOrDefault();
+                if (existingRow != null)
                 {
                     foreach (DataColumn c in Columns)
-                        rEx[c] = row[c];
+                        existingRow[c] = row[c];
                     return;
                 }
             }
             this.Rows.Add(row);
         }
 
-        public void RemoveRhinoCollectionRow(RhinoGeometryRow row)
+        public void RemoveRhinoGeometryRow(RhinoGeometryRow row)
         {
             this.Rows.Remove(row);
         }
