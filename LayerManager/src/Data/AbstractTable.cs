@@ -39,8 +39,7 @@ namespace LayerManager.Data
         /// </summary>
         public AbstractRow NewAbstractRow()
         {
-            AbstractRow newRow = (AbstractRow)NewRow();
-            return newRow;
+            return (AbstractRow)NewRow();
         }
 
         public void AddAbstractRow(AbstractRow row)

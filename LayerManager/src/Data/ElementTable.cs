@@ -57,14 +57,11 @@ namespace LayerManager.Data
                     // edited.
                     object objValue = e.Row[colCol, DataRowVersion.Proposed];
 
-                    Type t = objValue.GetType();
                     // Only a Color value is forwarded; DBNull or any other type leaves the layer
                     // colour as it was.
-                    if (t == typeof(System.Drawing.Color))
+                    if (objValue.GetType() == typeof(System.Drawing.Color))
                     {
-                        Color col = (Color)objValue;
-
-                        rhTable.LayerColor = col;
+                        rhTable.LayerColor = (Color)objValue;
                     }
                 }
             }
@@ -84,15 +81,15 @@ namespace LayerManager.Data
             if (Rows.Count > 0)
             {
                 // One row per layer id, so a table that already has a row is not added twice.
-                List<Guid> lIDs = Rows.Cast<LayerRow>().Select(r => r.GetLayerID()).ToList();
-                if (lIDs.Contains(rhTable.Id))
+                List<Guid> layerIds = Rows.Cast<LayerRow>().Select(r => r.GetLayerID()).ToList();
+                if (layerIds.Contains(rhTable.Id))
                     return;
             }
 
             if (LamaTables == null)
                 return;
 
-            List<LamaTable> rhTables = LamaTables.Cast<LamaTable>().Where(r => r is RhinoElementTable && r.IsActive).ToList();
+            List<LamaTable> rhTables = LamaTables.Where(r => r is RhinoElementTable && r.IsActive).ToList();
             if (rhTables == null || rhTables.Count == 0)
                 return;
 
@@ -114,7 +111,7 @@ namespace LayerManager.Data
             #endregion
 
             // Create the layer entry
-            LayerRow newRow = (LayerRow)NewLayerRow();
+            LayerRow newRow = NewLayerRow();
 
             newRow.SetLayerID(rhTable.Id);
             newRow.SetLayerIsVisible(true);

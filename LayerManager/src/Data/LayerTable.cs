@@ -55,11 +55,11 @@ namespace LayerManager.Data
         {
             if (this.Rows.Count > 0)
             {
-                var rEx = this.Rows.Cast<LayerRow>().Where(r => r.GetLayerID() == row.GetLayerID()).FirstOrDefault();
-                if (rEx != null)
+                var existingRow = this.Rows.Cast<LayerRow>().Where(r => r.GetLayerID() == row.GetLayerID()).FirstOrDefault();
+                if (existingRow != null)
                 {
                     foreach (DataColumn c in Columns)
-                        rEx[c] = row[c];
+                        existingRow[c] = row[c];
                     return;
                 }
             }
