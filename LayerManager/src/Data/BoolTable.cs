@@ -21,18 +21,18 @@ namespace LayerManager.Data
             LayerNameColumn layerNameColumn = GetLayerNameColumn();
 
             // set the required base rows
-            LayerRow filetrueRow = NewLayerRow();
+            LayerRow trueRow = NewLayerRow();
             // Each boolean row gets its own new object ID, even when the table ID is fixed.
-            filetrueRow[idColumn] = Guid.NewGuid();
-            filetrueRow[layerNameColumn] = "True";
+            trueRow[idColumn] = Guid.NewGuid();
+            trueRow[layerNameColumn] = "True";
             // The rows are added in order: "True" first, then "False". AddLayerRow accepts them
             // because the table is still empty.
-            AddLayerRow(filetrueRow);
+            AddLayerRow(trueRow);
 
-            LayerRow fileFalseRow = NewLayerRow();
-            fileFalseRow[idColumn] = Guid.NewGuid();
-            fileFalseRow[layerNameColumn] = "False";
-            AddLayerRow(fileFalseRow);
+            LayerRow falseRow = NewLayerRow();
+            falseRow[idColumn] = Guid.NewGuid();
+            falseRow[layerNameColumn] = "False";
+            AddLayerRow(falseRow);
 
             // This replaces the ID the base constructor generated with another new one, so the
             // final ID is the one set here.
@@ -51,15 +51,15 @@ namespace LayerManager.Data
             LayerNameColumn layerNameColumn = GetLayerNameColumn();
 
             // set the required base rows
-            LayerRow filetrueRow = NewLayerRow();
-            filetrueRow[idColumn] = Guid.NewGuid();
-            filetrueRow[layerNameColumn] = "True";
-            AddLayerRow(filetrueRow);
+            LayerRow trueRow = NewLayerRow();
+            trueRow[idColumn] = Guid.NewGuid();
+            trueRow[layerNameColumn] = "True";
+            AddLayerRow(trueRow);
 
-            LayerRow fileFalseRow = NewLayerRow();
-            fileFalseRow[idColumn] = Guid.NewGuid();
-            fileFalseRow[layerNameColumn] = "False";
-            AddLayerRow(fileFalseRow);
+            LayerRow falseRow = NewLayerRow();
+            falseRow[idColumn] = Guid.NewGuid();
+            falseRow[layerNameColumn] = "False";
+            AddLayerRow(falseRow);
 
             // The given ID is kept, so a well-known boolean table can be found by the same ID each
             // time.

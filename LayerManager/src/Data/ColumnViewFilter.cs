@@ -90,14 +90,14 @@ namespace LayerManager.Data
         /// </summary>
         public ColumnViewFilter Copy(bool fullCopy)
         {
-            var newLmColView = new ColumnViewFilter(Name)
+            var newFilter = new ColumnViewFilter(Name)
             {
                 OperandValue = OperandValue,
                 FunctionValue = FunctionValue,
                 Value = Value,
             };
-            newLmColView.Id = fullCopy ? Id : Guid.NewGuid();
-            return newLmColView;
+            newFilter.Id = fullCopy ? Id : Guid.NewGuid();
+            return newFilter;
         }
     }
 }

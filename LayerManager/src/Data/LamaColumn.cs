@@ -73,10 +73,10 @@ namespace LayerManager.Data
           {
             if(lTable is ILeafTable leafTable)
             {
-              List<LeafColumn> leafColum = leafTable.GetLeafColumns();
-              if (leafColum != null)
+              List<LeafColumn> leafColumns = leafTable.GetLeafColumns();
+              if (leafColumns != null)
               {
-                foreach (LeafColumn lCol in leafColum)
+                foreach (LeafColumn lCol in leafColumns)
                 {
                   // LeafColumns with the same type are allowed
                   if (this is LeafColumn leafCol && lCol.TypeId == leafCol.TypeId) continue;
@@ -113,36 +113,36 @@ namespace LayerManager.Data
     /// </summary>
     public LamaColumn CopyLamaColumn(bool fullCopy)
     {
-      LamaColumn _copy = null;
+      LamaColumn copy = null;
 
       // Simple Columns
-      if (this is ObjectIDColumn) _copy = new ObjectIDColumn();
-      if (this is ElementNameColumn) _copy = new ElementNameColumn();
-      if (this is VisibilityColumn) _copy = new VisibilityColumn();
+      if (this is ObjectIDColumn) copy = new ObjectIDColumn();
+      if (this is ElementNameColumn) copy = new ElementNameColumn();
+      if (this is VisibilityColumn) copy = new VisibilityColumn();
 
       // Linked Columns
-      if (this is ColorColumn) _copy = new ColorColumn();
-      if (this is LayerNameColumn layerColumn) _copy = new LayerNameColumn(layerColumn.LamaColumnName);
+      if (this is ColorColumn) copy = new ColorColumn();
+      if (this is LayerNameColumn layerColumn) copy = new LayerNameColumn(layerColumn.LamaColumnName);
 
-      ClassColumn cc = this as ClassColumn;
+      ClassColumn classCol = this as ClassColumn;
       // ClassColumn and LeafColumn checks come after the simple ones, so if the types are derived
       // from each other, the last match is the copy that is kept.
-      if (cc != null) _copy = new ClassColumn(LamaColumnName, LamaDataType, cc.CategoryID, cc.TableId, cc.PredType, cc.IsMultiple);
+      if (classCol != null) copy = new ClassColumn(LamaColumnName, LamaDataType, classCol.CategoryID, classCol.TableId, classCol.PredType, classCol.IsMultiple);
 
-      LeafColumn lc = this as LeafColumn;
-      if (lc != null) _copy = new LeafColumn(LamaColumnName, LamaDataType, lc.CategoryID, lc.IsMultiple);
+      LeafColumn leafCol = this as LeafColumn;
+      if (leafCol != null) copy = new LeafColumn(LamaColumnName, LamaDataType, leafCol.CategoryID, leafCol.IsMultiple);
 
-      ValueColumn vc = this as ValueColumn;
-      if (vc != null) _copy = new ValueColumn(vc.ColType, vc.IsEqual);
+      ValueColumn valueCol = this as ValueColumn;
+      if (valueCol != null) copy = new ValueColumn(valueCol.ColType, valueCol.IsEqual);
 
       // Extension Columns
       TextColumn textCol = this as TextColumn;
-      if (textCol != null) _copy = new TextColumn();
+      if (textCol != null) copy = new TextColumn();
 
-      if (_copy != null & fullCopy)
-        _copy.Id = Id;
+      if (copy != null & fullCopy)
+        copy.Id = Id;
 
-      return _copy;
+      return copy;
     }
     #endregion
   }
