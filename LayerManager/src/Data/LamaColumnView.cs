@@ -63,13 +63,13 @@ namespace LayerManager.Data
         /// <summary>
         /// An unknown name leaves the current number function unchanged.
         /// </summary>
-        internal void SetNumberFunction(string operand)
+        internal void SetNumberFunction(string functionName)
         {
-            if (operand == NumberFunctions.None.ToString()) NumberFunction = NumberFunctions.None;
-            if (operand == NumberFunctions.Sum.ToString()) NumberFunction = NumberFunctions.Sum;
-            if (operand == NumberFunctions.Average.ToString()) NumberFunction = NumberFunctions.Average;
-            if (operand == NumberFunctions.Min.ToString()) NumberFunction = NumberFunctions.Min;
-            if (operand == NumberFunctions.Max.ToString()) NumberFunction = NumberFunctions.Max;
+            if (functionName == NumberFunctions.None.ToString()) NumberFunction = NumberFunctions.None;
+            if (functionName == NumberFunctions.Sum.ToString()) NumberFunction = NumberFunctions.Sum;
+            if (functionName == NumberFunctions.Average.ToString()) NumberFunction = NumberFunctions.Average;
+            if (functionName == NumberFunctions.Min.ToString()) NumberFunction = NumberFunctions.Min;
+            if (functionName == NumberFunctions.Max.ToString()) NumberFunction = NumberFunctions.Max;
         }
     }
 }

@@ -107,19 +107,19 @@ namespace LayerManager.Data
             bool wasRenamed = false;
             if (_list != null && _list.Count > 0)
             {
-                var names = _list.Cast<LamaColumnView>().Select(i => i.RelatedLamaColumnName).ToList();
+                var names = _list.Select(i => i.RelatedLamaColumnName).ToList();
                 wasRenamed = DataHelpers.CheckSingleNaming(name, names, out newName);
             }
             return wasRenamed;
         }
         #region methods
-        public LamaColumnView GetColumnView(Guid columnId)
+        public LamaColumnView GetColumnView(Guid columnViewId)
         {
-            return _list.Cast<LamaColumnView>().Where(v => v.Id == columnId).FirstOrDefault();
+            return _list.Where(v => v.Id == columnViewId).FirstOrDefault();
         }
         public LamaColumnView GetColumnView(string columnName)
         {
-            return _list.Cast<LamaColumnView>().Where(v => v.RelatedLamaColumnName == columnName).FirstOrDefault();
+            return _list.Where(v => v.RelatedLamaColumnName == columnName).FirstOrDefault();
         }
         #endregion
         /// <summary>
@@ -148,7 +148,7 @@ namespace LayerManager.Data
             foreach (var lmColView in _list)
             {
                 if (lmColumns != null)
-                    if (lmColumns.Cast<LamaColumn>().Where(c => c.LamaColumnName == lmColView.RelatedLamaColumnName).FirstOrDefault() == null)
+                    if (lmColumns.Where(c => c.LamaColumnName == lmColView.RelatedLamaColumnName).FirstOrDefault() == null)
                         continue;
                 var colViewExpr = lmColView.Filters1.GetFilterExpression();
                 if (!string.IsNullOrEmpty(colViewExpr))
@@ -171,7 +171,7 @@ namespace LayerManager.Data
             foreach (var lmColView in _list)
             {
                 if (lmColumns != null)
-                    if (lmColumns.Cast<LamaColumn>().Where(c => c.LamaColumnName == lmColView.RelatedLamaColumnName).FirstOrDefault() == null)
+                    if (lmColumns.Where(c => c.LamaColumnName == lmColView.RelatedLamaColumnName).FirstOrDefault() == null)
                         continue;
                 var colViewExpr = lmColView.Filters2.GetFilterExpression();
                 if (!string.IsNullOrEmpty(colViewExpr))

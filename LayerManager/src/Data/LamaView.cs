@@ -74,10 +74,10 @@ namespace LayerManager.Data
         /// <summary>
         /// An unknown name leaves the view table type unchanged.
         /// </summary>
-        internal void SetViewTableType(string operand)
+        internal void SetViewTableType(string typeName)
         {
-            if (operand == ViewTableEnum.StandardViewTable.ToString()) ViewTableType = ViewTableEnum.StandardViewTable;
-            if (operand == ViewTableEnum.ValidationViewTable.ToString()) ViewTableType = ViewTableEnum.ValidationViewTable;
+            if (typeName == ViewTableEnum.StandardViewTable.ToString()) ViewTableType = ViewTableEnum.StandardViewTable;
+            if (typeName == ViewTableEnum.ValidationViewTable.ToString()) ViewTableType = ViewTableEnum.ValidationViewTable;
         }
 
         public string GetFilterExpression1() => LamaColumnViews.GetFilterExpression1();
@@ -92,6 +92,6 @@ namespace LayerManager.Data
         /// True when any column view is marked ReducedBy; this decides whether reducing and the
         /// second filter pass run.
         /// </summary>
-        public bool Reduces() => LamaColumnViews.Cast<LamaColumnView>().FirstOrDefault(c => c.ReducedBy) != null;
+        public bool Reduces() => LamaColumnViews.FirstOrDefault(c => c.ReducedBy) != null;
     }
 }

@@ -94,7 +94,7 @@ namespace LayerManager.Data
             bool wasRenamed = false;
             if (_list != null && _list.Count > 0)
             {
-                var names = _list.Cast<LamaView>().Select(i => i.Name).ToList();
+                var names = _list.Select(i => i.Name).ToList();
                 wasRenamed = DataHelpers.CheckSingleNaming(name, names, out newName);
             }
             return wasRenamed;
@@ -111,11 +111,11 @@ namespace LayerManager.Data
 
         public LamaView GetView(Guid guid)
         {
-            return _list.Cast<LamaView>().Where(v => v.Id == guid).FirstOrDefault();
+            return _list.Where(v => v.Id == guid).FirstOrDefault();
         }
         public LamaView GetView(string name)
         {
-            return _list.Cast<LamaView>().Where(v => v.Name == name).FirstOrDefault();
+            return _list.Where(v => v.Name == name).FirstOrDefault();
         }
         /// <summary>
         /// Only a full copy keeps the owning data reference; other copies have LmData unset.

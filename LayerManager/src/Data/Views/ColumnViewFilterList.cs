@@ -81,7 +81,7 @@ namespace LayerManager.Data.Views
 
         public ColumnViewFilter GetColumnViewFilter(Guid filterId)
         {
-            return _list.Cast<ColumnViewFilter>().Where(v => v.Id == filterId).FirstOrDefault();
+            return _list.Where(v => v.Id == filterId).FirstOrDefault();
         }
         /// <summary>
         /// The owner is set before filters are added, so on a full copy they keep the column name;
