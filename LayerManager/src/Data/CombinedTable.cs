@@ -43,10 +43,10 @@ namespace LayerManager.Data
         public void Concat(LamaTable table)
         {
 
-            if (table is RhinoTable rhElTable)
+            if (table is RhinoTable rhTable)
             {
                 #region Concat columns 
-                foreach (DataColumn tblCol in rhElTable.Columns)
+                foreach (DataColumn tblCol in rhTable.Columns)
                 {
                     // The object id column and columns whose LamaColumnName already exists are
                     // skipped, so each name appears once.
@@ -65,24 +65,24 @@ namespace LayerManager.Data
 
                 // Without a join column no rows can be matched, and the table is left with the new
                 // columns but unchanged values.
-                var objIDcol = RhinoGeoIsFirst ? GetObjectIDColumn() :
-                    Columns.Cast<DataColumn>().Where(c => (c as LamaColumn) is LamaColumn && (c as LamaColumn).LamaColumnName == rhElTable.Name).FirstOrDefault();
-                if (objIDcol == null)
+                var joinColumn = RhinoGeoIsFirst ? GetObjectIDColumn() :
+                    Columns.Cast<DataColumn>().Where(c => c is LamaColumn && (c as LamaColumn).LamaColumnName == rhTable.Name).FirstOrDefault();
+                if (joinColumn == null)
                     return;
 
                 foreach (DataRow combRow in Rows)
                 {
                     // The id is parsed from text; rows whose id is empty are left unchanged.
-                    Guid objId = (Guid)DataHelpers.ConvertTo(combRow[objIDcol].ToString(), typeof(Guid));
+                    Guid objId = (Guid)DataHelpers.ConvertTo(combRow[joinColumn].ToString(), typeof(Guid));
                     if (objId == Guid.Empty)
                         continue;
 
                     // Rows with no counterpart in the joined table keep their current values.
-                    DataRow rhElRow = rhElTable.GetRowByObjectID(objId);
-                    if (rhElRow == null)
+                    DataRow rhRow = rhTable.GetRowByObjectID(objId);
+                    if (rhRow == null)
                         continue;
 
-                    foreach (DataColumn tblColumn in rhElTable.Columns)
+                    foreach (DataColumn tblColumn in rhTable.Columns)
                     {
                         // The row keeps its own object id, as the column pass above keeps its column.
                         if (tblColumn is LamaColumn tblColumnL && !(tblColumn is ObjectIDColumn))
@@ -93,7 +93,7 @@ namespace LayerManager.Data
                             if (combCol == null)
                                 return;
 
-                            combRow[combCol] = rhElRow[tblColumn];
+                            combRow[combCol] = rhRow[tblColumn];
                         }
                     }
                 }
@@ -106,16 +106,16 @@ namespace LayerManager.Data
                 #region Concat columns 
                 foreach (DataColumn tblCol in layerTable.Columns)
                 {
-                    if (tblCol is LamaColumn tblCoLamaCol)
+                    if (tblCol is LamaColumn tblLamaCol)
                     {
-                        if (tblCol is ObjectIDColumn || GetLamaColumn(tblCoLamaCol.LamaColumnName) != null)
+                        if (tblCol is ObjectIDColumn || GetLamaColumn(tblLamaCol.LamaColumnName) != null)
                         {
                             // is ObjectID or column already added
                             continue;
                         }
                         else
                         {
-                            Columns.Add(tblCoLamaCol.CopyLamaColumn(true));
+                            Columns.Add(tblLamaCol.CopyLamaColumn(true));
                         }
                     }
                 }
