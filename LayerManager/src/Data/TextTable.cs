@@ -11,7 +11,7 @@ namespace LayerManager.Data
     /// </summary>
     public class TextTable : LayerTable, IClassTable, IExtensionTable, ILeafTable
     {
-        // 타입별 첫 ExtensionColumn 인덱스
+        // First ExtensionColumn index per type
         public int GetFirstExtColIndex() => 5;
 
         // New
