@@ -1,7 +1,5 @@
 using LayerManager.Doc;
-using LayerManagerUI.Views;
 using Rhino.Commands;
-using System;
 
 namespace LayerManager.Commands
 {
